@@ -1,0 +1,86 @@
+// Stand-in for the host game: applying, stacking, decrementing and removing powers.
+using MegaCrit.Sts2.Core.Entities.Creatures;
+using MegaCrit.Sts2.Core.Entities.Powers;
+using MegaCrit.Sts2.Core.GameActions.Multiplayer;
+using MegaCrit.Sts2.Core.Hooks;
+using MegaCrit.Sts2.Core.Models;
+
+namespace MegaCrit.Sts2.Core.Commands;
+
+public static class PowerCmd
+{
+    public static async Task<T?> Apply<T>(PlayerChoiceContext choiceContext, Creature target, decimal amount,
+        Creature? applier, CardModel? cardSource = null, bool silent = false) where T : PowerModel =>
+        (T?)await Apply(choiceContext, typeof(T), target, amount, applier, cardSource);
+
+    public static async Task<T?> Apply<T>(PlayerChoiceContext choiceContext, Creature target, decimal amount,
+        Creature? applier, AbstractModel? source, bool silent = false) where T : PowerModel =>
+        (T?)await Apply(choiceContext, typeof(T), target, amount, applier, source as CardModel);
+
+    public static async Task<T?> Apply<T>(PlayerChoiceContext choiceContext, IEnumerable<Creature> targets, decimal amount,
+        Creature? applier, CardModel? cardSource = null, bool silent = false) where T : PowerModel
+    {
+        T? last = null;
+        foreach (var target in targets.ToList())
+            last = (T?)await Apply(choiceContext, typeof(T), target, amount, applier, cardSource) ?? last;
+        return last;
+    }
+
+    /// <summary>Applies a power of the given power's type.</summary>
+    public static Task<PowerModel?> Apply(PlayerChoiceContext choiceContext, PowerModel power, Creature target, decimal amount,
+        Creature? applier, CardModel? cardSource = null) =>
+        Apply(choiceContext, power.GetType(), target, amount, applier, cardSource);
+
+    /// <summary>
+    /// A new power is made from its canonical model (owner and applier set, internal data made, AfterApplied);
+    /// an existing one changes by StackType (Counter adds; Single keeps its amount except to lower it; Multi
+    /// adds another instance). Then AfterPowerAmountChanged with the change, and removal at 0.
+    /// </summary>
+    private static async Task<PowerModel?> Apply(PlayerChoiceContext choiceContext, Type type, Creature target, decimal amount,
+        Creature? applier, CardModel? cardSource)
+    {
+        var change = (int)amount;
+        if (change == 0 || target.IsDead) return null;
+        var canonical = (PowerModel)ModelDb.Get(type);
+        var existing = canonical.StackType == PowerStackType.Multi ? null : target.PowerList.FirstOrDefault(p => p.GetType() == type);
+        PowerModel power;
+        if (existing == null)
+        {
+            if (change < 0 && !canonical.AllowsNegative) return null;
+            power = canonical.ToMutable();
+            power.Owner = target;
+            power.Applier = applier;
+            power.Amount = change;
+            power.SetUpInternalData();
+            target.PowerList.Add(power);
+            await power.AfterApplied(applier, cardSource);
+        }
+        else
+        {
+            power = existing;
+            if (power.StackType == PowerStackType.Single && change > 0) change = 0;
+            power.Amount += change;
+        }
+        var listeners = target.CombatState != null ? Hook.Listeners(target.CombatState) : [power];
+        await Hook.Each(listeners, l => l.AfterPowerAmountChanged(choiceContext, power, change, applier, cardSource));
+        if (power.Amount == 0 || (power.Amount < 0 && !power.AllowsNegative)) await Remove(power);
+        return power;
+    }
+
+    public static async Task Remove(PowerModel power)
+    {
+        var owner = power.Owner;
+        if (owner == null || !owner.PowerList.Remove(power)) return;
+        await power.AfterRemoved(owner);
+    }
+
+    /// <summary>Lowers the power's amount by one, removing it at 0.</summary>
+    public static async Task Decrement(PowerModel power)
+    {
+        if (power.Owner == null || !power.Owner.PowerList.Contains(power)) return;
+        power.Amount -= 1;
+        var listeners = power.Owner.CombatState != null ? Hook.Listeners(power.Owner.CombatState) : [power];
+        await Hook.Each(listeners, l => l.AfterPowerAmountChanged(new ThrowingPlayerChoiceContext(), power, -1, null, null));
+        if (power.Amount <= 0 && !power.AllowsNegative || power.Amount == 0) await Remove(power);
+    }
+}

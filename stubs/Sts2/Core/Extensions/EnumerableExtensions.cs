@@ -1,0 +1,12 @@
+// Stand-in for the host game: small enumerable helpers.
+using MegaCrit.Sts2.Core.Random;
+
+namespace MegaCrit.Sts2.Core.Extensions;
+
+public static class EnumerableExtensions
+{
+    public static IEnumerable<T> ToSingleEnumerable<T>(this T item) => [item];
+
+    /// <summary>A shuffle that depends only on the items' order and the stream.</summary>
+    public static List<T> StableShuffle<T>(this IEnumerable<T> items, Rng rng) => rng.Shuffle(items);
+}
