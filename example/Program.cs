@@ -1,7 +1,80 @@
-// The host example: loads both mods through their [ModInitializer] methods, then runs the steps given on the command line.
-using System.Reflection;
+// The host example: loads both mods through their [ModInitializer] methods, then runs the steps given on the
+// command line (separated by ';') and prints the state after each.
+using MegaCrit.Sts2.Core.Logging;
 using MegaCrit.Sts2.Core.Modding;
+using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.GameActions.Multiplayer;
+using MegaCrit.Sts2.Host;
 
-var mods = new[] { "BaseLib", "STS2RitsuLib", "EVREVEL", "Brinovik" }.Select(name => Assembly.Load(name)).ToArray();
-ModLoader.Load(mods);
+Logger.Quiet = true;
+Host.LoadMods();
 foreach (var initializer in ModLoader.Initialized) Console.WriteLine($"initializer run: {initializer}");
+foreach (var mod in new[] { "EVREVEL", "Brinovik" })
+{
+    var models = ModelDb.All.Where(m => m.GetType().Assembly.GetName().Name == mod).ToList();
+    Console.WriteLine($"{mod} registered: " + string.Join(", ", models.GroupBy(Kind).OrderBy(g => g.Key).Select(g => $"{g.Count()} {g.Key}")));
+}
+
+var steps = string.Join(' ', args).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+foreach (var step in steps)
+{
+    Console.WriteLine($"> {step}");
+    var words = step.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    int? Index(int i) => words.Length > i ? int.Parse(words[i]) : null;
+    try
+    {
+        switch (words[0].ToLowerInvariant())
+        {
+            case "list":
+                foreach (var model in ModelDb.All.Where(m => words.Length < 2 || m.GetType().Assembly.GetName().Name!.Equals(words[1], StringComparison.OrdinalIgnoreCase))
+                             .Where(m => words.Length < 3 || Kind(m).StartsWith(words[2], StringComparison.OrdinalIgnoreCase))
+                             .OrderBy(Kind).ThenBy(m => m.GetType().Name))
+                    Console.WriteLine($"  {Kind(model)} {model.GetType().Name} ({model.Id.Entry})");
+                continue;
+            case "run": Host.StartRun(words[1], Index(2) ?? 1); break;
+            case "fight": Host.Fight(words[1..]); break;
+            case "hand": Host.Hand(words[1..]); break;
+            case "play":
+                var reason = Host.Play(words[1], Index(2));
+                if (reason != 0) Console.WriteLine($"  not played: {reason}");
+                break;
+            case "choose": Host.Choose(words[1..].Select(int.Parse).ToArray()); break;
+            case "end": Host.EndTurn(); break;
+            case "potion":
+                if (!Host.UsePotion(words[1], Index(2))) Console.WriteLine("  potion not used");
+                break;
+            case "relic": Host.ObtainRelic(words[1]); break;
+            case "power": Host.ApplyPower(words[1], int.Parse(words[2]), Index(3) ?? 0); break;
+            case "event": Host.StartEvent(words[1]); break;
+            case "option": Host.ChooseOption(int.Parse(words[1])); break;
+            case "rest": Console.WriteLine("  options: " + string.Join(", ", Host.Rest(words.ElementAtOrDefault(1)))); break;
+            case "reward": Console.WriteLine(Host.TakeReward(Index(1) ?? 0) ? "  taken" : "  not taken"); break;
+            case "shop": Console.WriteLine("  stock: " + string.Join(", ", Host.Shop().Select(c => c.Card))); break;
+            case "upgrade": Host.Upgrade(words[1]); break;
+            case "state": break;
+            default: Console.WriteLine($"  unknown step {words[0]}"); continue;
+        }
+        if (PlayerChoices.LastOptions.Count > 0)
+        {
+            Console.WriteLine("  last choice offered: " + string.Join(", ", PlayerChoices.LastOptions));
+        }
+        Console.Write(Host.Describe());
+    }
+    catch (Exception e) when (e is ArgumentException or InvalidOperationException or FormatException or IndexOutOfRangeException)
+    {
+        Console.WriteLine($"  error: {e.Message}");
+    }
+}
+
+static string Kind(AbstractModel model) => model switch
+{
+    CardModel => "card",
+    PowerModel => "power",
+    RelicModel => "relic",
+    PotionModel => "potion",
+    EventModel => "event",
+    MonsterModel => "monster",
+    EncounterModel => "encounter",
+    CharacterModel => "character",
+    _ => "other",
+};

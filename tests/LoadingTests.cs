@@ -1,5 +1,5 @@
-using System.Reflection;
 using MegaCrit.Sts2.Core.Modding;
+using MegaCrit.Sts2.Host;
 
 namespace Tests;
 
@@ -8,7 +8,7 @@ public class LoadingTests
     [Fact]
     public void BothModsStartThroughTheirInitializers()
     {
-        ModLoader.Load(Assembly.Load("EVREVEL"), Assembly.Load("Brinovik"));
+        Host.LoadMods();
         Assert.Contains("Brinovik.Brinovik.MainFile.Initialize", ModLoader.Initialized);
         Assert.NotNull(BaseLib.Config.ModConfigRegistry.Get("Brinovik"));
     }

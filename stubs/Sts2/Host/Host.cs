@@ -1,0 +1,199 @@
+// Stand-in for the host game: the host's own driver, used by the example and the tests (load mods, start runs, fight, play, ...).
+using System.Reflection;
+using System.Text;
+using MegaCrit.Sts2.Core.Combat;
+using MegaCrit.Sts2.Core.Commands;
+using MegaCrit.Sts2.Core.Entities.Cards;
+using MegaCrit.Sts2.Core.Entities.Creatures;
+using MegaCrit.Sts2.Core.Entities.Players;
+using MegaCrit.Sts2.Core.GameActions.Multiplayer;
+using MegaCrit.Sts2.Core.Modding;
+using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Rooms;
+using MegaCrit.Sts2.Core.Runs;
+
+namespace MegaCrit.Sts2.Host;
+
+public static class Host
+{
+    /// <summary>The frameworks, then the two mods, in load order.</summary>
+    public static readonly string[] ModAssemblies = ["BaseLib", "STS2RitsuLib", "EVREVEL", "Brinovik"];
+
+    /// <summary>Loads the frameworks and mods (once) through their initializers.</summary>
+    public static void LoadMods()
+    {
+        lock (ModAssemblies) ModLoader.Load(ModAssemblies.Select(Assembly.Load).ToArray());
+    }
+
+    public static RunState Run => RunManager.Instance.State ?? throw new InvalidOperationException("No run; start one first.");
+
+    public static Player Player => Run.Players[0];
+
+    public static CombatState Combat => CombatManager.Instance.State is { } s && CombatManager.Instance.IsInProgress
+        ? s : throw new InvalidOperationException("No fight in progress.");
+
+    public static T Model<T>(string name) where T : AbstractModel =>
+        ModelDb.FindByName(name) as T ?? throw new ArgumentException($"No {typeof(T).Name.Replace("Model", "").ToLowerInvariant()} named {name}.");
+
+    private static void Await(Task task) => task.GetAwaiter().GetResult();
+
+    /// <summary>Starts a run as the character (its starting HP, gold, deck and relics).</summary>
+    public static Player StartRun(string character, int seed = 1)
+    {
+        LoadMods();
+        return RunManager.Instance.StartRun(Model<CharacterModel>(character), seed).GetAwaiter().GetResult();
+    }
+
+    /// <summary>Enters a combat room with the named monsters, or with the named encounter's monsters.</summary>
+    public static CombatState Fight(params string[] names)
+    {
+        if (names.Length == 1 && ModelDb.FindByName(names[0]) is EncounterModel encounter)
+        {
+            Await(RunManager.Instance.EnterRoom(new CombatRoom(encounter.RoomType, encounter)));
+        }
+        else
+        {
+            var monsters = names.Select(Model<MonsterModel>).ToList();
+            Await(RunManager.Instance.EnterRoom(new CombatRoom(RoomType.Monster), monsters));
+        }
+        return CombatManager.Instance.State!;
+    }
+
+    /// <summary>Puts new cards of the named types into the hand.</summary>
+    public static List<CardModel> Hand(params string[] names)
+    {
+        var cards = new List<CardModel>();
+        foreach (var name in names)
+        {
+            var card = Combat.CreateCard(Model<CardModel>(name), Player);
+            Await(CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, Player));
+            cards.Add(card);
+        }
+        return cards;
+    }
+
+    /// <summary>The creature at an index: 0 is the player, 1.. the enemies in order.</summary>
+    public static Creature? Target(int? index) =>
+        index is null ? null : index == 0 ? Player.Creature : Combat.Enemies.ElementAtOrDefault(index.Value - 1);
+
+    /// <summary>Plays the first hand card of the named type on the target; the reasons it could not be played, if any.</summary>
+    public static UnplayableReason Play(string name, int? target = null)
+    {
+        var card = PileType.Hand.GetPile(Player).Cards.FirstOrDefault(c => c.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+                   ?? throw new ArgumentException($"No {name} in hand.");
+        return Play(card, target);
+    }
+
+    public static UnplayableReason Play(CardModel card, int? target = null) =>
+        CombatManager.Instance.PlayCard(card, Target(target)).GetAwaiter().GetResult();
+
+    /// <summary>Ends the player's turn: the monsters act, then the next turn starts.</summary>
+    public static void EndTurn() => Await(CombatManager.Instance.EndPlayerTurn());
+
+    /// <summary>Queues answers (option indexes) for the next selection.</summary>
+    public static void Choose(params int[] picks) => PlayerChoices.Answer(picks);
+
+    public static RelicModel ObtainRelic(string name) => RelicCmd.Obtain(Model<RelicModel>(name), Player).GetAwaiter().GetResult();
+
+    public static PowerModel? ApplyPower(string name, int amount, int target = 0) =>
+        PowerCmd.Apply(new ThrowingPlayerChoiceContext(), Model<PowerModel>(name), Target(target)!, amount, Player.Creature)
+            .GetAwaiter().GetResult();
+
+    /// <summary>Gets the named potion and uses it on the target; false when it could not be had or used.</summary>
+    public static bool UsePotion(string name, int? target = null)
+    {
+        var procured = PotionCmd.TryToProcure(Model<PotionModel>(name), Player).GetAwaiter().GetResult();
+        if (!procured.success) return false;
+        return CombatManager.Instance.UsePotion(procured.potion!, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
+            .GetAwaiter().GetResult();
+    }
+
+    public static EventModel StartEvent(string name)
+    {
+        var model = Model<EventModel>(name).ToMutable();
+        Await(RunManager.Instance.EnterRoom(new EventRoom(model)));
+        return model;
+    }
+
+    public static void ChooseOption(int index) =>
+        Await((Run.CurrentRoom as EventRoom ?? throw new InvalidOperationException("No event.")).Event.Choose(index));
+
+    /// <summary>Enters a rest site and, when an option id is given, takes that option; returns the option ids offered.</summary>
+    public static List<string> Rest(string? optionId = null)
+    {
+        Await(RunManager.Instance.EnterRoom(new RestSiteRoom()));
+        var options = RunManager.Instance.RestSiteOptions(Player);
+        if (optionId != null)
+        {
+            var option = options.FirstOrDefault(o => o.OptionId.Equals(optionId, StringComparison.OrdinalIgnoreCase) && o.IsEnabled)
+                         ?? throw new ArgumentException($"No enabled rest option {optionId}.");
+            Await(option.OnSelect());
+        }
+        return options.Select(o => o.OptionId + (o.IsEnabled ? "" : " (disabled)")).ToList();
+    }
+
+    /// <summary>Takes the pending reward at the index.</summary>
+    public static bool TakeReward(int index = 0) => RunManager.Instance.TakeReward(index).GetAwaiter().GetResult();
+
+    /// <summary>Enters a merchant: its card stock (as the listeners modify it).</summary>
+    public static List<CardCreationResult> Shop()
+    {
+        Await(RunManager.Instance.EnterRoom(new MerchantRoom()));
+        var stock = MegaCrit.Sts2.Core.Factories.CardFactory
+            .CreateForReward(Player, 5, new CardCreationOptions([Player.Character.CardPool], CardCreationSource.Merchant, CardRarityOddsType.Uniform))
+            .ToList();
+        foreach (var listener in MegaCrit.Sts2.Core.Hooks.Hook.ListenersFor(Player)) listener.ModifyMerchantCardCreationResults(Player, stock);
+        return stock;
+    }
+
+    /// <summary>Upgrades the first deck card of the named type.</summary>
+    public static CardModel Upgrade(string name)
+    {
+        var card = Player.Deck.Cards.First(c => c.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        CardCmd.Upgrade(card);
+        return card;
+    }
+
+    /// <summary>The state, as the example prints it.</summary>
+    public static string Describe()
+    {
+        var run = RunManager.Instance.State;
+        if (run == null) return "no run";
+        var text = new StringBuilder();
+        foreach (var player in run.Players)
+        {
+            var c = player.Creature;
+            text.AppendLine($"player {player.Character.GetType().Name}: HP {c.CurrentHp}/{c.MaxHp} block {c.Block} gold {player.Gold}" +
+                            (player.PlayerCombatState is { } s ? $" energy {s.Energy}/{s.MaxEnergy}" : ""));
+            foreach (var line in ExtraStateLines) text.Append(line(player));
+            if (c.Powers.Count > 0) text.AppendLine("  powers: " + string.Join(", ", c.Powers));
+            text.AppendLine("  relics: " + string.Join(", ", player.Relics));
+            if (player.Potions.Count > 0) text.AppendLine("  potions: " + string.Join(", ", player.Potions));
+            text.AppendLine($"  deck ({player.Deck.Cards.Count}): " + string.Join(", ", player.Deck.Cards));
+            if (player.PlayerCombatState is { } combat)
+                foreach (var pile in new[] { combat.Hand, combat.DrawPile, combat.DiscardPile, combat.ExhaustPile })
+                    text.AppendLine($"  {pile.Type.ToString().ToLowerInvariant()} ({pile.Cards.Count}): {string.Join(", ", pile.Cards)}");
+        }
+        if (CombatManager.Instance.State is { } state && CombatManager.Instance.IsInProgress)
+        {
+            var i = 1;
+            foreach (var enemy in state.Enemies)
+            {
+                var intents = enemy.Monster?.NextMove is { } move
+                    ? $" intent {move.Id}({string.Join(", ", move.Intents.Select(it => it.GetIntentLabel(state.Players.Select(p => p.Creature), enemy).GetFormattedText()))})"
+                    : "";
+                text.AppendLine($"enemy #{i++} {enemy}{(enemy.Powers.Count > 0 ? " powers " + string.Join(", ", enemy.Powers) : "")}{intents}");
+            }
+        }
+        else if (CombatManager.Instance.LastOutcome is { } won) text.AppendLine(won ? "fight won" : "fight lost");
+        if (run.CurrentRoom is EventRoom { Event: var ev })
+            text.AppendLine($"event {ev.GetType().Name}: {ev.Description?.GetFormattedText()}" +
+                            (ev.IsFinished ? " (finished)" : $" options: {string.Join(" | ", ev.CurrentOptions.Select((o, n) => $"{n}: {o.TextKey}"))}"));
+        if (run.PendingRewards.Count > 0)
+            text.AppendLine("rewards: " + string.Join(" | ", run.PendingRewards.Select((r, n) => $"{n}: {r}")));
+        return text.ToString();
+    }
+
+    /// <summary>Extra lines per player that frameworks add to the state (for example a secondary resource).</summary>
+    public static List<Func<Player, string>> ExtraStateLines { get; } = [];
+}
