@@ -45,7 +45,9 @@ public class CombatState : ICombatState
     /// <summary>Every creature in the fight: the players', then the enemies.</summary>
     public IEnumerable<Creature> Creatures => [.. Players.Select(p => p.Creature), .. EnemyList];
 
-    public IEnumerable<Creature> HittableEnemies => EnemyList.Where(e => e.IsAlive).ToList();
+    public IReadOnlyList<Creature> HittableEnemies => EnemyList.Where(e => e.IsAlive).ToList();
+
+    IEnumerable<Creature> ICombatState.HittableEnemies => HittableEnemies;
 
     public CombatSide CurrentSide { get; internal set; }
 

@@ -74,7 +74,7 @@ public static class CreatureCmd
         if (target.CurrentHp <= 0 && !target.IsDead)
         {
             await Die(target, choiceContext);
-            result.WasKilled = target.IsDead;
+            result.WasTargetKilled = target.IsDead;
         }
         return result;
     }

@@ -65,5 +65,5 @@ public class DamageResult(Creature target)
     public int UnblockedDamage { get; internal set; }
     /// <summary>The HP actually lost.</summary>
     public int HpLost { get; internal set; }
-    public bool WasKilled { get; internal set; }
+    public bool WasTargetKilled { get; internal set; }
 }
