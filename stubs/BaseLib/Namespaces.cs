@@ -1,3 +1,2 @@
 // Replacement for the BaseLib mod framework: namespaces the mod imports that hold nothing it uses.
-namespace BaseLib.Abstracts { internal static class NamespacePlaceholder; }
 namespace BaseLib.Extensions { internal static class NamespacePlaceholder; }
