@@ -13,7 +13,7 @@ namespace Brinovik.BrinovikCode;
 /// </summary>
 public static class BrinovikAnimHelper
 {
-    public static async Task PlayAttackAsync(Creature creature, float delay = 3f)
+    public static async Task PlayAttackAsync(Creature creature, float duration = 3f)
     {
         var visuals = FindVisuals();
         if (visuals == null) return;
@@ -32,7 +32,7 @@ public static class BrinovikAnimHelper
 
         // The sprite switch above happens before this await. The await covers only the creature
         // command with the given delay.
-        await CreatureCmd.TriggerAnim(creature, "", delay);
+        await CreatureCmd.TriggerAnim(creature, "", duration);
     }
 
     public static async Task PlayMagicAttackAsync(Creature creature, float delay = 3f)

@@ -25,6 +25,14 @@ public abstract class BrinovikCard : CustomCardModel
     }
 
     /// <summary>
+    /// The same constructor for the cards that name the cost energyCost.
+    /// </summary>
+    protected BrinovikCard(CardType type, CardRarity rarity, TargetType target, int energyCost)
+        : this(energyCost, type, rarity, target)
+    {
+    }
+
+    /// <summary>
     /// 卡图路径：../../Godot/assets/img/portrait/cards/&lt;文件名&gt;
     /// </summary>
     protected static string CardPortrait(string imageName) =>

@@ -17,6 +17,14 @@ public abstract class BrinovikTokenCard : BrinovikCard
     }
 
     /// <summary>
+    /// The same constructor for the tokens that name the cost energyCost.
+    /// </summary>
+    protected BrinovikTokenCard(CardType type, CardRarity rarity, TargetType target, int energyCost)
+        : this(energyCost, type, rarity, target)
+    {
+    }
+
+    /// <summary>
     /// 这个值为 false，这张卡不会被战斗中随机生成卡牌的效果选中。
     /// </summary>
     public override bool CanBeGeneratedInCombat => false;

@@ -13,4 +13,9 @@ public class BrinovikConfig: SimpleModConfig
     /// Off by default.
     /// </summary>
     public bool ShowScreen { get; set; } = false;
+
+    /// <summary>
+    /// 卡图路径：Godot 工程里的 assets/img/portrait/cards/&lt;文件名&gt;。
+    /// </summary>
+    public static string GetCardPortraitPath(string imageName) => $"res://assets/img/portrait/cards/{imageName}";
 }

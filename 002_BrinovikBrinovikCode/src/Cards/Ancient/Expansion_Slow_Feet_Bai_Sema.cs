@@ -13,8 +13,6 @@ using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.ValueProps;
 using Brinovik.BrinovikCode.Cards.Token;
-using Brinovik.BrinovikCode.Character;
-using Brinovik.BrinovikCode.Combat;
 using Brinovik.BrinovikCode.Powers;
 using System;
 using System.Collections.Generic;

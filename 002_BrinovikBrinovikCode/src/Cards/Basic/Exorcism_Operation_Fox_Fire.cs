@@ -12,8 +12,6 @@ using MegaCrit.Sts2.Core.Nodes.CommonUi;
 using MegaCrit.Sts2.Core.ValueProps;
 using Brinovik.BrinovikCode.Cards.Ancient;
 using Brinovik.BrinovikCode.Cards.Token;
-using Brinovik.BrinovikCode.Character;
-using Brinovik.BrinovikCode.Combat;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

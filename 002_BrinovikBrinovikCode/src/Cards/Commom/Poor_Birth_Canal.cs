@@ -11,7 +11,6 @@ using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.ValueProps;
 using Brinovik.BrinovikCode.Cards.Token;
-using Brinovik.BrinovikCode.Characters;
 
 namespace Brinovik.BrinovikCode.Cards.Commom
 {

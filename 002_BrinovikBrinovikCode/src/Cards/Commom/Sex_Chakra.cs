@@ -8,7 +8,6 @@ using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using Brinovik.BrinovikCode.Cards.Status;
-using Brinovik.BrinovikCode.Characters;
 
 namespace Brinovik.BrinovikCode.Cards.Commom
 {

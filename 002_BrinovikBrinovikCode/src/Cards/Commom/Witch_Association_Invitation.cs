@@ -8,7 +8,6 @@ using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Nodes.CommonUi;
 using MegaCrit.Sts2.Core.Nodes.Vfx.Backgrounds;
 using Brinovik.BrinovikCode.Cards.Status;
-using Brinovik.BrinovikCode.Character;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

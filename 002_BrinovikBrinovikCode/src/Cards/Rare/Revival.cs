@@ -10,7 +10,6 @@ using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Characters;
 using MegaCrit.Sts2.Core.Random;
 using Brinovik.BrinovikCode.Extensions;
-using Brinovik.BrinovikCode.Util;
 
 namespace Brinovik.BrinovikCode.Cards.Rare
 {

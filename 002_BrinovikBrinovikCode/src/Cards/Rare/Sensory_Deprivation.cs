@@ -14,7 +14,6 @@ using MegaCrit.Sts2.Core.Models.Orbs;
 using MegaCrit.Sts2.Core.Models.Powers;
 using MegaCrit.Sts2.Core.ValueProps;
 using Brinovik.BrinovikCode.Cards.Status;
-using Brinovik.BrinovikCode.Character;
 using Brinovik.BrinovikCode.Extensions;
 
 

@@ -5,7 +5,6 @@ using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Nodes.CommonUi;
 using Brinovik.BrinovikCode.Cards.Token;
-using Brinovik.BrinovikCode.Character;
 
 namespace Brinovik.BrinovikCode.Cards.Rare
 {

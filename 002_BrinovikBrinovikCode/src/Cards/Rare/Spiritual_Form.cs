@@ -6,7 +6,6 @@ using MegaCrit.Sts2.Core.Models.Cards;
 using MegaCrit.Sts2.Core.Models.Characters;
 using MegaCrit.Sts2.Core.Models.Powers;
 using Brinovik.BrinovikCode.Cards.Token;
-using Brinovik.BrinovikCode.Character;
 using Brinovik.BrinovikCode.Extensions;
 using Brinovik.BrinovikCode.Powers;
 

@@ -7,7 +7,6 @@ using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Cards;
 using MegaCrit.Sts2.Core.Models.Characters;
 using Brinovik.BrinovikCode.Cards.Token;
-using Brinovik.BrinovikCode.Character;
 using Brinovik.BrinovikCode.Extensions;
 
 namespace Brinovik.BrinovikCode.Cards.Rare

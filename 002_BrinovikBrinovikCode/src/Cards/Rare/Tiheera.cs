@@ -2,7 +2,6 @@ using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Models.Characters;
-using Brinovik.BrinovikCode.Character;
 using Brinovik.BrinovikCode.Powers;
 
 namespace Brinovik.BrinovikCode.Cards.Rare

@@ -1,11 +1,11 @@
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
+using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using BaseLib.Abstracts;
 using BaseLib.Utils;
 using System.Threading.Tasks;
-using Brinovik.BrinovikCode.Character;
 using System.Collections.Generic;
 using MegaCrit.Sts2.Core.HoverTips;
 using Brinovik.BrinovikCode.Extensions;

@@ -11,7 +11,6 @@ using MegaCrit.Sts2.Core.Nodes.Cards;
 using MegaCrit.Sts2.Core.Nodes.CommonUi;
 using Brinovik.BrinovikCode.Cards.Status;
 using static MegaCrit.Sts2.Core.Entities.Cards.CardKeyword;
-using static Brinovik.BrinovikCode.Core.Utils.GD;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 

@@ -9,13 +9,11 @@ using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Hooks;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
-using MegaCrit.Sts2.Core.Localization.LocString;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Nodes.Cards;
 using MegaCrit.Sts2.Core.Nodes.CommonUi;
 using Brinovik.BrinovikCode.Cards.Token;
 
-using static Brinovik.BrinovikCode.Core.Utils.GD;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 

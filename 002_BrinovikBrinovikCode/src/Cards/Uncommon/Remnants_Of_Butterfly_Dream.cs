@@ -14,7 +14,6 @@ using MegaCrit.Sts2.Core.Nodes.Combat;
 using MegaCrit.Sts2.Core.Nodes.CommonUi;
 using MegaCrit.Sts2.Core.ValueProps;
 using Brinovik.BrinovikCode.Cards.Status;
-using static Brinovik.BrinovikCode.Core.Utils.GD;
 using CommonActions = BaseLib.Utils.CommonActions;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;

@@ -7,7 +7,6 @@ using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Nodes.CommonUi;
-using static Brinovik.BrinovikCode.Core.Utils.GD;
 using IEnumerable = System.Collections.IEnumerable;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;

@@ -10,7 +10,6 @@ using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Nodes.Cards;
 using Brinovik.BrinovikCode.Cards.Status;
 using Brinovik.BrinovikCode.Powers;
-using static Brinovik.BrinovikCode.Core.Utils.GD;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 

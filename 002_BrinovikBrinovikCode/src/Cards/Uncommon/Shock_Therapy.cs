@@ -13,7 +13,6 @@ using MegaCrit.Sts2.Core.Models;
 using Brinovik.BrinovikCode.Extensions;
 using Brinovik.BrinovikCode.Powers;
 using MegaCrit.Sts2.Core.Logging;
-using Brinovik.BrinovikCode.Character;
 using Brinovik.BrinovikCode.Cards.Status;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;

@@ -1,13 +1,13 @@
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.DevConsole.ConsoleCommands;
 using MegaCrit.Sts2.Core.Entities.Cards;
+using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Entities.Powers;
 using MegaCrit.Sts2.Core.Helpers;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using Brinovik.BrinovikCode.Extensions;
 using Brinovik.BrinovikCode.Powers;
-using Brinovik.BrinovikCode.Models;
 using MegaCrit.Sts2.Core.Logging;
 using MegaCrit.Sts2.Core.Random;
 using System.Linq;
@@ -16,7 +16,6 @@ using Godot;
 using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization;
 using System;
-using Brinovik.BrinovikCode.Character;
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 public class Tarot_Cards : BrinovikCard
 {

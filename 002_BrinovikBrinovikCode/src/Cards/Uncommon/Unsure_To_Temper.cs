@@ -10,7 +10,6 @@ using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using Brinovik.BrinovikCode.Extensions;
 using Brinovik.BrinovikCode.Powers;
-using Brinovik.BrinovikCode.Character;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 public class Unsure_To_Temper : BrinovikCard

@@ -6,7 +6,6 @@ using MegaCrit.Sts2.Core.Models;
 using Brinovik.BrinovikCode.Extensions;
 using Brinovik.BrinovikCode.Powers;
 using System.Linq;
-using Brinovik.BrinovikCode.Character;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 public class Witch_Economics : BrinovikCard

@@ -7,7 +7,6 @@ using MegaCrit.Sts2.Core.Models;
 using Brinovik.BrinovikCode.Extensions;
 using System.Linq;
 using Brinovik.BrinovikCode.Cards.Status;
-using Brinovik.BrinovikCode.Character;
 
 namespace Brinovik.BrinovikCode.Cards.Uncommon;
 public class Womb_Summoning : BrinovikCard
