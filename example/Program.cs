@@ -45,6 +45,9 @@ foreach (var step in steps)
                 break;
             case "relic": Host.ObtainRelic(words[1]); break;
             case "power": Host.ApplyPower(words[1], int.Parse(words[2]), Index(3) ?? 0); break;
+            case "damage": Host.Damage(int.Parse(words[1]), Index(2) ?? 0); break;
+            case "heal": Host.Heal(int.Parse(words[1])); break;
+            case "hp": Host.SetHp(int.Parse(words[1])); break;
             case "event": Host.StartEvent(words[1]); break;
             case "option": Host.ChooseOption(int.Parse(words[1])); break;
             case "rest": Console.WriteLine("  options: " + string.Join(", ", Host.Rest(words.ElementAtOrDefault(1)))); break;

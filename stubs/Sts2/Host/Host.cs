@@ -11,6 +11,7 @@ using MegaCrit.Sts2.Core.Modding;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
+using MegaCrit.Sts2.Core.ValueProps;
 
 namespace MegaCrit.Sts2.Host;
 
@@ -107,6 +108,17 @@ public static class Host
         return CombatManager.Instance.UsePotion(procured.potion!, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
             .GetAwaiter().GetResult();
     }
+
+    /// <summary>Unblockable damage from no one to the target (0 the player), as an event or a trap deals it, in or out of a fight.</summary>
+    public static void Damage(int amount, int target = 0) =>
+        Await(CreatureCmd.Damage(new ThrowingPlayerChoiceContext(), target == 0 ? Player.Creature : Target(target)!, amount,
+            ValueProp.Unblockable | ValueProp.Unpowered, dealer: null));
+
+    /// <summary>Heals the player, as an event does.</summary>
+    public static void Heal(int amount) => Await(CreatureCmd.Heal(Player.Creature, amount));
+
+    /// <summary>Sets the player's current HP, as an event does.</summary>
+    public static void SetHp(int amount) => Await(CreatureCmd.SetCurrentHp(Player.Creature, amount));
 
     public static EventModel StartEvent(string name)
     {

@@ -31,6 +31,9 @@ public class CombatManager
 
     private readonly HashSet<Player> _endTurnRequests = [];
 
+    /// <summary>Plays and potions being resolved: the fight ends only once they have finished.</summary>
+    private int _actionsRunning;
+
     /// <summary>Payments a framework adds, made before OnPlay with the energy (for example a secondary resource cost).</summary>
     public static List<Func<CardPlay, Task>> ExtraPayments { get; } = [];
 
@@ -41,6 +44,7 @@ public class CombatManager
         State = null;
         LastOutcome = null;
         History = new CombatHistory();
+        _actionsRunning = 0;
     }
 
     /// <summary>Sets the fight up (deck copies shuffled into the draw pile, innate cards on top, monsters added), then the first player turn.</summary>
@@ -146,6 +150,14 @@ public class CombatManager
     /// </summary>
     internal async Task ExecutePlay(CardModel card, Creature? target, AutoPlayType autoPlayType, bool payCosts, bool forceExhaust)
     {
+        _actionsRunning++;
+        try { await ResolvePlay(card, target, autoPlayType, payCosts, forceExhaust); }
+        finally { _actionsRunning--; }
+        await CheckEnd();
+    }
+
+    private async Task ResolvePlay(CardModel card, Creature? target, AutoPlayType autoPlayType, bool payCosts, bool forceExhaust)
+    {
         var state = State;
         var owner = card.Owner;
         if (state == null || owner?.PlayerCombatState == null || !IsInProgress) return;
@@ -191,7 +203,10 @@ public class CombatManager
     {
         if (potion.TargetType is TargetType.Self or TargetType.AnyPlayer && target == null) target = potion.Owner.Creature;
         if (potion.TargetType is TargetType.AnyEnemy && target == null) target = State?.HittableEnemies.FirstOrDefault();
-        var used = await PotionCmd.Use(potion, target);
+        bool used;
+        _actionsRunning++;
+        try { used = await PotionCmd.Use(potion, target); }
+        finally { _actionsRunning--; }
         if (used && IsInProgress) await CheckEnd();
         return used;
     }
@@ -270,12 +285,12 @@ public class CombatManager
         await CheckEnd();
     }
 
-    /// <summary>Ends the fight when every player or every enemy is gone; true when it has ended.</summary>
+    /// <summary>Ends the fight when every player or every enemy is gone (once no play or potion is resolving); true when it has ended.</summary>
     public async Task<bool> CheckEnd()
     {
         var state = State;
         if (state == null || !IsInProgress) return true;
-        if (IsOverOrEnding) return false;
+        if (IsOverOrEnding || _actionsRunning > 0) return false;
         if (state.Players.All(p => p.Creature.IsDead))
         {
             IsOverOrEnding = true;
