@@ -119,8 +119,9 @@ public class Lust_God : BrinovikRelics
 			if (CombatManager.Instance.IsInProgress && cardPlay.Card.Owner == Owner)
 			{
 				var card = cardPlay.Card;
-				// Powers and cards already in exhaust are skipped so nothing is exhausted twice.
-				if (card.Type != CardType.Power && card.Pile!.Type != PileType.Exhaust)
+				// Powers, cards already in exhaust and cards already out of the combat (no pile) are
+				// skipped so nothing is exhausted twice.
+				if (card.Type != CardType.Power && card.Pile is { Type: not PileType.Exhaust })
 				{
 					await CardCmd.Exhaust(context, card);
 				}
