@@ -30,6 +30,11 @@ public static class CreatureCmd
         Creature? dealer, CardModel? cardSource) =>
         Damage(choiceContext, target, damage.BaseValue, damage.Props, dealer, cardSource);
 
+    /// <summary>Damage from a card (its owner deals it), or from nothing when the card is null.</summary>
+    public static Task<IEnumerable<DamageResult>> Damage(PlayerChoiceContext choiceContext, Creature target, decimal amount,
+        ValueProp props, CardModel? cardSource) =>
+        Damage(choiceContext, target, amount, props, cardSource?.Owner?.Creature, cardSource);
+
     public static async Task<IEnumerable<DamageResult>> Damage(PlayerChoiceContext choiceContext, Creature target,
         decimal amount, ValueProp props, Creature? dealer, CardModel? cardSource = null, CardPlay? cardPlay = null) =>
         [await DealDamage(choiceContext, target, amount, props, dealer, cardSource, cardPlay)];

@@ -72,3 +72,14 @@ public class CardTransformation(CardModel original, CardModel replacement)
     public CardModel Original { get; } = original;
     public CardModel Replacement { get; } = replacement;
 }
+
+public static class UnplayableReasonExtensions
+{
+    /// <summary>What the player says when a card cannot be played for the reason (the first reason that holds).</summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public static Localization.LocString GetPlayerDialogueLine(this UnplayableReason reason) =>
+        new("combat_messages", reason.HasFlag(UnplayableReason.NotEnoughEnergy) ? "NOT_ENOUGH_ENERGY"
+            : reason.HasFlag(UnplayableReason.NotEnoughSecondaryResource) ? "NOT_ENOUGH_RESOURCE"
+            : reason.HasFlag(UnplayableReason.NoTarget) ? "NO_TARGET"
+            : "CANNOT_PLAY");
+}

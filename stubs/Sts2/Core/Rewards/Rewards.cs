@@ -15,7 +15,7 @@ namespace MegaCrit.Sts2.Core.Rewards
     {
         public Player Player { get; } = player;
 
-        public virtual RewardType Type => RewardType.None;
+        public virtual RewardType RewardType => RewardType.None;
 
         protected virtual string? RewardIconPath => null;
         protected virtual string DescriptionLocTable => "gameplay_ui";
@@ -43,7 +43,7 @@ namespace MegaCrit.Sts2.Core.Rewards
     {
         public int Amount { get; } = amount;
 
-        public override RewardType Type => RewardType.Gold;
+        public override RewardType RewardType => RewardType.Gold;
 
         protected override async Task<bool> OnSelect()
         {
@@ -69,7 +69,7 @@ namespace MegaCrit.Sts2.Core.Rewards
 
         public List<CardCreationResult> Cards { get; }
 
-        public override RewardType Type => RewardType.Card;
+        public override RewardType RewardType => RewardType.Card;
 
         protected override async Task<bool> OnSelect()
         {

@@ -29,7 +29,7 @@ public class AttackCommand
     private CombatState? _randomOpponentsOf;
     private Func<Task>? _beforeDamage;
     private bool _unpowered;
-    private readonly List<DamageResult> _results = [];
+    private readonly List<IReadOnlyList<DamageResult>> _results = [];
 
     internal AttackCommand(decimal amount, CalculatedDamageVar? calculated)
     {
@@ -42,7 +42,8 @@ public class AttackCommand
     public CardPlay? CardPlay { get; private set; }
     public MonsterModel? Monster { get; private set; }
     public int HitCount { get; private set; } = 1;
-    public IEnumerable<DamageResult> Results => _results;
+    /// <summary>Every hit's results, one per target hit.</summary>
+    public IEnumerable<IEnumerable<DamageResult>> Results => _results;
 
     /// <summary>Handlers a framework adds, run before and after each hit.</summary>
     public static List<Func<AttackHit, Task>> BeforeHitHandlers { get; } = [];
@@ -137,7 +138,7 @@ public class AttackCommand
                 var amount = BaseDamage(target) + (hit.Damage - firstBase);
                 hitResults.Add(await CreatureCmd.DealDamage(choiceContext, target, amount, props, Attacker, Card, CardPlay));
             }
-            _results.AddRange(hitResults);
+            _results.Add(hitResults);
             hit.Results = hitResults;
             foreach (var handler in AfterHitHandlers) await handler(hit);
         }
