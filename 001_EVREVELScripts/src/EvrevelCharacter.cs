@@ -228,8 +228,8 @@ public class EvrevelCharacter : ModCharacterTemplate<EvrevelCardPool, EvrevelRel
         // The flags must be written before Play, because the backend resolves "idle_loop" from
         // them. Weak needs at least 7 Curse: 6 stacks is not weak, 7 is.
         var s = GetState(creature);
-        s.IsNude  = creature.GetPowerAmount<NudePower>() > 0;
-        s.IsWeak  = creature.GetPowerAmount<CursePower>() >= 7;
+        s.IsNude  = creature.GetPowerAmount<Mlmllbnl>() > 0;
+        s.IsWeak  = creature.GetPowerAmount<Mlyq>() >= 7;
         s.IsDizzy = creature.HasPower<RingingPower>();
         // A freed visuals node would make Play throw on a dead Godot object. Dropping the
         // reference turns later calls into no-ops until a new backend binds.
@@ -278,10 +278,10 @@ public class EvrevelCharacter : ModCharacterTemplate<EvrevelCardPool, EvrevelRel
     /// RefreshIdle runs.
     /// </summary>
     public static string ResolveAttack(Creature creature, string baseAnim)
-        => creature.HasPower<NudePower>() && baseAnim == "attack" ? "attack_H" : baseAnim;
+        => creature.HasPower<Mlmllbnl>() && baseAnim == "attack" ? "attack_H" : baseAnim;
 
     public static string ResolveHurt(Creature creature, string baseAnim)
-        => creature.HasPower<NudePower>() && baseAnim == "hurt" ? "hurt_H" : baseAnim;
+        => creature.HasPower<Mlmllbnl>() && baseAnim == "hurt" ? "hurt_H" : baseAnim;
 
     /// <summary>
     /// This reads powers live rather than the stored flags. Unlike the backend it has no dizzy
@@ -291,8 +291,8 @@ public class EvrevelCharacter : ModCharacterTemplate<EvrevelCardPool, EvrevelRel
     public static string ResolveAnim(Player player, string baseAnim)
     {
         if (player?.Creature == null) return baseAnim;
-        bool isNude  = player.Creature.HasPower<NudePower>();
-        bool isWeak  = player.Creature.GetPowerAmount<CursePower>() >= 7;
+        bool isNude  = player.Creature.HasPower<Mlmllbnl>();
+        bool isWeak  = player.Creature.GetPowerAmount<Mlyq>() >= 7;
 
         return baseAnim switch
         {
@@ -311,19 +311,19 @@ public class EvrevelCharacter : ModCharacterTemplate<EvrevelCardPool, EvrevelRel
     [Obsolete]
     protected override IEnumerable<StartingDeckEntry> StartingDeckEntries =>
     [
-        new(typeof(StartingCardOne),  4),
-        new(typeof(StartingCardTwo),  4),
-        new(typeof(StartingCardThree),  1),
-        new(typeof(StartingCardFour),1),
-        new(typeof(StartingCardFive),1)
+        new(typeof(Mldj),  4),
+        new(typeof(Mlfy),  4),
+        new(typeof(Mllz),  1),
+        new(typeof(Mldcjb),1),
+        new(typeof(Mlcyby),1)
 
     ];
     
     [Obsolete]
     protected override IEnumerable<Type> StartingRelicTypes =>
     [
-        typeof(StartingRelicOne),
-        typeof(StartingRelicTwo)
+        typeof(Mfsnfz),
+        typeof(Mlyw)
     ];
 
     // ========================================================================
@@ -387,8 +387,8 @@ internal sealed class EvrevelResolvingBackend(IAnimationBackend inner) : IAnimat
         if (s.Backend is null)
         {
             s.Backend = this;
-            s.IsNude  = creature.GetPowerAmount<NudePower>() > 0;
-            s.IsWeak  = creature.GetPowerAmount<CursePower>() >= 7;
+            s.IsNude  = creature.GetPowerAmount<Mlmllbnl>() > 0;
+            s.IsWeak  = creature.GetPowerAmount<Mlyq>() >= 7;
             s.IsDizzy = creature.HasPower<MegaCrit.Sts2.Core.Models.Powers.RingingPower>();
         }
 

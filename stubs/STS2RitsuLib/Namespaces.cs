@@ -1,2 +1,35 @@
-// Replacement for the STS2RitsuLib mod framework: placeholder so the project builds before its members come in.
-namespace STS2RitsuLib { internal static class NamespacePlaceholder; }
+// Replacement for the STS2RitsuLib mod framework: namespaces the mod imports that hold no type it uses (one placeholder each).
+namespace STS2RitsuLib.Cards { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Cards.DynamicTooltips { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Combat.DrawPiles { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Combat.StatusBarChips { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Combat.Tracking.Cards { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Common { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Content.Keyword { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Content.ManaDisplay { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Graph { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Localization { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Localization.Dynamic { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Localization.Keywords { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Modding { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Models.Capabilities.DynamicVars { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Models.Mechanics { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Models.Properties { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Multiplayer.Scopes { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Patching.Content { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Patching.Core { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Patching.Models { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Paths { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Relics { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Commands { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Content.Godot { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Content.Sync { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.GodotNodes.Attributes { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.GodotNodes.Interfaces { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Localization { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Localization.I18N { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Vfx { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Scaffolding.Visuals { internal static class NamespacePlaceholder; }
+namespace STS2RitsuLib.Templates { internal static class NamespacePlaceholder; }
+// ModelArt is only imported with `using static` (no member used), so it is a public static class with no members.
+namespace STS2RitsuLib.Scaffolding.Content { public static class ModelArt; }

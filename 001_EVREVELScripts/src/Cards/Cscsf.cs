@@ -14,7 +14,6 @@ using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Cards.DynamicVars;
 using STS2RitsuLib.Combat.SecondaryResources;
 using STS2RitsuLib.Scaffolding.Content;
-using EVREVEL.Scripts.Characters.Evrevel;
 using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;

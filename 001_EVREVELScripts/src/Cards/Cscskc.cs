@@ -16,7 +16,6 @@ using MegaCrit.Sts2.Core.Saves.Runs;
 using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Cards.DynamicVars;
 using STS2RitsuLib.Scaffolding.Content;
-using EVREVEL.Scripts.Characters.Evrevel;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;

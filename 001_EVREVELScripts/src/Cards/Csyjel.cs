@@ -16,7 +16,6 @@ using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;

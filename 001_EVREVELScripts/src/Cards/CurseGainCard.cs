@@ -12,7 +12,6 @@ using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Pools;
 using STS2RitsuLib.Interop.AutoRegistration;
 using EVREVEL.Scripts.Powers;
-using EVREVEL.Scripts.Characters;
 using STS2RitsuLib.Scaffolding.Content;
 
 
@@ -40,7 +39,7 @@ namespace EVREVEL.Scripts.Cards
         public void SetMaxUpgradeLevel(int value) => _maxUpgradeLevel = value;
         protected override IEnumerable<DynamicVar> CanonicalVars =>
         [
-            new CurseGainVar(4)
+            new YqxhVar(4)
         ];
 
         public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Yqtx];
@@ -61,12 +60,12 @@ namespace EVREVEL.Scripts.Cards
         {
             await CreatureCmd.TriggerAnim(Owner.Creature, "yqact", Owner.Character.CastAnimDelay);
 
-            // This key must match the CurseGainVar declared in CanonicalVars; it reads the base
+            // This key must match the YqxhVar declared in CanonicalVars; it reads the base
             // value.
             int curseGain = (int)DynamicVars["EVREVEL-Yqxh"].BaseValue;
             // Curse is applied before any costs change, so the hand's costs are untouched until
             // the stacks are in place.
-            await PowerCmd.Apply<CursePower>(choiceContext, Owner.Creature, curseGain, Owner.Creature, this);
+            await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, curseGain, Owner.Creature, this);
 
             var handCards = PileType.Hand.GetPile(Owner).Cards;
             // Excludes itself because it also carries Yqtx. ToList takes a snapshot of the hand

@@ -45,7 +45,7 @@ public class ExhaustCurseCard : ModCardTemplate {
     public override IEnumerable<CardKeyword> CanonicalKeywords => [
         CardKeyword.Exhaust,
         CardKeyword.Ethereal,
-        Keywords.MyKeywords.Mlcf
+        EVREVEL.Scripts.Keywords.MyKeywords.Mlcf
     ];
 
     protected override bool ShouldGlowRedInternal => true;
@@ -99,8 +99,8 @@ public class ExhaustCurseCard : ModCardTemplate {
         {
             if (!base.IsPlayable) return false;
 
-            int currentMlxhtz = Owner.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.HealReductionPower>();
-            // Required mana shrinks by one per HealReductionPower stack and never goes below zero.
+            int currentMlxhtz = Owner.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.Mlxhtz>();
+            // Required mana shrinks by one per Mlxhtz stack and never goes below zero.
             // With 4 stacks the card needs 11 mana; with 20 or more it needs none.
             int requiredMana = Math.Max(0, RequiredMana - currentMlxhtz);
             var manaBalance = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
@@ -272,7 +272,7 @@ public class ExhaustCurseCard : ModCardTemplate {
             );
         }
 
-        await PowerCmd.Apply<EVREVEL.Scripts.Powers.CursePower>(
+        await PowerCmd.Apply<EVREVEL.Scripts.Powers.Mlyq>(
             choiceContext,
             Owner.Creature,
             CurseIncrease,

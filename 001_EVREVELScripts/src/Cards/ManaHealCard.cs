@@ -14,7 +14,6 @@ using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using STS2RitsuLib.Interop.AutoRegistration;
 using EVREVEL.Scripts.Powers;
-using EVREVEL.Scripts.Characters;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Helpers;
@@ -87,15 +86,15 @@ namespace EVREVEL.Scripts.Cards
                     int currentMana = GetCurrentMana(player);
                     if (currentMana <= 0) return 0m;
                     int baseM = (int)Math.Ceiling(currentMana * ManaPercentCost);
-                    int reductionAmount = player.Creature.GetPowerAmount<HealReductionPower>();
+                    int reductionAmount = player.Creature.GetPowerAmount<Mlxhtz>();
                     // For the preview, reduction stacks lower the spent portion, floored at 0.
                     // Example: 7 mana, base 3, reduction 2 gives 1 spent and 6 healed, or 12 with
-                    // DoubleHealPower.
+                    // Mlmllbnl.
                     int effectiveReduction = reductionAmount > 0 ? Math.Max(0, baseM - reductionAmount) : baseM;
                     if (currentMana < effectiveReduction) return 0m; // 魔量不足
                     int target = currentMana - effectiveReduction;
                     int heal = target;
-                    if (player.Creature.HasPower<DoubleHealPower>())
+                    if (player.Creature.HasPower<Mlmllbnl>())
                     {
                         heal *= 2;
                     }
@@ -169,7 +168,7 @@ namespace EVREVEL.Scripts.Cards
 
                 int wasted = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
                 int heal = wasted;
-                if (Owner.Creature.HasPower<DoubleHealPower>())
+                if (Owner.Creature.HasPower<Mlmllbnl>())
                 {
                     heal = wasted * 2;
                 }

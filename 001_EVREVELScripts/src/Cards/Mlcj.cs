@@ -26,7 +26,6 @@ using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Nodes.Vfx.Backgrounds;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
-using EVREVEL.Scripts.Character;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;

@@ -13,8 +13,6 @@ using MegaCrit.Sts2.Core.Localization;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Saves.Runs;
-using EVREVEL.MFMLs.Extensions;
-using EVREVEL.MFMLs.Resources;
 using EVREVEL.Scripts.DynamicVars;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;

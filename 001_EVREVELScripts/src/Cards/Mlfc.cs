@@ -10,7 +10,6 @@ using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
-using EVREVEL.Scripts.Cards.Models;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Potions;

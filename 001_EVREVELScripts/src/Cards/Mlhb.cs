@@ -1,5 +1,4 @@
 using Godot;
-using EVREVEL.Scripts.Config;
 using EVREVEL.Scripts.Intents;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Monsters;
@@ -7,7 +6,6 @@ using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Relics;
 using EVREVEL.Scripts.Timeline;
-using EVREVEL.Scripts.Ui;
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;

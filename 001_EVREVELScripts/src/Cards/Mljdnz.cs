@@ -23,7 +23,6 @@ using MegaCrit.Sts2.Core.Nodes.Vfx.Backgrounds;
 using MegaCrit.Sts2.Core.Nodes.Vfx.Colorful.Rain;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
-using EVREVEL.Scripts.Extensions;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Timeline;

@@ -10,7 +10,6 @@ using MegaCrit.Sts2.Core.HoverTips;
 using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.CardPools;
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;

@@ -14,7 +14,6 @@ using MegaCrit.Sts2.Core.Nodes.Vfx;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts.Keywords;
-using EVREVEL.Scripts.ModDamage;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Cards.DynamicVars;
@@ -22,7 +21,6 @@ using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Content;
 using System.Threading.Tasks;
 using Godot;
-using EVREVEL.Scripts.Constant;
 
 namespace EVREVEL.Scripts.Cards;
 

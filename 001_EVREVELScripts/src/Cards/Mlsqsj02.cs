@@ -14,7 +14,6 @@ using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Content;
 using System.Threading.Tasks;
 using MegaCrit.Sts2.Core.Models.Powers;
-using EVREVEL.Scripts.Constant;
 using System.Linq;
 
 namespace EVREVEL.Scripts.Cards;

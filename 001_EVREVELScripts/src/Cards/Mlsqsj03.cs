@@ -8,7 +8,6 @@ using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Content;
 using System.Threading.Tasks;
-using EVREVEL.Scripts.Constant;
 
 namespace EVREVEL.Scripts.Cards;
 

@@ -4,7 +4,6 @@ using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Relics;
-using EVREVEL.Scripts.VisualEffects;
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;

@@ -26,7 +26,6 @@ using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Cards;
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Keywords;
 using Godot;

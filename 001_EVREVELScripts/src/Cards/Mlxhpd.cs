@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Godot;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using EVREVEL.Scripts.Pools;
-using EVREVEL.Scripts.Libraries;
 
 namespace EVREVEL.Scripts.Cards;
 

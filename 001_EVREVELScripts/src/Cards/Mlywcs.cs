@@ -1,5 +1,4 @@
 using Godot;
-using EVREVEL.Scripts.Character;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;

@@ -61,7 +61,7 @@ namespace EVREVEL.Scripts.Cards
         public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Yqtx];
         protected override IEnumerable<IHoverTip> AdditionalHoverTips =>
         [
-            HoverTipFactory.FromPower<MarkPower>()
+            HoverTipFactory.FromPower<Mlcjxtnlbj>()
         ];
 
         public override CardAssetProfile AssetProfile => new(
@@ -130,7 +130,7 @@ namespace EVREVEL.Scripts.Cards
             {
                 // Fixed 1 damage per hit with the Unblockable, Unpowered and Move flags.
                 await CreatureCmd.Damage(choiceContext, target, 1, ValueProp.Unblockable | ValueProp.Unpowered | ValueProp.Move, Owner.Creature, this);
-                await PowerCmd.Apply<MarkPower>(choiceContext, target, MarkPerHit, Owner.Creature, this);
+                await PowerCmd.Apply<Mlcjxtnlbj>(choiceContext, target, MarkPerHit, Owner.Creature, this);
                 await PowerCmd.Apply<VigorPower>(choiceContext, target, VigorPerHit, Owner.Creature, this);
             }
         }

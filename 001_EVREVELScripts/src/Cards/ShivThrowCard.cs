@@ -55,7 +55,7 @@ namespace EVREVEL.Scripts.Cards
                     // With no target, as in an untargeted preview, the multiplier is zero and only
                     // the base damage counts.
                     if (target == null) return 0m;
-                    var power = target.GetPower<StackCountPower>();
+                    var power = target.GetPower<Mllxnl>();
                     int n = power?.Amount ?? 0;
                     // Triangular bonus n(n+1)/2: 4 stacks give 10, 0 stacks give 0. The product
                     // n(n+1) is always even, so the integer division loses nothing.
@@ -127,7 +127,7 @@ namespace EVREVEL.Scripts.Cards
 
             // Stacks are read before damage, and this power reference is reused at the end to
             // clear them.
-            var power = target.GetPower<StackCountPower>();
+            var power = target.GetPower<Mllxnl>();
             int stackCount = power?.Amount ?? 0;
             bool hadStacks = stackCount > 0;
 

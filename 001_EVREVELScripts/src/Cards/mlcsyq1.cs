@@ -67,7 +67,7 @@ public class Mlcsyq1 : ModCardTemplate
         if (pile == null || pile.Type != PileType.Hand) return true;
         if (card is Mlcsyq1) return true;
         if (card is Enthralled) return true;
-        if (card is Mlcs08) return true;
+        if (card is ExhaustCurseCard) return true;
         if (card is Mlfc) return true;
         // Any automatic play is allowed; only manual plays of cards outside this list are refused
         // while this card is in hand.

@@ -62,8 +62,6 @@ using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.Unlocks;
 using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts;
-using EVREVEL.Scripts.Characters;
-using EVREVEL.Scripts.Modifiers;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using STS2RitsuLib.Interop.AutoRegistration;

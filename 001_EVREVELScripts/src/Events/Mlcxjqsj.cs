@@ -12,8 +12,6 @@ using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.Rewards;
 using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts.Cards;
-using EVREVEL.Scripts.Common;
-using EVREVEL.Scripts.Enums;
 using EVREVEL.Scripts.Rewards;
 using EVREVEL.Scripts.Relics;
 using STS2RitsuLib.Interop.AutoRegistration;

@@ -11,7 +11,6 @@ using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.ValueProps;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Pools;
-using EVREVEL.Scripts.Utils;
 using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Content;
 using System.Linq;

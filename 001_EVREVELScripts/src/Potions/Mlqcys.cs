@@ -1,4 +1,3 @@
-using EVREVEL.Scripts.Commands;
 using EVREVEL.Scripts.Pools;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Relics;

@@ -44,7 +44,7 @@ public class Mlfzjn : ModPowerTemplate
         // same Amount.
         if (player == Owner.Player)
         {
-            await Scripts.EVREVEL.ManaConstants.GainMana(Owner.Player, Amount);
+            await ManaConstants.GainMana(Owner.Player, Amount);
             await CreatureCmd.Heal(Owner, Amount);
         }
     }

@@ -83,8 +83,8 @@ public class Mlnl1 : ModPowerTemplate
         
         if (amount >= 9)
         {
-            // 9+: Mlcs08 to hand, Mlcs01 shuffled into draw pile
-            await CardPileCmd.AddToCombatAndPreview<Mlcs08>([Owner], PileType.Hand, 1, Owner.Player);
+            // 9+: ExhaustCurseCard to hand, Mlcs01 shuffled into draw pile
+            await CardPileCmd.AddToCombatAndPreview<ExhaustCurseCard>([Owner], PileType.Hand, 1, Owner.Player);
             // Every branch from 1 up also shuffles one Mlcs01 into the draw pile at a random
             // position, so the draw pile grows by one each turn.
             await CardPileCmd.AddToCombatAndPreview<Mlcs01>([Owner], PileType.Draw, 1, Owner.Player, CardPilePosition.Random);

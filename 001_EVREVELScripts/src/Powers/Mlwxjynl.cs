@@ -39,7 +39,7 @@ public class Mlwxjynl : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvide
     protected override IEnumerable<IHoverTip> AdditionalHoverTips => 
     [
         HoverTipFactory.FromCard<Mldjlx>(false),
-        HoverTipFactory.FromCard<Mlqzzs>(false)
+        HoverTipFactory.FromCard<ShivThrowCard>(false)
     ];
 
     public event System.Action? PowerExtraIconAmountLabelsInvalidated;
@@ -80,13 +80,13 @@ public class Mlwxjynl : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvide
         var player = Owner.Player;
         if (player == null) return;
 
-        await CardPileCmd.AddToCombatAndPreview<Mlqzzs>(
+        await CardPileCmd.AddToCombatAndPreview<ShivThrowCard>(
             new[] { Owner }, PileType.Hand, 1, player, CardPilePosition.Top);
 
-        // Takes the last hand card as the one just added; if it is not Mlqzzs, no cost is set.
+        // Takes the last hand card as the one just added; if it is not ShivThrowCard, no cost is set.
         var handCards = PileType.Hand.GetPile(player).Cards;
         var newCard = handCards.LastOrDefault();
-        if (newCard is Mlqzzs mlqzzs)
+        if (newCard is ShivThrowCard mlqzzs)
         {
             mlqzzs.EnergyCost.SetThisTurnOrUntilPlayed(0);
         }
@@ -98,7 +98,7 @@ public class Mlwxjynl : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvide
         RefreshCounterDisplay();
         ForceRefreshUI(choiceContext);
 
-        // Every tenth Mlfl card played resets the counter and adds a free Mlqzzs.
+        // Every tenth Mlfl card played resets the counter and adds a free ShivThrowCard.
         if (MlflPlayCount >= 10)
         {
             MlflPlayCount = 0;

@@ -30,7 +30,7 @@ namespace EVREVEL.Scripts.Powers;
 
 /// <summary>
 /// Counter power that transforms the owner's non-Mlfl cards into free Mldjlx copies while Amount is
-/// positive, and separately counts Mlfl card plays toward a free upgraded Mlqzzs.
+/// positive, and separately counts Mlfl card plays toward a free upgraded ShivThrowCard.
 /// </summary>
 [RegisterPower]
 public class Mlwxjynl2 : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvider
@@ -53,7 +53,7 @@ public class Mlwxjynl2 : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvid
     protected override IEnumerable<IHoverTip> AdditionalHoverTips =>
     [
         HoverTipFactory.FromCard<Mldjlx>(true),
-        HoverTipFactory.FromCard<Mlqzzs>(true)
+        HoverTipFactory.FromCard<ShivThrowCard>(true)
     ];
 
     /// <summary>
@@ -92,7 +92,7 @@ public class Mlwxjynl2 : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvid
         var player = Owner.Player;
         if (player == null) return;
 
-        await CardPileCmd.AddToCombatAndPreview<Mlqzzs>(
+        await CardPileCmd.AddToCombatAndPreview<ShivThrowCard>(
             new[] { Owner }, PileType.Hand, 1, player);
 
         // Assumes the card just added is the last one in hand; if it lands elsewhere, the type
@@ -100,7 +100,7 @@ public class Mlwxjynl2 : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvid
         var handCards = PileType.Hand.GetPile(player).Cards;
         var newCard = handCards.LastOrDefault();
 
-        if (newCard is Mlqzzs mlqzzs)
+        if (newCard is ShivThrowCard mlqzzs)
         {
             if (!mlqzzs.IsUpgraded)
             {

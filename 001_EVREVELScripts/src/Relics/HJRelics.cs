@@ -17,7 +17,6 @@ using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.Entities.Relics;
 using MegaCrit.Sts2.Core.ValueProps;
-using EVREVEL.Scripts.Characters;
 using EVREVEL.Scripts.Keywords;
 using EVREVEL.Scripts.Cards;
 using EVREVEL.Scripts.Potions;

@@ -76,7 +76,7 @@ namespace EVREVEL.Scripts.Timeline
     [RegisterEpoch]
     [RegisterStoryEpoch(typeof(EVREVELStory), Order = 1)]
     [AutoTimelineSlot(EpochEra.Overgrowth)]
-    [RegisterEpochCards([typeof(Mlyjgy), typeof(Mlkjck), typeof(Mlhb)])]
+    [RegisterEpochCards([typeof(Mlyjgy), typeof(Mlcyby), typeof(Mlhb)])]
     public class EVREVELCardEpoch : PackDeclaredCardUnlockEpochTemplate
     {
         /// <summary>
@@ -120,7 +120,7 @@ namespace EVREVEL.Scripts.Timeline
     [RegisterEpoch]
     [RegisterStoryEpoch(typeof(EVREVELStory), Order = 3)]
     [AutoTimelineSlot(EpochEra.Act4)]
-    [RegisterEpochCards([typeof(Mlqzzs), typeof(Mljw), typeof(Mljdnz)])]
+    [RegisterEpochCards([typeof(ShivThrowCard), typeof(Mljw), typeof(Mljdnz)])]
     public sealed class EVREVELAct2Epoch : PackDeclaredCardUnlockEpochTemplate
     {
         public override string Id => "EVREVEL_CHARACTER_EVREVEL_CHARACTER3_EPOCH";
