@@ -40,6 +40,12 @@ public static class CardCapabilityExtensions
         return created;
     }
 
+    /// <summary>A copied card carries the original's capabilities.</summary>
+    internal static void CopyFor(CardModel original, CardModel copy)
+    {
+        if (Attached.TryGetValue(original, out var list)) Attached.AddOrUpdate(copy, [.. list]);
+    }
+
     public static IReadOnlyList<CardCapability> Capabilities(this CardModel card) => Attached.TryGetValue(card, out var list) ? list : [];
 }
 

@@ -164,6 +164,7 @@ public abstract class ModCardTemplate : CardModel
     {
         base.AfterCopied(original);
         SecondaryCostSet.CopyFor((CardModel)original, this);
+        Models.Capabilities.CardCapabilityExtensions.CopyFor((CardModel)original, this);
     }
 }
 
