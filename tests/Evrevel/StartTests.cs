@@ -29,7 +29,7 @@ public class StartTests
         Assert.Equal(0, SecondaryResourceRuntime.Definitions[ManaConstants.FullId].InitialAmount);
         Assert.Equal("EVREVEL:MLJLKCD_REWARD", ModRewardRegistry.Registrations[Entry.MljlkcdRewardType].RewardId);
         Assert.Equal("EVREVEL:MUSHROOM_REWARD", ModRewardRegistry.Registrations[Entry.MushroomRewardType].RewardId);
-        Assert.True(RitsuLibFramework.SettingsPages["EVREVEL"].Toggle("enable_mljlboss")!.Read!() == EliteSettingsService.IsMljlbossEnabled);
+        Assert.True(RitsuLibFramework.SettingsPages["EVREVEL"].Toggle("enable_mljlboss")!.Read!() && !EliteSettingsService.IsUnlockAllCgEnabled);
         Assert.Contains(typeof(Mlsmgt), ModCardHandOutlineRegistry.Rules.Keys);
         Assert.Contains(ModNodeAttachmentRegistry.Attachments, a => a.Key == "mana_wheel");
         UnlockState.Current = new UnlockState();
