@@ -145,7 +145,10 @@ public static class Host
     }
 
     /// <summary>Takes the pending reward at the index.</summary>
-    public static bool TakeReward(int index = 0) => RunManager.Instance.TakeReward(index).GetAwaiter().GetResult();
+    public static bool TakeReward(int index = 0) =>
+        index >= 0 && index < Run.PendingRewards.Count
+            ? RunManager.Instance.TakeReward(index).GetAwaiter().GetResult()
+            : throw new ArgumentException($"No reward {index}; {Run.PendingRewards.Count} pending.");
 
     /// <summary>Enters a merchant: its card stock (as the listeners modify it).</summary>
     public static List<CardCreationResult> Shop()

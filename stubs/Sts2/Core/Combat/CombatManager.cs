@@ -62,7 +62,6 @@ public class CombatManager
             player.PlayerCombatState = combat;
             player.Creature.CombatState = state;
             player.Creature.Block = 0;
-            player.Creature.PowerList.Clear();
             var copies = player.Deck.Cards.Select(card =>
             {
                 var copy = card.CreateClone();
