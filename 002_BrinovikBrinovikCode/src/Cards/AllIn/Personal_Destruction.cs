@@ -27,6 +27,8 @@ public class Personal_Destruction : AllInCard
 
     public override int MaxUpgradeLevel => 0;
 
+    public override bool HasTurnEndInHandEffect => true;
+
     protected override IEnumerable<DynamicVar> CanonicalVars =>
         [new DamageVar(20, ValueProp.Unpowered | ValueProp.Move)];
 
