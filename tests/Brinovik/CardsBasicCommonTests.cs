@@ -1,3 +1,5 @@
+using BaseLib.Abstracts;
+using Brinovik.BrinovikCode.Cards;
 using Brinovik.BrinovikCode.Cards.AllIn;
 using Brinovik.BrinovikCode.Cards.Ancient;
 using Brinovik.BrinovikCode.Cards.Status;
@@ -296,6 +298,16 @@ public class CardsBasicCommonTests
         Host.Hand("Witch_Association_Invitation");
         Host.Play("Witch_Association_Invitation");
         Assert.Equal((9, 1), (Piles.Hand.Cards.Count, Count<Curse>(Piles.Hand)));
+    }
+
+    [Fact]
+    public void EveryCardOfTheBasesJoinsTheCharactersPoolAndTokensStayOutOfCombatGeneration()
+    {
+        var pool = Host.StartRun("BrinovikCharacter").Character.CardPool.AllCards;
+        var types = typeof(Jackpot).Assembly.GetTypes().Where(t => !t.IsAbstract && t.IsSubclassOf(typeof(CustomCardModel))).ToList();
+        Assert.Equal(types.Count, pool.Count(c => types.Contains(c.GetType())));
+        Assert.All(pool.OfType<BrinovikTokenCard>(), c => Assert.False(c.CanBeGeneratedInCombat));
+        Assert.Equal("res://assets/img/portrait/cards/FoxFire.png", ModelDb.Card<Fox_Fire>().PortraitPath);
     }
 
     [Fact]
