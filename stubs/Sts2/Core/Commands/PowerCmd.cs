@@ -33,8 +33,8 @@ public static class PowerCmd
 
     /// <summary>
     /// A new power is made from its canonical model (owner and applier set, internal data made, AfterApplied);
-    /// an existing one changes by StackType (Counter adds; Single keeps its amount except to lower it; Multi
-    /// adds another instance). Then AfterPowerAmountChanged with the change, and removal at 0.
+    /// an existing one adds the amount (Counter and Single: one instance per creature; Multi adds another
+    /// instance). Then AfterPowerAmountChanged with the change, and removal at 0.
     /// </summary>
     private static async Task<PowerModel?> Apply(PlayerChoiceContext choiceContext, Type type, Creature target, decimal amount,
         Creature? applier, CardModel? cardSource)
@@ -58,7 +58,6 @@ public static class PowerCmd
         else
         {
             power = existing;
-            if (power.StackType == PowerStackType.Single && change > 0) change = 0;
             power.Amount += change;
         }
         var listeners = target.CombatState != null ? Hook.Listeners(target.CombatState) : [power];

@@ -59,7 +59,7 @@ namespace MegaCrit.Sts2.Core.Entities.Powers
 {
     public enum PowerType { None, Buff, Debuff }
 
-    /// <summary>Counter: amounts add; Single: one instance whose amount stays; Multi: every application is its own instance.</summary>
+    /// <summary>Counter and Single: one instance per creature whose amount adds up; Multi: every application is its own instance.</summary>
     public enum PowerStackType { Counter, Single, Multi }
 }
 
