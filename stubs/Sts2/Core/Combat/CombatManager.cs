@@ -128,7 +128,7 @@ public class CombatManager
         await CheckEnd();
     }
 
-    /// <summary>Plays a card from hand on a target, if it can be played (any unplayable reason stops it).</summary>
+    /// <summary>Plays a card from hand on a target (a Self card on its owner), if it can be played (any unplayable reason stops it).</summary>
     public async Task<UnplayableReason> PlayCard(CardModel card, Creature? target)
     {
         if (!IsInProgress || State?.CurrentSide != CombatSide.Player) return UnplayableReason.NotInHand;
@@ -136,7 +136,7 @@ public class CombatManager
         if (reason != UnplayableReason.None) return reason;
         if (card.TargetType is TargetType.AnyEnemy && (target == null || !target.IsAlive || target.Side != CombatSide.Enemy))
             target = State.HittableEnemies.FirstOrDefault();
-        else if (card.TargetType is TargetType.Self or TargetType.AnyPlayer or TargetType.AnyAlly && target == null)
+        else if (card.TargetType is TargetType.Self || card.TargetType is TargetType.AnyPlayer or TargetType.AnyAlly && target == null)
             target = card.Owner!.Creature;
         await ExecutePlay(card, target, AutoPlayType.None, payCosts: true, forceExhaust: false);
         if (card.Owner != null && _endTurnRequests.Remove(card.Owner) && IsInProgress) await EndPlayerTurn();
@@ -284,7 +284,10 @@ public class CombatManager
         await CheckEnd();
     }
 
-    /// <summary>Ends the fight when every player or every enemy is gone (once no play or potion is resolving); true when it has ended.</summary>
+    /// <summary>
+    /// Ends the fight when every player or every enemy is gone (once no play or potion is resolving); true when it has ended.
+    /// On a win the deck cards hear AfterCombatEnd too (after the fight's listeners).
+    /// </summary>
     public async Task<bool> CheckEnd()
     {
         var state = State;
@@ -303,6 +306,7 @@ public class CombatManager
         var room = state.Room;
         await Hook.Each(state, l => l.AfterCombatVictory(room));
         await Hook.Each(state, l => l.AfterCombatEnd(room));
+        await Hook.Each(state.Players.SelectMany(p => p.Deck.Cards).ToList<AbstractModel>(), l => l.AfterCombatEnd(room));
         IsInProgress = false;
         LastOutcome = true;
         var run = (RunState)state.RunState;
