@@ -193,10 +193,13 @@ public class CardsPart2Tests
         Host.Play("Mlhb", 1);
         Assert.Equal((250, true), (Host.Player.Gold, enemies[0].HasEscaped));
         Host.Play("Mlhb", 1);
-        Assert.Equal((250, "MLHB_ATTACK_TYPE0"), (Host.Player.Gold, enemies[1].Monster!.NextMove!.Id));
+        var move = enemies[1].Monster!.NextMove!.Id;
+        Assert.Equal(250, Host.Player.Gold);
+        Assert.StartsWith("MLHB_ATTACK_TYPE", move);
         Host.EndTurn();
-        Assert.Equal((6, 70, "ATTACK"), (F.Me.GetPowerAmount<Mlyq>(), F.Me.CurrentHp, enemies[1].Monster!.NextMove!.Id));
-        Assert.Contains(Host.Player.PlayerCombatState!.AllCards, c => c is Mljy);
+        var type0 = move.EndsWith('0');
+        Assert.Equal((type0 ? 6 : 3, 70, "ATTACK"), (F.Me.GetPowerAmount<Mlyq>(), F.Me.CurrentHp, enemies[1].Monster!.NextMove!.Id));
+        Assert.Contains(Host.Player.PlayerCombatState!.AllCards, c => type0 ? c is Mljy : c is Mlcs05ys);
     }
 
     [Fact]

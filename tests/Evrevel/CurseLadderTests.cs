@@ -21,12 +21,13 @@ public class CurseLadderTests
     private static int InCombat<T>() => Host.Player.PlayerCombatState!.AllCards.Count(c => c is T);
 
     /// <summary>Holds the card to the end of the turn after putting lust on (the fight starts at Mlyq 1).</summary>
-    private static void HoldToTurnEnd(string card, int lust = 0, params string[] debuffs)
+    private static void HoldToTurnEnd(string card, int lust = 0, string debuff1 = "", string debuff2 = "", string relic = "")
     {
         Host.StartRun("EvrevelCharacter");
+        if (relic != "") Host.ObtainRelic(relic);
         Host.Fight("Nibbit");
         if (lust > 0) Host.ApplyPower("Mlyq", lust);
-        foreach (var debuff in debuffs) Host.ApplyPower(debuff, 1);
+        foreach (var debuff in new[] { debuff1, debuff2 }.Where(d => d != "")) Host.ApplyPower(debuff, 1);
         Host.Hand(card);
         Host.EndTurn();
         Assert.Contains(Host.Player.PlayerCombatState!.ExhaustPile.Cards, c => c.GetType().Name.Equals(card, StringComparison.OrdinalIgnoreCase));
@@ -65,11 +66,13 @@ public class CurseLadderTests
         Assert.Equal((after, mlcsyq2), (Amount<Mlyq>(), InCombat<Mlcsyq2>()));
     }
 
-    [Fact]
-    public void Mlcs07HurtsDebuffsAddsMljyAndLowersTheCorruptionWhenExhausted()
+    [Theory]
+    [InlineData(false, 54, 1)]
+    [InlineData(true, 64, 0)]
+    public void Mlcs07HurtsDebuffsAddsMljyAndLowersTheCorruptionWhenExhausted(bool mlrhj, int hp, int debuff)
     {
-        HoldToTurnEnd("Mlcs07", 0, "WeakPower", "FrailPower");
-        Assert.Equal((54, 1, 1, 9, 1, 1), (Host.Player.Creature.CurrentHp, Amount<WeakPower>(), Amount<FrailPower>(), Amount<Mlyq>(), InCombat<Mljy>(), Amount<Mlnl1>()));
+        HoldToTurnEnd("Mlcs07", 0, "WeakPower", "FrailPower", mlrhj ? "Mlrhj" : "");
+        Assert.Equal((hp, debuff, debuff, 9, 1, 1), (Host.Player.Creature.CurrentHp, Amount<WeakPower>(), Amount<FrailPower>(), Amount<Mlyq>(), InCombat<Mljy>(), Amount<Mlnl1>()));
     }
 
     [Theory]
