@@ -302,7 +302,8 @@ public class CombatManager
         IsOverOrEnding = true;
         var room = state.Room;
         await Hook.Each(state, l => l.AfterCombatVictory(room));
-        await Hook.Each(state, l => l.AfterCombatEnd(room));
+        // The deck's cards hear the end of the fight too (a card that counts fights from the deck).
+        await Hook.Each([.. Hook.Listeners(state), .. state.Players.SelectMany(p => p.Deck.Cards)], l => l.AfterCombatEnd(room));
         IsInProgress = false;
         LastOutcome = true;
         var run = (RunState)state.RunState;
