@@ -190,12 +190,40 @@ namespace MegaCrit.Sts2.Core.Models.Monsters
 
 namespace MegaCrit.Sts2.Core.Models
 {
-    /// <summary>Built-in monster (declared here: its name is also a namespace under Models.Monsters).</summary>
-    public class KnowledgeDemon : Monsters.PlainMonster;
+    /// <summary>
+    /// Built-in monster (declared here: its name is also a namespace under Models.Monsters). Its first move makes
+    /// each player choose one of the choosable cards (every registered IChoosable card), whose OnChosen then runs;
+    /// after that it attacks.
+    /// </summary>
+    public class KnowledgeDemon : Monsters.PlainMonster
+    {
+        protected override MoveMachine GenerateMoveStateMachine()
+        {
+            var attacks = base.GenerateMoveStateMachine();
+            var curse = new MoveState("CURSE_OF_KNOWLEDGE", OfferChoice, new DebuffIntent(true)) { FollowUpState = attacks.CurrentState };
+            return new MoveMachine([curse, .. attacks.States.Values], curse);
+        }
+
+        private static async Task OfferChoice(IReadOnlyList<Creature> targets)
+        {
+            foreach (var player in targets.Select(t => t.Player).OfType<Entities.Players.Player>())
+            {
+                if (player.Creature.CombatState is not { } combat) continue;
+                var options = ModelDb.AllCards.Where(c => c is Monsters.KnowledgeDemon.IChoosable)
+                    .Select(c => combat.CreateCard(c, player)).ToList();
+                if (options.Count == 0) continue;
+                var chosen = await CardSelectCmd.FromChooseACardScreen(new ThrowingPlayerChoiceContext(), options, player, canSkip: false);
+                foreach (var card in chosen) await ((Monsters.KnowledgeDemon.IChoosable)card).OnChosen();
+            }
+        }
+    }
 }
 
 namespace MegaCrit.Sts2.Core.Models.Monsters.KnowledgeDemon
 {
-    /// <summary>Marks a card that can be offered as one of the Knowledge Demon's choices.</summary>
-    public interface IChoosable;
+    /// <summary>A card that can be offered as one of the Knowledge Demon's choices; OnChosen is its effect when picked.</summary>
+    public interface IChoosable
+    {
+        Task OnChosen();
+    }
 }
