@@ -23,6 +23,17 @@ namespace STS2RitsuLib.Scaffolding.Cards.HandOutline
         /// <summary>The outline colour of the card now (its rule evaluated), or null when it has none.</summary>
         public static Color? OutlineFor(CardModel card) =>
             Rules.TryGetValue(card.GetType(), out var rule) && rule.When(card) ? rule.Color : null;
+
+        /// <summary>The state line naming the player's outlined hand cards with their colours, when any are.</summary>
+        internal static string StateLine(Player player)
+        {
+            var outlined = (player.PlayerCombatState?.Hand.Cards ?? [])
+                .Select(card => (card, color: OutlineFor(card))).Where(o => o.color != null)
+                .Select(o => $"{o.card} ({Hex(o.color!.Value)})").ToList();
+            return outlined.Count > 0 ? $"  outlined: {string.Join(", ", outlined)}\n" : "";
+        }
+
+        private static string Hex(Color c) => $"#{(int)Math.Round(c.R * 255):x2}{(int)Math.Round(c.G * 255):x2}{(int)Math.Round(c.B * 255):x2}";
     }
 }
 
