@@ -145,7 +145,8 @@ public class CombatManager
 
     /// <summary>
     /// A play: OnEnqueuePlayVfx, BeforeCardPlayed, payment, the card to the play pile, OnPlay (replays too),
-    /// the card to exhaust / out (powers) / discard unless OnPlay moved it, AfterCardPlayed, the post-play phase.
+    /// the card to exhaust / out (powers) / discard unless OnPlay moved it, the play recorded as finished, AfterCardPlayed,
+    /// the post-play phase.
     /// </summary>
     internal async Task ExecutePlay(CardModel card, Creature? target, AutoPlayType autoPlayType, bool payCosts, bool forceExhaust)
     {
@@ -189,8 +190,8 @@ public class CombatManager
             else if (card.Type == CardType.Power) await CardPileCmd.RemoveFromCombat(card);
             else await CardPileCmd.Move(card, PileType.Discard, CardPilePosition.Bottom, null, entersCombat: false);
         }
-        await Hook.Each(state, l => l.AfterCardPlayed(ctx, play));
         History.Finished.Add(new CardPlayFinishedEntry(play, state.RoundNumber, state.CurrentSide));
+        await Hook.Each(state, l => l.AfterCardPlayed(ctx, play));
         await Hook.Each(state, l => l.AfterAutoPostPlayPhaseEntered(ctx, owner));
         await CheckEnd();
     }
