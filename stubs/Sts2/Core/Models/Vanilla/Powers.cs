@@ -15,12 +15,25 @@ public abstract class PlainPower(PowerType type, PowerStackType stackType = Powe
     public override PowerStackType StackType { get; } = stackType;
 }
 
-/// <summary>A debuff that loses one stack at the end of its owner's turn.</summary>
+/// <summary>
+/// A debuff that loses one stack at the end of its owner's turn; one applied while that turn is ending (after
+/// BeforeSideTurnEnd, e.g. by a card's end-of-turn effect) first lasts until the end of the owner's next turn.
+/// </summary>
 public abstract class TurnDebuffPower() : PlainPower(PowerType.Debuff)
 {
+    private bool _presentAtTurnEnd;
+
+    public override Task BeforeSideTurnEnd(PlayerChoiceContext choiceContext, CombatSide side, IEnumerable<Creature> participants)
+    {
+        if (side == Owner.Side) _presentAtTurnEnd = true;
+        return Task.CompletedTask;
+    }
+
     public override async Task AfterSideTurnEnd(PlayerChoiceContext choiceContext, CombatSide side, IEnumerable<Creature> participants)
     {
-        if (side == Owner.Side) await PowerCmd.Decrement(this);
+        if (side != Owner.Side || !_presentAtTurnEnd) return;
+        _presentAtTurnEnd = false;
+        await PowerCmd.Decrement(this);
     }
 }
 
