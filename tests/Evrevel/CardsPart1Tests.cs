@@ -63,6 +63,16 @@ public class CardsPart1Tests
     }
 
     [Fact]
+    public void UpgradedCslsqyIsRetainedAtTurnEnd()
+    {
+        Part1.Fight();
+        var card = Host.Hand("Cslsqy")[0];
+        CardCmd.Upgrade(card);
+        Host.EndTurn();
+        Assert.Contains(card, Part1.Piles.Hand.Cards);
+    }
+
+    [Fact]
     public void CscrzsTakesStrengthAndItsExhaustTakesMore()
     {
         var enemy = Part1.Fight();
