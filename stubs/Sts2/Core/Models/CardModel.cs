@@ -116,7 +116,8 @@ public abstract class CardModel : AbstractModel
 
     internal void SetXValue(int x) => _lastXValue = x;
 
-    public void SetToFreeThisTurn() => EnergyCost.SetThisTurn(0);
+    /// <summary>Free to play this turn; the cost itself (EnergyCost) is unchanged.</summary>
+    public void SetToFreeThisTurn() => EnergyCost.FreeThisTurn = true;
 
     public void SetToFreeThisCombat() => EnergyCost.SetThisCombat(0);
 
@@ -125,7 +126,7 @@ public abstract class CardModel : AbstractModel
     {
         decimal cost = EnergyCost.GetResolved();
         if (CombatState != null) cost = Hook.ModifyEnergyCost(CombatState, this, cost);
-        return Math.Max(0, (int)cost);
+        return EnergyCost.FreeThisTurn ? 0 : Math.Max(0, (int)cost);
     }
 
     /// <summary>Whether the card can be played now; reason collects every cause (flags).</summary>
@@ -196,6 +197,9 @@ public class CardEnergyCost(CardModel card, int canonical)
     private int? _turnOverride;
     private bool _turnOverrideEndsOnPlay;
 
+    /// <summary>Set by SetToFreeThisTurn: plays cost nothing until the turn ends.</summary>
+    internal bool FreeThisTurn { get; set; }
+
     public void UpgradeBy(int amount) => Canonical = Math.Max(0, Canonical + amount);
 
     public void SetThisTurnOrUntilPlayed(int cost, bool reduceOnly = false)
@@ -227,20 +231,25 @@ public class CardEnergyCost(CardModel card, int canonical)
         if (_turnOverrideEndsOnPlay) _turnOverride = null;
     }
 
-    internal void OnTurnEnded() => _turnOverride = null;
+    internal void OnTurnEnded()
+    {
+        _turnOverride = null;
+        FreeThisTurn = false;
+    }
 
     internal void OnCombatEnded()
     {
         _turnOverride = null;
         _combatOverride = null;
         _combatDelta = 0;
+        FreeThisTurn = false;
     }
 
     internal CardEnergyCost CopyFor(CardModel card) =>
         new(card, Canonical)
         {
             _combatDelta = _combatDelta, _combatOverride = _combatOverride, _turnOverride = _turnOverride,
-            _turnOverrideEndsOnPlay = _turnOverrideEndsOnPlay,
+            _turnOverrideEndsOnPlay = _turnOverrideEndsOnPlay, FreeThisTurn = FreeThisTurn,
         };
 
     public override string ToString() => GetResolved().ToString();
