@@ -160,9 +160,6 @@ public class CombatManager
         var state = State;
         var owner = card.Owner;
         if (state == null || owner?.PlayerCombatState == null || !IsInProgress) return;
-        // An auto-played single-target card picks a random enemy when given none.
-        if (target == null && card.TargetType == TargetType.AnyEnemy && state.HittableEnemies.Count > 0)
-            target = state.RunState.Rng.CombatTargets.NextItem(state.HittableEnemies);
         var ctx = new ThrowingPlayerChoiceContext();
         var play = new CardPlay(card, target, autoPlayType != AutoPlayType.None);
         await card.OnEnqueuePlayVfx(target);
