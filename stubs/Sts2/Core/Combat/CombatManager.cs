@@ -149,6 +149,7 @@ public class CombatManager
     /// </summary>
     internal async Task ExecutePlay(CardModel card, Creature? target, AutoPlayType autoPlayType, bool payCosts, bool forceExhaust)
     {
+        if (autoPlayType != AutoPlayType.None) target ??= AutoPlayTarget(card);
         _actionsRunning++;
         try { await ResolvePlay(card, target, autoPlayType, payCosts, forceExhaust); }
         finally { _actionsRunning--; }
@@ -194,6 +195,14 @@ public class CombatManager
         await Hook.Each(state, l => l.AfterAutoPostPlayPhaseEntered(ctx, owner));
         await CheckEnd();
     }
+
+    /// <summary>The target of an auto-play given none: a random hittable enemy for a single-enemy card, the owner for a self or ally card.</summary>
+    private Creature? AutoPlayTarget(CardModel card) => card.TargetType switch
+    {
+        TargetType.AnyEnemy when State?.HittableEnemies is { Count: > 0 } enemies => State.RunState.Rng.CombatTargets.NextItem(enemies),
+        TargetType.Self or TargetType.AnyPlayer or TargetType.AnyAlly => card.Owner?.Creature,
+        _ => null,
+    };
 
     internal void RequestEndTurn(Player player) => _endTurnRequests.Add(player);
 
