@@ -137,18 +137,18 @@ public class CardsRareTests
     }
 
     [Fact]
-    public void GhostCollectionGainsStrengthHitsAndCountsAKillOnTheDeckCardToo()
+    public async Task GhostCollectionGainsStrengthHitsAndCountsAKillOnTheDeckCardToo()
     {
         var player = Host.StartRun("BrinovikCharacter");
         var deckCard = (Ghost_Collection)player.RunState.CreateCard<Ghost_Collection>(player);
-        CardPileCmd.Add(deckCard, PileType.Deck).GetAwaiter().GetResult();
+        await CardPileCmd.Add(deckCard, PileType.Deck);
         var enemies = Host.Fight("Nibbit", "Nibbit").Enemies.ToList();
         Host.Hand("Ghost_Collection");
         Host.Play("Ghost_Collection", 2);
         Assert.Equal((21, 1), (enemies[1].CurrentHp, player.Creature.Power("StrengthPower")));
         Host.Damage(25, 1);
         var copy = S.AllCards.OfType<Ghost_Collection>().First(c => c.DeckVersion == deckCard);
-        CardPileCmd.Add(copy, PileType.Hand).GetAwaiter().GetResult();
+        await CardPileCmd.Add(copy, PileType.Hand);
         Host.Play(copy, 1);
         Assert.True(enemies[0].IsDead);
         Assert.Equal((1, 1, 2), (copy.BonusKillCount, deckCard.BonusKillCount, player.Creature.Power("StrengthPower")));
