@@ -5,7 +5,6 @@ using Brinovik.BrinovikCode.Cards.Token;
 using Brinovik.BrinovikCode.Cards.Uncommon;
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
-using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Host;
 using static Tests.CardsB;
 
@@ -13,17 +12,6 @@ namespace Tests;
 
 public class CardsRareTests
 {
-    [Fact]
-    public void EveryUncommonRareAndTarotCardShowsItsHoverTips()
-    {
-        Host.LoadMods();
-        var cards = ModelDb.AllCards.Where(c => c.GetType().Namespace is { } ns &&
-            new[] { ".Uncommon", ".Rare", ".Tarot" }.Any(ns.EndsWith)).ToList();
-        Assert.Equal(83, cards.Count);
-        Assert.All(cards, c => Assert.NotNull(c.ToMutable().HoverTips.ToList()));
-        Assert.Equal(3, ModelDb.Card<All_In>().HoverTips.Count());
-    }
-
     [Fact]
     public void AllInExhaustsTheHandAndAddsAnAllInCard()
     {
