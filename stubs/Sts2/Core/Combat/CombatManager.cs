@@ -99,8 +99,8 @@ public class CombatManager
         state.Players.Select(p => p.Creature).Where(c => c.IsAlive).ToList();
 
     /// <summary>
-    /// Player side start: block cleared, BeforeSideTurnStart, AfterSideTurnStart; per player the turn number,
-    /// energy refilled to the (modified) max, BeforeHandDraw, the draw of 5, AfterPlayerTurnStart(Late).
+    /// Player side start: block cleared, each player's turn number counted, BeforeSideTurnStart, AfterSideTurnStart;
+    /// per player energy refilled to the (modified) max, BeforeHandDraw, the draw of 5, AfterPlayerTurnStart(Late).
     /// </summary>
     public async Task StartPlayerTurn()
     {
@@ -111,12 +111,12 @@ public class CombatManager
         var ctx = new ThrowingPlayerChoiceContext();
         var participants = PlayerCreatures(state);
         foreach (var creature in participants) creature.Block = 0;
+        foreach (var player in state.Players) player.PlayerCombatState!.TurnNumber++;
         await Hook.Each(state, l => l.BeforeSideTurnStart(ctx, CombatSide.Player, participants, state));
         await Hook.Each(state, l => l.AfterSideTurnStart(CombatSide.Player, participants, state));
         foreach (var player in state.Players)
         {
             var combat = player.PlayerCombatState!;
-            combat.TurnNumber++;
             combat.MaxEnergy = (int)Hook.ModifyMaxEnergy(player, player.Character.MaxEnergy);
             combat.Energy = combat.MaxEnergy;
             await Hook.Each(state, l => l.BeforeHandDraw(player, ctx, state));
