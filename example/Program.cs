@@ -32,6 +32,7 @@ foreach (var step in steps)
                     Console.WriteLine($"  {Kind(model)} {model.GetType().Name} ({model.Id.Entry})");
                 continue;
             case "run": Host.StartRun(words[1], Index(2) ?? 1); break;
+            case "ally": Host.AddPlayer(words[1]); break;
             case "fight": Host.Fight(words[1..]); break;
             case "hand": Host.Hand(words[1..]); break;
             case "play":
@@ -53,7 +54,9 @@ foreach (var step in steps)
             case "rest": Console.WriteLine("  options: " + string.Join(", ", Host.Rest(words.ElementAtOrDefault(1)))); break;
             case "reward": Console.WriteLine(Host.TakeReward(Index(1) ?? 0) ? "  taken" : "  not taken"); break;
             case "shop": Console.WriteLine("  stock: " + string.Join(", ", Host.Shop().Select(c => c.Card))); break;
-            case "upgrade": Host.Upgrade(words[1]); break;
+            case "upgrade":
+                if (Host.UpgradeRelic(words[1]) == null) Host.Upgrade(words[1]);
+                break;
             case "state": break;
             default: Console.WriteLine($"  unknown step {words[0]}"); continue;
         }

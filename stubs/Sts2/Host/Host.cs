@@ -45,6 +45,10 @@ public static class Host
         return RunManager.Instance.StartRun(Model<CharacterModel>(character), seed).GetAwaiter().GetResult();
     }
 
+    /// <summary>Another player (co-op ally) joins the run as the character.</summary>
+    public static Player AddPlayer(string character) =>
+        RunManager.Instance.AddPlayer(Model<CharacterModel>(character)).GetAwaiter().GetResult();
+
     /// <summary>Enters a combat room with the named monsters, or with the named encounter's monsters.</summary>
     public static CombatState Fight(params string[] names)
     {
@@ -73,9 +77,10 @@ public static class Host
         return cards;
     }
 
-    /// <summary>The creature at an index: 0 is the player, 1.. the enemies in order.</summary>
+    /// <summary>The creature at an index: 0 is the player, 1.. the enemies in order, -1.. the allies (other players) in order.</summary>
     public static Creature? Target(int? index) =>
-        index is null ? null : index == 0 ? Player.Creature : Combat.Enemies.ElementAtOrDefault(index.Value - 1);
+        index is null ? null : index == 0 ? Player.Creature
+        : index < 0 ? Run.Players.ElementAtOrDefault(-index.Value)?.Creature : Combat.Enemies.ElementAtOrDefault(index.Value - 1);
 
     /// <summary>Plays the first hand card of the named type on the target; the reasons it could not be played, if any.</summary>
     public static UnplayableReason Play(string name, int? target = null)
@@ -167,6 +172,16 @@ public static class Host
         var card = Player.Deck.Cards.First(c => c.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         CardCmd.Upgrade(card);
         return card;
+    }
+
+    /// <summary>Replaces the player's relic of the named type by its upgrade (GetUpgradeReplacement); null when no held relic has that name.</summary>
+    public static RelicModel? UpgradeRelic(string name)
+    {
+        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (relic == null) return null;
+        var upgrade = relic.GetUpgradeReplacement() ?? throw new ArgumentException($"{name} has no upgrade.");
+        Await(RelicCmd.Replace(relic, upgrade));
+        return Player.Relics.First(r => r.GetType() == upgrade.GetType());
     }
 
     /// <summary>The state, as the example prints it.</summary>

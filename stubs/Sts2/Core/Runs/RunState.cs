@@ -88,8 +88,14 @@ public class RunManager
     public async Task<Player> StartRun(CharacterModel character, int seed = 1)
     {
         CombatManager.Instance.Reset();
-        var run = new RunState(seed);
-        State = run;
+        State = new RunState(seed);
+        return await AddPlayer(character);
+    }
+
+    /// <summary>Another player (co-op) joins the run as the character, set up as at run start; it fights from the next fight on.</summary>
+    public async Task<Player> AddPlayer(CharacterModel character)
+    {
+        var run = State ?? throw new InvalidOperationException("No run.");
         var player = new Player((CharacterModel)character.CanonicalInstance, run);
         run.PlayerList.Add(player);
         foreach (var card in player.Character.StartingDeck)
