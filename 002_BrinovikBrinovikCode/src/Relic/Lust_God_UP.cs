@@ -164,8 +164,9 @@ namespace Brinovik.BrinovikCode.Relic
             // Power cards are left alone; exhausting them would block their play.
             if (card.Type == MegaCrit.Sts2.Core.Entities.Cards.CardType.Power)
                 return;
-            // A card already in the exhaust pile is skipped so it is not exhausted twice.
-            if (card.Pile.Type == MegaCrit.Sts2.Core.Entities.Cards.PileType.Exhaust)
+            // A card already in the exhaust pile or already out of the combat (no pile) is skipped so
+            // it is not exhausted twice.
+            if (card.Pile is not { Type: not MegaCrit.Sts2.Core.Entities.Cards.PileType.Exhaust })
                 return;
             //  消耗这张牌
             await CardCmd.Exhaust(context, card, causedByEthereal: false, false);
