@@ -49,7 +49,10 @@ public static class Host
     public static Player AddPlayer(string character) =>
         RunManager.Instance.AddPlayer(Model<CharacterModel>(character)).GetAwaiter().GetResult();
 
-    /// <summary>Enters a combat room with the named monsters, or with the named encounter's monsters.</summary>
+    /// <summary>
+    /// Enters a combat room with the named monsters (a monster room, or the room type named first: Elite, Boss),
+    /// or with the named encounter's monsters.
+    /// </summary>
     public static CombatState Fight(params string[] names)
     {
         if (names.Length == 1 && ModelDb.FindByName(names[0]) is EncounterModel encounter)
@@ -58,8 +61,9 @@ public static class Host
         }
         else
         {
-            var monsters = names.Select(Model<MonsterModel>).ToList();
-            Await(RunManager.Instance.EnterRoom(new CombatRoom(RoomType.Monster), monsters));
+            var typed = names.Length > 1 && Enum.GetNames<RoomType>().Contains(names[0], StringComparer.OrdinalIgnoreCase);
+            var monsters = names.Skip(typed ? 1 : 0).Select(Model<MonsterModel>).ToList();
+            Await(RunManager.Instance.EnterRoom(new CombatRoom(typed ? Enum.Parse<RoomType>(names[0], true) : RoomType.Monster), monsters));
         }
         return CombatManager.Instance.State!;
     }
