@@ -7,7 +7,6 @@ using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Cards;
 using MegaCrit.Sts2.Core.Rewards;
-using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Host;
 
@@ -145,7 +144,7 @@ public class RelicsTests
         Host.ObtainRelic("Pantograph");
         Host.Shop();
         var before = Host.Run.PendingRewards.Count;
-        RunManager.Instance.EnterRoom(new CombatRoom(RoomType.Boss), [Host.Model<MonsterModel>("Nibbit")]).GetAwaiter().GetResult();
+        Host.Fight("Boss", "Nibbit");
         Host.Damage(100, 1);
         Assert.Equal([odds, CardRarityOddsType.BossEncounter],
             Host.Run.PendingRewards.Skip(before).OfType<CardReward>().Select(r => r.Options.RarityOdds));
