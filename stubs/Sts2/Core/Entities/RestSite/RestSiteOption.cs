@@ -24,7 +24,7 @@ public abstract class RestSiteOption(Player owner)
     public override string ToString() => OptionId;
 }
 
-/// <summary>Rest: heal 30% of max HP (as the listeners modify it).</summary>
+/// <summary>Rest: heal 30% of max HP (as the listeners modify it); the heal's rewards are gathered before the heal, offered after it.</summary>
 public class HealRestSiteOption(Player owner) : RestSiteOption(owner)
 {
     public override string OptionId => "HEAL";
@@ -34,11 +34,11 @@ public class HealRestSiteOption(Player owner) : RestSiteOption(owner)
         var creature = Owner.Creature;
         decimal amount = Math.Floor(creature.MaxHp * 0.3m);
         foreach (var listener in Hook.ListenersFor(Owner)) amount = listener.ModifyRestSiteHealAmount(creature, amount);
+        var rewards = new List<global::MegaCrit.Sts2.Core.Rewards.Reward>();
+        foreach (var listener in Hook.ListenersFor(Owner)) listener.TryModifyRestSiteHealRewards(Owner, rewards, false);
         await CreatureCmd.Heal(creature, amount);
         var isFullHeal = creature.CurrentHp >= creature.MaxHp;
         await Hook.Each(Hook.ListenersFor(Owner), l => l.AfterRestSiteHeal(Owner, isFullHeal));
-        var rewards = new List<global::MegaCrit.Sts2.Core.Rewards.Reward>();
-        foreach (var listener in Hook.ListenersFor(Owner)) listener.TryModifyRestSiteHealRewards(Owner, rewards, false);
         Owner.RunState.PendingRewards.AddRange(rewards);
         return true;
     }
