@@ -126,12 +126,17 @@ public class RelicsTests
     }
 
     [Fact]
-    public void LustGodRestSiteHealAddsACardRewardAndOneMoreWithRegalPillow()
+    public void LustGodRestSiteHealAddsACardRewardAndOneMoreWithRegalPillowLeavingLaterHealsTracked()
     {
         Host.StartRun("BrinovikCharacter");
         Host.ObtainRelic("RegalPillow");
+        Host.Shop();
+        var before = Host.Run.PendingRewards.Count;
         Host.Rest("HEAL");
-        Assert.Equal(2, Host.Run.PendingRewards.OfType<CardReward>().Count());
+        Assert.Equal(2, Host.Run.PendingRewards.Skip(before).OfType<CardReward>().Count());
+        Host.Heal(30);
+        Host.Shop();
+        Assert.Equal(4, Host.Run.PendingRewards.Skip(before).OfType<CardReward>().Count());
     }
 
     [Theory]
