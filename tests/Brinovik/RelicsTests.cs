@@ -23,6 +23,14 @@ public class RelicsTests
     private static MegaCrit.Sts2.Core.Entities.Players.PlayerCombatState Piles => Host.Player.PlayerCombatState!;
 
     [Fact]
+    public void EveryRelicJoinsTheCharactersRelicPool()
+    {
+        var pool = Host.StartRun("BrinovikCharacter").Character.RelicPool;
+        Assert.Equal("Call_Help Combat_Gloves Lust_God Lust_God_UP Red_Headband Shikigami_Of_Crow Small_Bottle_Breeze Talisman Tarot_Card_Deck",
+            string.Join(' ', pool.AllRelics.Select(r => r.GetType().Name).Order()));
+    }
+
+    [Fact]
     public void RedHeadbandPutsBraveryOnTopOnTheFirstTurnOnly()
     {
         StartWith<Red_Headband>("Red_Headband");
