@@ -44,6 +44,7 @@ foreach (var step in steps)
                 if (!Host.UsePotion(words[1], Index(2))) Console.WriteLine("  potion not used");
                 break;
             case "relic": Host.ObtainRelic(words[1]); break;
+            case "click": Console.WriteLine(Host.RightClickRelic(words[1]) ? "  handled" : "  not handled"); break;
             case "power": Host.ApplyPower(words[1], int.Parse(words[2]), Index(3) ?? 0); break;
             case "damage": Host.Damage(int.Parse(words[1]), Index(2) ?? 0); break;
             case "heal": Host.Heal(int.Parse(words[1])); break;

@@ -45,7 +45,10 @@ public static class Host
         return RunManager.Instance.StartRun(Model<CharacterModel>(character), seed).GetAwaiter().GetResult();
     }
 
-    /// <summary>Enters a combat room with the named monsters, or with the named encounter's monsters.</summary>
+    /// <summary>
+    /// Enters a combat room with the named monsters (a Monster room, or the room type named first: "Elite Nibbit",
+    /// "Boss Nibbit"), or with the named encounter's monsters.
+    /// </summary>
     public static CombatState Fight(params string[] names)
     {
         if (names.Length == 1 && ModelDb.FindByName(names[0]) is EncounterModel encounter)
@@ -54,8 +57,10 @@ public static class Host
         }
         else
         {
-            var monsters = names.Select(Model<MonsterModel>).ToList();
-            Await(RunManager.Instance.EnterRoom(new CombatRoom(RoomType.Monster), monsters));
+            var typed = names.Length > 1 && Enum.GetNames<RoomType>().Contains(names[0], StringComparer.OrdinalIgnoreCase);
+            var roomType = typed ? Enum.Parse<RoomType>(names[0], ignoreCase: true) : RoomType.Monster;
+            var monsters = names.Skip(typed ? 1 : 0).Select(Model<MonsterModel>).ToList();
+            Await(RunManager.Instance.EnterRoom(new CombatRoom(roomType), monsters));
         }
         return CombatManager.Instance.State!;
     }
@@ -168,6 +173,17 @@ public static class Host
         CardCmd.Upgrade(card);
         return card;
     }
+
+    /// <summary>Right-clicks the player's relic of the named type; true when a handler acted on the click.</summary>
+    public static bool RightClickRelic(string name)
+    {
+        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ArgumentException($"No relic {name} held.");
+        return RelicRightClickHandlers.Any(handler => handler(relic).GetAwaiter().GetResult());
+    }
+
+    /// <summary>What frameworks do on a relic right-click: true when the click was handled.</summary>
+    public static List<Func<RelicModel, Task<bool>>> RelicRightClickHandlers { get; } = [];
 
     /// <summary>The state, as the example prints it.</summary>
     public static string Describe()
