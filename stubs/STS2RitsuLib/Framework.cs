@@ -131,7 +131,7 @@ namespace STS2RitsuLib.Interop
             ModelDb.IsRegistered(poolType) ? (T)ModelDb.Get(poolType) : Register<T>(modId, poolType);
     }
 
-    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays).</summary>
+    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays, relic right-clicks).</summary>
     internal static class ServiceRuntime
     {
         private static bool _installed;
@@ -144,6 +144,7 @@ namespace STS2RitsuLib.Interop
             MegaCrit.Sts2.Core.Entities.Players.PlayerCombatState.MaxHandSizeModifiers.Add(Combat.HandSize.MaxHandSizeRuntime.Modify);
             CreatureCmd.AnimationTriggered += Scaffolding.Visuals.StateMachine.ModAnimStateMachine.OnAnimationTriggered;
             MegaCrit.Sts2.Core.Nodes.Cards.NCard.OverlayReloaded += Models.Capabilities.CardCapabilityRuntime.OnOverlayReloaded;
+            MegaCrit.Sts2.Host.Host.RelicRightClickHandlers.Add(Interactions.RightClick.ModRightClick.Click);
         }
     }
 }
