@@ -3,6 +3,7 @@ using EVREVEL.Scripts.Cards;
 using EVREVEL.Scripts.Monsters;
 using EVREVEL.Scripts.Powers;
 using EVREVEL.Scripts.Relics;
+using EVREVEL.Scripts.Rewards;
 using EVREVEL.Scripts.Timeline;
 using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
@@ -12,9 +13,8 @@ using MegaCrit.Sts2.Core.Rewards;
 using MegaCrit.Sts2.Core.Unlocks;
 using MegaCrit.Sts2.Host;
 using STS2RitsuLib.Combat.SecondaryResources;
-using STS2RitsuLib.Unlocks;
 using STS2RitsuLib.Ui.Toast;
-using EVREVEL.Scripts.Rewards;
+using STS2RitsuLib.Unlocks;
 
 namespace Tests.Evrevel;
 
@@ -324,5 +324,10 @@ public class RelicsTests
         Host.EndTurn();
         Assert.Equal((70, 6), (Host.Player.Creature.CurrentHp, Power<Mlyq>()));
         Assert.Contains(Host.Player.PlayerCombatState!.AllCards, c => c is Mljy);
+        Assert.Equal("MLZZZBJ_ATTACK_TYPE1", enemy.Monster!.NextMove!.Id);
+        Host.EndTurn();
+        Host.EndTurn();
+        // 8 + 5 Mlyq reaches the climax (12): Mlcsyq1 plays itself, spending 10 and marking the enemy.
+        Assert.Equal((3, 5, "ATTACK"), (Power<Mlyq>(), Power<Mlmd>(1), enemy.Monster!.NextMove!.Id));
     }
 }
