@@ -188,6 +188,17 @@ public static class Host
         return Player.Relics.First(r => r.GetType() == upgrade.GetType());
     }
 
+    /// <summary>Right-clicks the player's relic of the named type; true when a handler acted on the click.</summary>
+    public static bool RightClickRelic(string name)
+    {
+        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ArgumentException($"No relic {name} held.");
+        return RelicRightClickHandlers.Any(handler => handler(relic).GetAwaiter().GetResult());
+    }
+
+    /// <summary>What frameworks do on a relic right-click: true when the click was handled.</summary>
+    public static List<Func<RelicModel, Task<bool>>> RelicRightClickHandlers { get; } = [];
+
     /// <summary>The state, as the example prints it.</summary>
     public static string Describe()
     {
