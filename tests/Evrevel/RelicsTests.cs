@@ -116,10 +116,11 @@ public class RelicsTests
         Host.StartRun("EvrevelCharacter");
         Host.ObtainRelic("Mlcqmy");
         Host.Fight("Nibbit");
+        Assert.Equal(2, Power<Mlyq>()); // Mlyw's +1 on entering the fight, doubled
         Host.ApplyPower("Mlyq", 3);
-        Assert.Equal(7, Power<Mlyq>());
+        Assert.Equal(8, Power<Mlyq>());
         Host.ApplyPower("Mlyq", -1);
-        Assert.Equal(6, Power<Mlyq>());
+        Assert.Equal(7, Power<Mlyq>());
     }
 
     [Fact]

@@ -60,7 +60,7 @@ public static class PowerCmd
             power = existing;
             power.Amount += change;
         }
-        var listeners = target.CombatState != null ? Hook.Listeners(target.CombatState) : [power];
+        var listeners = target.Player != null ? Hook.ListenersFor(target.Player) : target.CombatState != null ? Hook.Listeners(target.CombatState) : [power];
         await Hook.Each(listeners, l => l.AfterPowerAmountChanged(choiceContext, power, change, applier, cardSource));
         if (power.Amount == 0 || (power.Amount < 0 && !power.AllowsNegative)) await Remove(power);
         return power;
@@ -78,7 +78,7 @@ public static class PowerCmd
     {
         if (power.Owner == null || !power.Owner.PowerList.Contains(power)) return;
         power.Amount -= 1;
-        var listeners = power.Owner.CombatState != null ? Hook.Listeners(power.Owner.CombatState) : [power];
+        var listeners = power.Owner.Player != null ? Hook.ListenersFor(power.Owner.Player) : power.Owner.CombatState != null ? Hook.Listeners(power.Owner.CombatState) : [power];
         await Hook.Each(listeners, l => l.AfterPowerAmountChanged(new ThrowingPlayerChoiceContext(), power, -1, null, null));
         if (power.Amount <= 0 && !power.AllowsNegative || power.Amount == 0) await Remove(power);
     }

@@ -13,17 +13,14 @@ public static class Hook
     /// <summary>
     /// The listeners, in order: the powers of every creature (players first), each player's relics and
     /// potions, the cards in each player's combat piles, then the enemies' monster models. Out of combat:
-    /// the players' relics and potions. A snapshot, so hooks may change the lists.
+    /// the players' powers, relics and potions. A snapshot, so hooks may change the lists.
     /// </summary>
     public static IReadOnlyList<AbstractModel> Listeners(ICombatState? combat, IEnumerable<Player>? players = null)
     {
         var list = new List<AbstractModel>();
         var combatState = combat as CombatState;
         var allPlayers = (combatState?.Players ?? players ?? []).ToList();
-        if (combatState != null)
-        {
-            foreach (var creature in combatState.Creatures) list.AddRange(creature.Powers);
-        }
+        foreach (var creature in combatState?.Creatures ?? allPlayers.Select(p => p.Creature)) list.AddRange(creature.Powers);
         foreach (var player in allPlayers)
         {
             list.AddRange(player.Relics);

@@ -88,6 +88,7 @@ public class RunManager
     public async Task<Player> StartRun(CharacterModel character, int seed = 1)
     {
         CombatManager.Instance.Reset();
+        GameActions.Multiplayer.PlayerChoices.Clear();
         State = new RunState(seed);
         return await AddPlayer(character);
     }
