@@ -15,7 +15,7 @@ using MegaCrit.Sts2.Core.ValueProps;
 
 namespace MegaCrit.Sts2.Host;
 
-public static class Host
+public static partial class Host
 {
     /// <summary>The frameworks, then the two mods, in load order.</summary>
     public static readonly string[] ModAssemblies = ["BaseLib", "STS2RitsuLib", "EVREVEL", "Brinovik"];
@@ -38,11 +38,13 @@ public static class Host
 
     private static void Await(Task task) => task.GetAwaiter().GetResult();
 
-    /// <summary>Starts a run as the character (its starting HP, gold, deck and relics).</summary>
-    public static Player StartRun(string character, int seed = 1)
+    /// <summary>Starts a run as the character (its starting HP, gold, deck and relics), at the ascension level.</summary>
+    public static Player StartRun(string character, int seed = 1, int ascension = 0)
     {
         LoadMods();
-        return RunManager.Instance.StartRun(Model<CharacterModel>(character), seed).GetAwaiter().GetResult();
+        var player = RunManager.Instance.StartRun(Model<CharacterModel>(character), seed).GetAwaiter().GetResult();
+        Run.AscensionLevel = ascension;
+        return player;
     }
 
     /// <summary>Another player (co-op ally) joins the run as the character.</summary>

@@ -42,6 +42,9 @@ namespace MegaCrit.Sts2.Core.Nodes.Cards
 {
     public partial class NCard : Control
     {
+        /// <summary>A card node holds its energy icon, as the card scene does.</summary>
+        public NCard() => AddChild(new TextureRect { Name = "EnergyIcon" });
+
         public CardModel? Model { get; set; }
 
         /// <summary>The card nodes on the table now (none unless a host shows cards).</summary>
@@ -52,7 +55,14 @@ namespace MegaCrit.Sts2.Core.Nodes.Cards
 
         public int VisualUpdates { get; private set; }
 
-        public void UpdateVisuals(PileType pileType, CardPreviewMode mode) => VisualUpdates++;
+        public void UpdateVisuals(PileType pileType, CardPreviewMode mode)
+        {
+            VisualUpdates++;
+            VisualsUpdated?.Invoke(this);
+        }
+
+        /// <summary>Raised when a card node is redrawn (frameworks refresh their card UIs here).</summary>
+        public static event Action<NCard>? VisualsUpdated;
 
         private void ReloadOverlay() => OverlayReloaded?.Invoke(this);
 
@@ -82,11 +92,22 @@ namespace MegaCrit.Sts2.Core.Nodes.Combat
         public Task UpdateIntent(IEnumerable<Creature> targets) => Task.CompletedTask;
 
         public void ScaleTo(float scale, double duration) { }
+
+        /// <summary>Raised when a creature node enters the tree with its body (frameworks set up its animations here).</summary>
+        public static event Action<NCreature>? Readied;
+
+        public override void _Ready() => Readied?.Invoke(this);
     }
 
     public partial class NCreatureVisuals : Node2D;
 
-    public partial class NEnergyCounter : Control;
+    public partial class NEnergyCounter : Control
+    {
+        /// <summary>Raised when an energy counter enters the tree (frameworks attach their nodes here).</summary>
+        public static event Action<NEnergyCounter>? Readied;
+
+        public override void _Ready() => Readied?.Invoke(this);
+    }
 }
 
 namespace MegaCrit.Sts2.Core.Nodes.Potions

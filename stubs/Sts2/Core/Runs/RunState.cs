@@ -145,12 +145,16 @@ public class RunManager
         return taken;
     }
 
-    /// <summary>Ends the run (its outcome is kept for unlock rules).</summary>
+    /// <summary>Ends the run once (its outcome is kept for unlock rules); its fights won join the profile's stats.</summary>
     public void EndRun(bool victory)
     {
-        if (State == null) return;
+        if (State == null || State.IsOver) return;
         State.IsOver = true;
         State.IsVictory = victory;
+        var stats = Unlocks.UnlockState.Current.FightsWon;
+        foreach (var player in State.Players)
+        foreach (var (room, count) in State.Victories)
+            stats[(player.Character.GetType(), room)] = stats.GetValueOrDefault((player.Character.GetType(), room)) + count;
         RunEnded?.Invoke(State);
     }
 
