@@ -104,7 +104,7 @@ namespace STS2RitsuLib.Scaffolding.Characters
     }
 
     /// <summary>A character whose pools are the three given, and whose deck and relics come from types.</summary>
-    public abstract class ModCharacterTemplate<TCardPool, TRelicPool, TPotionPool> : CharacterModel
+    public abstract class ModCharacterTemplate<TCardPool, TRelicPool, TPotionPool> : CharacterModel, ICombatVisualsSetup
         where TCardPool : CardPoolModel where TRelicPool : RelicPoolModel where TPotionPool : PotionPoolModel
     {
         public override CardPoolModel CardPool => (CardPoolModel)ModelDb.GetOrCreate(typeof(TCardPool));
@@ -130,12 +130,35 @@ namespace STS2RitsuLib.Scaffolding.Characters
         /// <summary>The state machine driving the visuals' animations, or null for the host's own.</summary>
         protected virtual ModAnimStateMachine? SetupCustomCombatAnimationStateMachine(Node visualsRoot, CharacterModel character) => null;
 
-        /// <summary>Builds the creature's visuals and, when they exist, binds its animation state machine.</summary>
-        public NCreatureVisuals? CreateCombatVisuals(Creature creature)
+        /// <summary>
+        /// The creature's node is ready: its body becomes the character's own (when it makes one) in place of the host's,
+        /// and the animation state machine set up on that body is bound to the creature's triggers.
+        /// </summary>
+        void ICombatVisualsSetup.SetUp(NCreature node, Creature creature)
         {
+            var hostBody = node.GetChildren().OfType<NCreatureVisuals>().FirstOrDefault();
             var visuals = TryCreateCreatureVisuals();
+            if (visuals != null)
+            {
+                hostBody?.QueueFree();
+                node.AddChild(visuals);
+            }
+            visuals ??= hostBody;
             if (visuals != null) SetupCustomCombatAnimationStateMachine(visuals, this)?.Bind(creature);
-            return visuals;
+        }
+    }
+
+    internal interface ICombatVisualsSetup
+    {
+        void SetUp(NCreature node, Creature creature);
+    }
+
+    internal static class CombatVisualsRuntime
+    {
+        /// <summary>A creature node of a player whose character is made with the template gets the character's visuals.</summary>
+        internal static void OnCreatureReady(NCreature node)
+        {
+            if (node.Entity is { Player.Character: ICombatVisualsSetup character } creature) character.SetUp(node, creature);
         }
     }
 }

@@ -131,7 +131,10 @@ namespace STS2RitsuLib.Interop
             ModelDb.IsRegistered(poolType) ? (T)ModelDb.Get(poolType) : Register<T>(modId, poolType);
     }
 
-    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays, hand outlines in the state, relic right-clicks).</summary>
+    /// <summary>
+    /// Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays,
+    /// hand outlines in the state, relic right-clicks, top-bar clicks, node attachments, card UIs, creature visuals).
+    /// </summary>
     internal static class ServiceRuntime
     {
         private static bool _installed;
@@ -146,6 +149,10 @@ namespace STS2RitsuLib.Interop
             MegaCrit.Sts2.Core.Nodes.Cards.NCard.OverlayReloaded += Models.Capabilities.CardCapabilityRuntime.OnOverlayReloaded;
             MegaCrit.Sts2.Host.Host.ExtraStateLines.Add(Scaffolding.Cards.HandOutline.ModCardHandOutlineRegistry.StateLine);
             MegaCrit.Sts2.Host.Host.RelicRightClickHandlers.Add(Interactions.RightClick.ModRightClick.Click);
+            MegaCrit.Sts2.Host.Host.TopBarClickHandlers.Add(TopBar.ModTopBarButtonRegistry.Click);
+            MegaCrit.Sts2.Core.Nodes.Combat.NEnergyCounter.Readied += Scaffolding.Godot.NodeAttachments.ModNodeAttachmentRegistry.OnNodeReady;
+            MegaCrit.Sts2.Core.Nodes.Cards.NCard.VisualsUpdated += Combat.SecondaryResources.SecondaryResourceRuntime.RefreshCardUis;
+            MegaCrit.Sts2.Core.Nodes.Combat.NCreature.Readied += Scaffolding.Characters.CombatVisualsRuntime.OnCreatureReady;
         }
     }
 }

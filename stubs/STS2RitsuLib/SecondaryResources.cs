@@ -76,7 +76,8 @@ public class SecondaryResourceRegistry(string modId)
     /// <summary>A node shown on every card node: created once under the card by create, refreshed by refresh.</summary>
     public void RegisterCardUi<TNode>(string key, Func<Node, TNode> create, Action<SecondaryResourceCardUiContext<TNode>> refresh)
         where TNode : Node =>
-        CardUis[key] = new SecondaryResourceCardUi(key, create, (node, card) => refresh(new SecondaryResourceCardUiContext<TNode>((TNode)node, card)));
+        SecondaryResourceRuntime.CardUis[$"{ModId}:{key}"] = CardUis[key] =
+            new SecondaryResourceCardUi(key, create, (node, card) => refresh(new SecondaryResourceCardUiContext<TNode>((TNode)node, card)));
 
     private SecondaryResourceDefinition Find(string localId) =>
         SecondaryResourceRuntime.Definitions.Values.First(d => d.LocalId == localId && d.Id.StartsWith(ModId.ToUpperInvariant() + "_"));
@@ -253,6 +254,15 @@ public static class SecondaryResourceRuntime
     public static Dictionary<string, SecondaryResourceDefinition> Definitions { get; } = new();
 
     private static readonly ConditionalWeakTable<Player, Dictionary<string, int>> Stored = new();
+
+    /// <summary>Every mod's card UIs, by mod and key.</summary>
+    internal static Dictionary<string, SecondaryResourceCardUi> CardUis { get; } = new();
+
+    /// <summary>A card node was redrawn: every registered card UI is made (once) and refreshed on it.</summary>
+    internal static void RefreshCardUis(NCard node)
+    {
+        foreach (var ui in CardUis.Values) ui.Refresh(node);
+    }
 
     private static bool _installed;
 

@@ -76,8 +76,7 @@ namespace STS2RitsuLib.Unlocks
     {
         private static readonly Dictionary<Type, Type> RequiredByModel = new();
         private static readonly Dictionary<Type, Type> RequiredByPool = new();
-        private static readonly List<(Type character, Type epoch, Func<RunState, Type, bool> condition)> Triggers = [];
-        private static readonly Dictionary<(Type character, RoomType room), int> VictoriesByCharacter = new();
+        private static readonly List<(Type character, Type epoch, Func<RunState, Type, bool> condition, string rule)> Triggers = [];
         private static bool _installed;
 
         /// <summary>Characters whose ascension selection shows once the epoch is obtained.</summary>
@@ -91,18 +90,25 @@ namespace STS2RitsuLib.Unlocks
 
         public static void Obtain(Type epochType) => UnlockState.Current.ObtainedEpochs.Add(TimelineRegistry.EpochOf(epochType).Id);
 
-        internal static void AddTrigger(Type character, Type epoch, Func<RunState, Type, bool> condition) => Triggers.Add((character, epoch, condition));
+        /// <summary>The condition is read at a run's end; the rule tells it in words.</summary>
+        internal static void AddTrigger(Type character, Type epoch, Func<RunState, Type, bool> condition, string rule) =>
+            Triggers.Add((character, epoch, condition, rule));
+
+        private static int FightsWon(Type character, RoomType room) => UnlockState.Current.FightsWon.GetValueOrDefault((character, room));
 
         internal static void RegisterCharacterUnlocks(Type character)
         {
-            foreach (var a in character.GetCustomAttributes<UnlockEpochAfterRunAsAttribute>()) AddTrigger(character, a.EpochType, (_, _) => true);
-            foreach (var a in character.GetCustomAttributes<UnlockEpochAfterWinAsAttribute>()) AddTrigger(character, a.EpochType, (run, _) => run.IsVictory);
+            var name = character.Name;
+            foreach (var a in character.GetCustomAttributes<UnlockEpochAfterRunAsAttribute>())
+                AddTrigger(character, a.EpochType, (_, _) => true, $"finish a run as {name}");
+            foreach (var a in character.GetCustomAttributes<UnlockEpochAfterWinAsAttribute>())
+                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory, $"win a run as {name}");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterEliteVictoriesAttribute>())
-                AddTrigger(character, a.EpochType, (_, c) => VictoriesByCharacter.GetValueOrDefault((c, RoomType.Elite)) >= a.Count);
+                AddTrigger(character, a.EpochType, (_, c) => FightsWon(c, RoomType.Elite) >= a.Count, $"{a.Count} elite fights won as {name}");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterBossVictoriesAttribute>())
-                AddTrigger(character, a.EpochType, (_, c) => VictoriesByCharacter.GetValueOrDefault((c, RoomType.Boss)) >= a.Count);
+                AddTrigger(character, a.EpochType, (_, c) => FightsWon(c, RoomType.Boss) >= a.Count, $"{a.Count} boss fights won as {name}");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterAscensionOneWinAttribute>())
-                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory && run.AscensionLevel >= 1);
+                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory && run.AscensionLevel >= 1, $"win a run at ascension 1+ as {name}");
             if (character.GetCustomAttribute<RevealAscensionAfterEpochAttribute>() is { } reveal) AscensionRevealEpochs[character] = reveal.EpochType;
         }
 
@@ -113,17 +119,34 @@ namespace STS2RitsuLib.Unlocks
             return model is not CardModel { Pool: { } pool } || !RequiredByPool.TryGetValue(pool.GetType(), out var poolEpoch) || IsObtained(state, poolEpoch);
         }
 
-        /// <summary>At a run's end: each player's character counts its wins, then every trigger it meets obtains its epoch.</summary>
+        /// <summary>At a run's end (its fights won already in the profile's stats): every trigger a player's character meets obtains its epoch.</summary>
         private static void OnRunEnded(RunState run)
         {
             foreach (var player in run.Players)
             {
                 var character = player.Character.GetType();
-                foreach (var (room, count) in run.Victories)
-                    VictoriesByCharacter[(character, room)] = VictoriesByCharacter.GetValueOrDefault((character, room)) + count;
                 foreach (var trigger in Triggers.Where(t => t.character == character && t.condition(run, character)))
                     Obtain(trigger.epoch);
             }
+        }
+
+        /// <summary>The unlock report's lines: each story's epochs in order, obtained or with what obtains them, and the ascension shown.</summary>
+        private static string Report(UnlockState state)
+        {
+            var text = new System.Text.StringBuilder();
+            foreach (var story in TimelineRegistry.Stories)
+            {
+                text.AppendLine($"story {story.Key}:");
+                foreach (var (type, epoch) in TimelineRegistry.Epochs.Where(e => e.Value.StoryType == story.GetType()).OrderBy(e => e.Value.Order))
+                {
+                    var rules = Triggers.Where(t => t.epoch == type).Select(t => t.rule).ToList();
+                    text.AppendLine($"  {epoch.Order} {epoch.Epoch.Id}: " + (IsObtained(state, type) ? "obtained"
+                        : "locked, " + (rules.Count > 0 ? string.Join(" or ", rules) : "nothing obtains it")));
+                }
+            }
+            foreach (var (character, epoch) in AscensionRevealEpochs.Where(a => IsObtained(state, a.Value)))
+                text.AppendLine($"ascension shown for {character.Name}");
+            return text.ToString();
         }
 
         internal static void Install()
@@ -132,6 +155,7 @@ namespace STS2RitsuLib.Unlocks
             _installed = true;
             UnlockState.Rules.Add(IsUnlocked);
             RunManager.RunEnded += OnRunEnded;
+            MegaCrit.Sts2.Host.Host.UnlockLines.Add(Report);
         }
     }
 
@@ -151,6 +175,6 @@ namespace STS2RitsuLib.Unlocks
 
         /// <summary>Finishing a run as TCharacter obtains TEpoch.</summary>
         public void UnlockEpochAfterRunAs<TCharacter, TEpoch>() where TCharacter : CharacterModel where TEpoch : EpochModel =>
-            UnlockRuntime.AddTrigger(typeof(TCharacter), typeof(TEpoch), (_, _) => true);
+            UnlockRuntime.AddTrigger(typeof(TCharacter), typeof(TEpoch), (_, _) => true, $"finish a run as {typeof(TCharacter).Name}");
     }
 }

@@ -64,14 +64,17 @@ namespace STS2RitsuLib.Scaffolding.Godot.NodeAttachments
             return registry;
         }
 
-        /// <summary>When a TParent is ready: the scene instantiated as TChild, named, added under it and configured.</summary>
+        /// <summary>
+        /// When a TParent is ready: the scene instantiated as TChild (a plain TChild when the scene cannot be loaded), named,
+        /// added under it and configured.
+        /// </summary>
         public void RegisterReadyChildFromScene<TParent, TChild>(string key, string scenePath, Action<TParent, TChild> configure,
             NodeAttachmentOptions options) where TParent : Node where TChild : Node
         {
             Attachments.Add(new NodeAttachment(key, typeof(TParent), scenePath, options, parent =>
             {
                 if (options.DuplicatePolicy == NodeAttachmentDuplicatePolicy.ReuseExisting && parent.GetNodeOrNull<Node>(options.Name) != null) return;
-                if (ResourceLoader.Load<PackedScene>(scenePath)?.Instantiate<TChild>() is not { } child) return;
+                var child = ResourceLoader.Load<PackedScene>(scenePath)?.Instantiate<TChild>() ?? Activator.CreateInstance<TChild>();
                 child.Name = options.Name;
                 parent.AddChild(child);
                 configure((TParent)parent, child);
@@ -107,6 +110,15 @@ namespace STS2RitsuLib.TopBar
         /// <summary>The buttons shown for the player, in order.</summary>
         public static IEnumerable<ModTopBarButton> Visible(Player? player) =>
             Buttons.Where(b => b.Handler.IsVisible(new ModTopBarButtonContext(player))).OrderBy(b => b.Order);
+
+        /// <summary>A click on the run's top-bar button with the id: its handler's OnClick, when it is shown to the local player.</summary>
+        internal static bool Click(string id)
+        {
+            var player = MegaCrit.Sts2.Core.Context.LocalContext.GetMe(MegaCrit.Sts2.Core.Runs.RunManager.Instance.DebugOnlyGetState());
+            if (Visible(player).FirstOrDefault(b => b.Id == id) is not { } button) return false;
+            button.Handler.OnClick(new ModTopBarButtonContext(player));
+            return true;
+        }
     }
 }
 
