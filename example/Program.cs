@@ -31,7 +31,11 @@ foreach (var step in steps)
                              .OrderBy(Kind).ThenBy(m => m.GetType().Name))
                     Console.WriteLine($"  {Kind(model)} {model.GetType().Name} ({model.Id.Entry})");
                 continue;
-            case "run": Host.StartRun(words[1], Index(2) ?? 1); break;
+            case "run": Host.StartRun(words[1], Index(2) ?? 1, Index(3) ?? 0); break;
+            case "win": Host.EndRun(true); break;
+            case "unlocks": Console.Write(Host.DescribeUnlocks()); continue;
+            case "topbar": Console.WriteLine(Host.ClickTopBar(words[1]) ? "  clicked" : "  no such button shown"); break;
+            case "nodes": Console.Write(Host.NodeTree(Host.ShowUi())); continue;
             case "ally": Host.AddPlayer(words[1]); break;
             case "fight": Host.Fight(words[1..]); break;
             case "hand": Host.Hand(words[1..]); break;
