@@ -42,21 +42,20 @@ public static partial class Host
     }
 
     /// <summary>
-    /// Builds the host's screen anew under the scene root, then runs one frame: the map screen (NMapScreen.Instance, kept
-    /// with what is open on it),
-    /// each player's creature with a plain body (a visuals node holding one sprite), the energy counter, and a card
-    /// node per hand card, each redrawn.
+    /// Shows the host's screen under the scene root, then runs one frame: the map screen (NMapScreen.Instance), each
+    /// player's creature with a plain body (a visuals node holding one sprite), the energy counter, and a card node per
+    /// hand card. Shown nodes stay, with what is open on them and what they play; the creatures of another run go, and
+    /// the hand is made anew, each card node redrawn.
     /// </summary>
     public static Node ShowUi()
     {
         var root = ((SceneTree)Engine.GetMainLoop()).Root;
-        var map = NMapScreen.Instance is { } shown && shown.IsInsideTree() ? shown : new NMapScreen { Name = "MapScreen" };
-        map.GetParent()?.RemoveChild(map);
-        root.GetNodeOrNull<Node>("Screen")?.QueueFree();
-        NCard.OnTable.Clear();
-        var screen = new Control { Name = "Screen" };
-        screen.AddChild(NMapScreen.Instance = map);
-        foreach (var player in Run.Players)
+        if (root.GetNodeOrNull<Control>("Screen") is not { } screen) root.AddChild(screen = new Control { Name = "Screen" });
+        if (screen.GetNodeOrNull<NMapScreen>("MapScreen") == null) screen.AddChild(new NMapScreen { Name = "MapScreen" });
+        NMapScreen.Instance = screen.GetNode<NMapScreen>("MapScreen");
+        var creatures = screen.GetChildren().OfType<NCreature>().ToList();
+        foreach (var gone in creatures.Where(n => Run.Players.All(p => p.Creature != n.Entity))) gone.QueueFree();
+        foreach (var player in Run.Players.Where(p => creatures.All(n => n.Entity != p.Creature)))
         {
             var body = new NCreatureVisuals { Name = "Visuals" };
             body.AddChild(new AnimatedSprite2D { Name = "AnimatedSprite2D" });
@@ -64,7 +63,9 @@ public static partial class Host
             creature.AddChild(body);
             screen.AddChild(creature);
         }
-        screen.AddChild(new NEnergyCounter { Name = "EnergyCounter" });
+        if (screen.GetNodeOrNull<NEnergyCounter>("EnergyCounter") == null) screen.AddChild(new NEnergyCounter { Name = "EnergyCounter" });
+        screen.GetNodeOrNull<Node>("Hand")?.QueueFree();
+        NCard.OnTable.Clear();
         var hand = new Control { Name = "Hand" };
         foreach (var card in Player.PlayerCombatState?.Hand.Cards ?? [])
         {
@@ -73,7 +74,6 @@ public static partial class Host
             NCard.OnTable.Add(node);
         }
         screen.AddChild(hand);
-        root.AddChild(screen);
         foreach (var node in NCard.OnTable) node.UpdateVisuals(PileType.Hand, CardPreviewMode.Normal);
         Frame();
         return screen;
