@@ -54,6 +54,13 @@ foreach (var step in steps)
             case "option": Host.ChooseOption(int.Parse(words[1])); break;
             case "rest": Console.WriteLine("  options: " + string.Join(", ", Host.Rest(words.ElementAtOrDefault(1)))); break;
             case "reward": Console.WriteLine(Host.TakeReward(Index(1) ?? 0) ? "  taken" : "  not taken"); break;
+            case "reload": Console.WriteLine("  saved: " + string.Join(" | ", Host.ReloadRewards())); break;
+            case "setting":
+                var setting = Host.Settings.TryGetValue(words[1], out var found) ? found
+                    : throw new ArgumentException($"No setting {words[1]}; settings: {string.Join(", ", Host.Settings.Keys)}.");
+                if (words.Length > 2) setting.Write(words[2].Equals("on", StringComparison.OrdinalIgnoreCase));
+                Console.WriteLine($"  {words[1]}: {(setting.Read() ? "on" : "off")}");
+                break;
             case "shop": Console.WriteLine("  stock: " + string.Join(", ", Host.Shop().Select(c => c.Card))); break;
             case "upgrade":
                 if (Host.UpgradeRelic(words[1]) == null) Host.Upgrade(words[1]);

@@ -9,6 +9,7 @@ using MegaCrit.Sts2.Core.Entities.Players;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Modding;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Rewards;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
@@ -129,9 +130,11 @@ public static class Host
     /// <summary>Sets the player's current HP, as an event does.</summary>
     public static void SetHp(int amount) => Await(CreatureCmd.SetCurrentHp(Player.Creature, amount));
 
+    /// <summary>Enters an event room with the named event; an event whose IsAllowed refuses this run is not started.</summary>
     public static EventModel StartEvent(string name)
     {
         var model = Model<EventModel>(name).ToMutable();
+        if (!model.IsAllowed(Run)) throw new InvalidOperationException($"Event {name} is not allowed in this run.");
         Await(RunManager.Instance.EnterRoom(new EventRoom(model)));
         return model;
     }
@@ -158,6 +161,33 @@ public static class Host
         index >= 0 && index < Run.PendingRewards.Count
             ? RunManager.Instance.TakeReward(index).GetAwaiter().GetResult()
             : throw new ArgumentException($"No reward {index}; {Run.PendingRewards.Count} pending.");
+
+    /// <summary>
+    /// Saves the run's pending rewards and loads them back, as quitting and continuing the run does; the saved texts.
+    /// A reward is saved by the first handler that gives a text for it; the host's own kinds stay as they are.
+    /// </summary>
+    public static List<string> ReloadRewards()
+    {
+        var rewards = Run.PendingRewards;
+        var texts = new List<string>();
+        for (var i = 0; i < rewards.Count; i++)
+        {
+            foreach (var (save, load) in RewardSaveHandlers)
+            {
+                if (save(rewards[i]) is not { } text) continue;
+                texts.Add(text);
+                rewards[i] = load(text, rewards[i].Player) ?? throw new InvalidOperationException($"The saved reward {text} could not be loaded.");
+                break;
+            }
+        }
+        return texts;
+    }
+
+    /// <summary>How frameworks save the reward kinds they add (null: not theirs) and load them back.</summary>
+    public static List<(Func<Reward, string?> Save, Func<string, Player, Reward?> Load)> RewardSaveHandlers { get; } = [];
+
+    /// <summary>Mod settings that frameworks expose (by "MOD.id"): read and write.</summary>
+    public static Dictionary<string, (Func<bool> Read, Action<bool> Write)> Settings { get; } = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Enters a merchant: its card stock (as the listeners modify it).</summary>
     public static List<CardCreationResult> Shop()

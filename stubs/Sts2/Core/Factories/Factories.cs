@@ -1,6 +1,7 @@
 // Stand-in for the host game: making random cards, relics and potions for a player.
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Players;
+using MegaCrit.Sts2.Core.Entities.Relics;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Random;
 using MegaCrit.Sts2.Core.Runs;
@@ -41,9 +42,9 @@ public static class CardFactory
 
 public static class RelicFactory
 {
-    /// <summary>The next relic of the character's pool that the player does not own, or null.</summary>
+    /// <summary>The next relic of the character's pool that could drop (common, uncommon or rare) and the player does not own, or null.</summary>
     public static RelicModel? PullNextRelicFromFront(Player player) =>
-        player.Character.RelicPool.AllRelics.FirstOrDefault(r =>
+        player.Character.RelicPool.AllRelics.FirstOrDefault(r => r.Rarity is RelicRarity.Common or RelicRarity.Uncommon or RelicRarity.Rare &&
             player.UnlockState.IsUnlocked(r) && player.Relics.All(owned => owned.GetType() != r.GetType()));
 }
 
