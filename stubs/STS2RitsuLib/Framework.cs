@@ -41,8 +41,13 @@ namespace STS2RitsuLib
         /// <summary>The settings pages registered, by mod id.</summary>
         public static Dictionary<string, ModSettingsPageBuilder> SettingsPages { get; } = new();
 
-        public static void RegisterModSettings(string modId, Func<ModSettingsPageBuilder, ModSettingsPageBuilder> build) =>
-            SettingsPages[modId] = build(new ModSettingsPageBuilder(modId));
+        /// <summary>Registers the page; the host's settings list gets its toggles (as "{modId}.{toggle id}").</summary>
+        public static void RegisterModSettings(string modId, Func<ModSettingsPageBuilder, ModSettingsPageBuilder> build)
+        {
+            var page = SettingsPages[modId] = build(new ModSettingsPageBuilder(modId));
+            foreach (var toggle in page.Sections.SelectMany(s => s.Entries).Where(e => e is { Read: not null, Write: not null }))
+                MegaCrit.Sts2.Host.Host.Settings[$"{modId}.{toggle.Id}"] = (toggle.Read!, toggle.Write!);
+        }
     }
 
     /// <summary>The framework's own set-up, run by the host when it loads the framework.</summary>
@@ -54,6 +59,7 @@ namespace STS2RitsuLib
             SecondaryResourceRuntime.Install();
             Unlocks.UnlockRuntime.Install();
             Interop.ServiceRuntime.Install();
+            Combat.Rewards.ModRewardRegistry.Install();
         }
     }
 }

@@ -50,6 +50,10 @@ public class ModRewardRegistry
         return Registrations[type] = new ModRewardRegistration(id, type, deserialize);
     }
 
+    /// <summary>Lets the host save mod rewards in their saved form and load them back.</summary>
+    internal static void Install() =>
+        MegaCrit.Sts2.Host.Host.RewardSaveHandlers.Add((reward => reward is ModCustomReward mod ? ToSaveJson(mod) : null, FromSaveJson));
+
     /// <summary>The saved form of a mod reward: its kind and its payload encoded as a JSON string.</summary>
     public static string ToSaveJson(ModCustomReward reward)
     {
