@@ -44,6 +44,23 @@ namespace MegaCrit.Sts2.Core.Models.Cards
     [VanillaPool(typeof(RegentCardPool))] public class StrikeRegent : PlainStrike;
     [VanillaPool(typeof(NecrobinderCardPool))] public class StrikeNecrobinder : PlainStrike;
 
+    /// <summary>A plain basic skill (each class pool's starter): gains its block.</summary>
+    public abstract class PlainDefend() : CardModel(1, CardType.Skill, CardRarity.Basic, TargetType.Self)
+    {
+        protected override IEnumerable<DynamicVar> CanonicalVars => [new BlockVar(5, ValueProp.Move)];
+
+        protected override Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay) =>
+            CreatureCmd.GainBlock(Owner!.Creature, DynamicVars.Block, cardPlay);
+
+        protected override void OnUpgrade() => DynamicVars.Block.UpgradeValueBy(3);
+    }
+
+    [VanillaPool(typeof(IroncladCardPool))] public class DefendIronclad : PlainDefend;
+    [VanillaPool(typeof(SilentCardPool))] public class DefendSilent : PlainDefend;
+    [VanillaPool(typeof(DefectCardPool))] public class DefendDefect : PlainDefend;
+    [VanillaPool(typeof(RegentCardPool))] public class DefendRegent : PlainDefend;
+    [VanillaPool(typeof(NecrobinderCardPool))] public class DefendNecrobinder : PlainDefend;
+
     [VanillaPool(typeof(ColorlessCardPool))]
     public class Bravery() : CardModel(0, CardType.Skill, CardRarity.Token, TargetType.Self)
     {
