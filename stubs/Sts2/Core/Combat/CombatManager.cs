@@ -99,8 +99,8 @@ public class CombatManager
         state.Players.Select(p => p.Creature).Where(c => c.IsAlive).ToList();
 
     /// <summary>
-    /// Player side start: block cleared, BeforeSideTurnStart, AfterSideTurnStart; per player the turn number,
-    /// energy refilled to the (modified) max, BeforeHandDraw, the draw of 5, AfterPlayerTurnStart(Late).
+    /// Player side start: block cleared, each player's turn number counted, BeforeSideTurnStart, AfterSideTurnStart;
+    /// per player energy refilled to the (modified) max, BeforeHandDraw, the draw of 5, AfterPlayerTurnStart(Late).
     /// </summary>
     public async Task StartPlayerTurn()
     {
@@ -111,12 +111,12 @@ public class CombatManager
         var ctx = new ThrowingPlayerChoiceContext();
         var participants = PlayerCreatures(state);
         foreach (var creature in participants) creature.Block = 0;
+        foreach (var player in state.Players) player.PlayerCombatState!.TurnNumber++;
         await Hook.Each(state, l => l.BeforeSideTurnStart(ctx, CombatSide.Player, participants, state));
         await Hook.Each(state, l => l.AfterSideTurnStart(CombatSide.Player, participants, state));
         foreach (var player in state.Players)
         {
             var combat = player.PlayerCombatState!;
-            combat.TurnNumber++;
             combat.MaxEnergy = (int)Hook.ModifyMaxEnergy(player, player.Character.MaxEnergy);
             combat.Energy = combat.MaxEnergy;
             await Hook.Each(state, l => l.BeforeHandDraw(player, ctx, state));
@@ -128,7 +128,7 @@ public class CombatManager
         await CheckEnd();
     }
 
-    /// <summary>Plays a card from hand on a target, if it can be played (any unplayable reason stops it).</summary>
+    /// <summary>Plays a card from hand on a target (a Self card on its owner), if it can be played (any unplayable reason stops it).</summary>
     public async Task<UnplayableReason> PlayCard(CardModel card, Creature? target)
     {
         if (!IsInProgress || State?.CurrentSide != CombatSide.Player) return UnplayableReason.NotInHand;
@@ -136,7 +136,7 @@ public class CombatManager
         if (reason != UnplayableReason.None) return reason;
         if (card.TargetType is TargetType.AnyEnemy && (target == null || !target.IsAlive || target.Side != CombatSide.Enemy))
             target = State.HittableEnemies.FirstOrDefault();
-        else if (card.TargetType is TargetType.Self or TargetType.AnyPlayer or TargetType.AnyAlly && target == null)
+        else if (card.TargetType is TargetType.Self || card.TargetType is TargetType.AnyPlayer or TargetType.AnyAlly && target == null)
             target = card.Owner!.Creature;
         await ExecutePlay(card, target, AutoPlayType.None, payCosts: true, forceExhaust: false);
         if (card.Owner != null && _endTurnRequests.Remove(card.Owner) && IsInProgress) await EndPlayerTurn();
@@ -145,10 +145,12 @@ public class CombatManager
 
     /// <summary>
     /// A play: OnEnqueuePlayVfx, BeforeCardPlayed, payment, the card to the play pile, OnPlay (replays too),
-    /// the card to exhaust / out (powers) / discard unless OnPlay moved it, AfterCardPlayed, the post-play phase.
+    /// the card to exhaust / out (powers) / discard unless OnPlay moved it, the play recorded as finished, AfterCardPlayed,
+    /// the post-play phase.
     /// </summary>
     internal async Task ExecutePlay(CardModel card, Creature? target, AutoPlayType autoPlayType, bool payCosts, bool forceExhaust)
     {
+        if (autoPlayType != AutoPlayType.None) target ??= AutoPlayTarget(card);
         _actionsRunning++;
         try { await ResolvePlay(card, target, autoPlayType, payCosts, forceExhaust); }
         finally { _actionsRunning--; }
@@ -189,11 +191,19 @@ public class CombatManager
             else if (card.Type == CardType.Power) await CardPileCmd.RemoveFromCombat(card);
             else await CardPileCmd.Move(card, PileType.Discard, CardPilePosition.Bottom, null, entersCombat: false);
         }
-        await Hook.Each(state, l => l.AfterCardPlayed(ctx, play));
         History.Finished.Add(new CardPlayFinishedEntry(play, state.RoundNumber, state.CurrentSide));
+        await Hook.Each(state, l => l.AfterCardPlayed(ctx, play));
         await Hook.Each(state, l => l.AfterAutoPostPlayPhaseEntered(ctx, owner));
         await CheckEnd();
     }
+
+    /// <summary>The target of an auto-play given none: a random hittable enemy for a single-enemy card, the owner for a self or ally card.</summary>
+    private Creature? AutoPlayTarget(CardModel card) => card.TargetType switch
+    {
+        TargetType.AnyEnemy when State?.HittableEnemies is { Count: > 0 } enemies => State.RunState.Rng.CombatTargets.NextItem(enemies),
+        TargetType.Self or TargetType.AnyPlayer or TargetType.AnyAlly => card.Owner?.Creature,
+        _ => null,
+    };
 
     internal void RequestEndTurn(Player player) => _endTurnRequests.Add(player);
 
@@ -284,7 +294,10 @@ public class CombatManager
         await CheckEnd();
     }
 
-    /// <summary>Ends the fight when every player or every enemy is gone (once no play or potion is resolving); true when it has ended.</summary>
+    /// <summary>
+    /// Ends the fight when every player or every enemy is gone (once no play or potion is resolving); true when it has ended.
+    /// On a win the deck cards hear AfterCombatEnd too (after the fight's listeners).
+    /// </summary>
     public async Task<bool> CheckEnd()
     {
         var state = State;
@@ -302,7 +315,8 @@ public class CombatManager
         IsOverOrEnding = true;
         var room = state.Room;
         await Hook.Each(state, l => l.AfterCombatVictory(room));
-        await Hook.Each(state, l => l.AfterCombatEnd(room));
+        // The deck's cards hear the end of the fight too (a card that counts fights from the deck).
+        await Hook.Each([.. Hook.Listeners(state), .. state.Players.SelectMany(p => p.Deck.Cards)], l => l.AfterCombatEnd(room));
         IsInProgress = false;
         LastOutcome = true;
         var run = (RunState)state.RunState;
