@@ -5,7 +5,7 @@ using MegaCrit.Sts2.Core.Models;
 
 namespace MegaCrit.Sts2.Core.Entities.Cards;
 
-/// <summary>A pile of cards; Cards[0] is the top (of the hand: the top is the newest end, Cards[^1]).</summary>
+/// <summary>A pile of cards; Cards[0] is the top.</summary>
 public class CardPile(PileType type, Player? owner)
 {
     public PileType Type { get; } = type;
@@ -24,7 +24,7 @@ public class CardPile(PileType type, Player? owner)
     {
         var index = position switch
         {
-            CardPilePosition.Top => Type == PileType.Hand ? Cards.Count : 0,
+            CardPilePosition.Top => 0,
             CardPilePosition.Random when rng != null => rng.NextInt(Cards.Count + 1),
             _ => Cards.Count,
         };
