@@ -159,9 +159,10 @@ public class PowersTests
         Start();
         Host.ApplyPower("Mlnl1", 2);
         Assert.Equal(4, Host.Player.GetRelic<EVREVEL.Scripts.Relics.Mlyw>()!.EVREVEL_StoredMlnl1);
-        var curses = Pile(PileType.Draw).Count(n => n == "Mlcs01") + Pile(PileType.Discard).Count(n => n == "Mlcs01");
+        var curses = Host.Player.PlayerCombatState!.AllCards.Count(c => c is EVREVEL.Scripts.Cards.Mlcs01);
         Host.EndTurn();
         Assert.Contains("Mlcs03", Pile(PileType.Hand));
+        Assert.Equal(curses + 1, Host.Player.PlayerCombatState!.AllCards.Count(c => c is EVREVEL.Scripts.Cards.Mlcs01));
     }
 
     [Theory]
