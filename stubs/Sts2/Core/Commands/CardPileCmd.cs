@@ -84,15 +84,10 @@ public static class CardPileCmd
         return results;
     }
 
-    /// <summary>
-    /// Makes count new cards of T for the player of each given creature, into that player's pile. Shown
-    /// cards that fly into the hand land at its newest end (Cards[^1], where the callers look for them);
-    /// the position places them in the other piles.
-    /// </summary>
+    /// <summary>Makes count new cards of T for the player of each given creature, into that player's pile.</summary>
     public static async Task AddToCombatAndPreview<T>(IEnumerable<Creature> creatures, PileType pileType, int count,
         Player? player = null, CardPilePosition position = CardPilePosition.Bottom) where T : CardModel
     {
-        if (pileType == PileType.Hand) position = CardPilePosition.Bottom;
         foreach (var creature in creatures.ToList())
         {
             var owner = creature.Player ?? player;
