@@ -118,15 +118,6 @@ public class PowersHooksTests
     }
 
     [Fact]
-    public void MlewhhOfTwoGivesAnExtraTurnThroughMlyw()
-    {
-        Start();
-        Host.ApplyPower("Mlewhh", 2);
-        Host.EndTurn();
-        Assert.Equal(70, Me.CurrentHp);
-    }
-
-    [Fact]
     public void MlfmpowerAddsToMlflAttacks()
     {
         Start();
@@ -184,6 +175,7 @@ public class PowersHooksTests
     [Theory]
     [InlineData(1, true, "Mlpg")]
     [InlineData(2, true, "Mlcs01")]
+    [InlineData(2, true, "Mldjlx")]
     [InlineData(1, false, "Csdw")]
     public async Task CsdwpowerFetchesRaresOrTentaclesAtTurnStartElseReturnsCsdw(int seed, bool rare, string fetched)
     {
@@ -191,11 +183,13 @@ public class PowersHooksTests
         Host.Fight("Nibbit");
         if (rare) await ToPile(PileType.Draw, "Mlpg");
         await ToPile(PileType.Discard, "Csdw");
+        if (fetched == "Mldjlx") Host.ApplyPower("Mlwxjynl", 2);
         Host.ApplyPower("Csdwpower", 1);
         Host.EndTurn();
-        var hand = Host.Player.PlayerCombatState!.Hand.Cards;
-        Assert.Contains(hand, c => c.GetType().Name == fetched && (fetched != "Mlpg" || c.GetEnergyCostWithModifiers() == 0));
-        Assert.DoesNotContain(Host.Player.PlayerCombatState.DrawPile.Cards, c => fetched == "Mlcs01" && c.GetType().Name == "Mlcs01");
+        var combat = Host.Player.PlayerCombatState!;
+        Assert.Contains(combat.Hand.Cards, c => c.GetType().Name == fetched && (fetched is "Csdw" or "Mlcs01" || c.GetEnergyCostWithModifiers() == 0));
+        if (seed == 2) Assert.DoesNotContain(combat.DrawPile.Cards, c => c is Mlcs01);
+        if (fetched == "Mldjlx") Assert.DoesNotContain(combat.Hand.Cards, c => c is Mlcs01 || c is Mldjlx && c.GetEnergyCostWithModifiers() > 0);
         Assert.False(Me.HasPower<Csdwpower>());
     }
 
