@@ -66,5 +66,9 @@ namespace STS2RitsuLib.Combat.CardTargeting
     {
         /// <summary>Any living creature: the player, an ally or an enemy.</summary>
         public const TargetType Anyone = (TargetType)1001;
+
+        /// <summary>The host's target rule for the framework's types.</summary>
+        internal static bool? Fits(TargetType type, MegaCrit.Sts2.Core.Entities.Creatures.Creature target) =>
+            type == Anyone ? target.IsAlive : null;
     }
 }

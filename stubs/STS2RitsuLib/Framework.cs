@@ -131,7 +131,7 @@ namespace STS2RitsuLib.Interop
             ModelDb.IsRegistered(poolType) ? (T)ModelDb.Get(poolType) : Register<T>(modId, poolType);
     }
 
-    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays).</summary>
+    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, target types, animations, overlays).</summary>
     internal static class ServiceRuntime
     {
         private static bool _installed;
@@ -142,6 +142,7 @@ namespace STS2RitsuLib.Interop
             _installed = true;
             Combat.AttackHits.AttackHitRuntime.Install();
             MegaCrit.Sts2.Core.Entities.Players.PlayerCombatState.MaxHandSizeModifiers.Add(Combat.HandSize.MaxHandSizeRuntime.Modify);
+            PotionCmd.CustomTargetRules.Add(Combat.CardTargeting.CustomTargetType.Fits);
             CreatureCmd.AnimationTriggered += Scaffolding.Visuals.StateMachine.ModAnimStateMachine.OnAnimationTriggered;
             MegaCrit.Sts2.Core.Nodes.Cards.NCard.OverlayReloaded += Models.Capabilities.CardCapabilityRuntime.OnOverlayReloaded;
         }
