@@ -29,9 +29,9 @@ public abstract class PotionModel : AbstractModel
 
     internal Task InvokeOnUse(PlayerChoiceContext choiceContext, Creature? target) => OnUse(choiceContext, target);
 
-    /// <summary>Discards the potion from its slot.</summary>
+    /// <summary>Discards the potion from its slot (nothing to await: a patch may skip it without leaving a task).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public Task Discard() => PotionCmd.Discard(this);
+    public void Discard() => _ = PotionCmd.Discard(this);
 
     /// <summary>Takes the potion out of its slot just before it is used.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -105,7 +105,7 @@ namespace MegaCrit.Sts2.Core.Nodes.Potions
 
         public bool DiscardEnabled => _discardButton?.IsEnabled ?? false;
 
-        public void OnDiscardButtonPressed() => _ = Potion.Discard();
+        public void OnDiscardButtonPressed() => Potion.Discard();
     }
 }
 
