@@ -100,12 +100,18 @@ public static class Host
         PowerCmd.Apply(new ThrowingPlayerChoiceContext(), Model<PowerModel>(name), Target(target)!, amount, Player.Creature)
             .GetAwaiter().GetResult();
 
-    /// <summary>Gets the named potion and uses it on the target; false when it could not be had or used.</summary>
+    /// <summary>Uses the named potion on the target: the first one held, else one got into a free slot; false when it could not be had or used.</summary>
     public static bool UsePotion(string name, int? target = null)
     {
-        var procured = PotionCmd.TryToProcure(Model<PotionModel>(name), Player).GetAwaiter().GetResult();
-        if (!procured.success) return false;
-        return CombatManager.Instance.UsePotion(procured.potion!, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
+        var model = Model<PotionModel>(name);
+        var potion = Player.Potions.FirstOrDefault(p => p.GetType() == model.GetType());
+        if (potion == null)
+        {
+            var procured = PotionCmd.TryToProcure(model, Player).GetAwaiter().GetResult();
+            if (!procured.success) return false;
+            potion = procured.potion!;
+        }
+        return CombatManager.Instance.UsePotion(potion, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
             .GetAwaiter().GetResult();
     }
 
