@@ -45,7 +45,14 @@ public static class Host
         return RunManager.Instance.StartRun(Model<CharacterModel>(character), seed).GetAwaiter().GetResult();
     }
 
-    /// <summary>Enters a combat room with the named monsters, or with the named encounter's monsters.</summary>
+    /// <summary>Another player (co-op ally) joins the run as the character.</summary>
+    public static Player AddPlayer(string character) =>
+        RunManager.Instance.AddPlayer(Model<CharacterModel>(character)).GetAwaiter().GetResult();
+
+    /// <summary>
+    /// Enters a combat room with the named monsters (a monster room, or the room type named first: Elite, Boss),
+    /// or with the named encounter's monsters.
+    /// </summary>
     public static CombatState Fight(params string[] names)
     {
         if (names.Length == 1 && ModelDb.FindByName(names[0]) is EncounterModel encounter)
@@ -54,8 +61,9 @@ public static class Host
         }
         else
         {
-            var monsters = names.Select(Model<MonsterModel>).ToList();
-            Await(RunManager.Instance.EnterRoom(new CombatRoom(RoomType.Monster), monsters));
+            var typed = names.Length > 1 && Enum.GetNames<RoomType>().Contains(names[0], StringComparer.OrdinalIgnoreCase);
+            var monsters = names.Skip(typed ? 1 : 0).Select(Model<MonsterModel>).ToList();
+            Await(RunManager.Instance.EnterRoom(new CombatRoom(typed ? Enum.Parse<RoomType>(names[0], true) : RoomType.Monster), monsters));
         }
         return CombatManager.Instance.State!;
     }
@@ -73,9 +81,10 @@ public static class Host
         return cards;
     }
 
-    /// <summary>The creature at an index: 0 is the player, 1.. the enemies in order.</summary>
+    /// <summary>The creature at an index: 0 is the player, 1.. the enemies in order, -1.. the allies (other players) in order.</summary>
     public static Creature? Target(int? index) =>
-        index is null ? null : index == 0 ? Player.Creature : Combat.Enemies.ElementAtOrDefault(index.Value - 1);
+        index is null ? null : index == 0 ? Player.Creature
+        : index < 0 ? Run.Players.ElementAtOrDefault(-index.Value)?.Creature : Combat.Enemies.ElementAtOrDefault(index.Value - 1);
 
     /// <summary>Plays the first hand card of the named type on the target; the reasons it could not be played, if any.</summary>
     public static UnplayableReason Play(string name, int? target = null)
@@ -174,6 +183,27 @@ public static class Host
         CardCmd.Upgrade(card);
         return card;
     }
+
+    /// <summary>Replaces the player's relic of the named type by its upgrade (GetUpgradeReplacement); null when no held relic has that name.</summary>
+    public static RelicModel? UpgradeRelic(string name)
+    {
+        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (relic == null) return null;
+        var upgrade = relic.GetUpgradeReplacement() ?? throw new ArgumentException($"{name} has no upgrade.");
+        Await(RelicCmd.Replace(relic, upgrade));
+        return Player.Relics.First(r => r.GetType() == upgrade.GetType());
+    }
+
+    /// <summary>Right-clicks the player's relic of the named type; true when a handler acted on the click.</summary>
+    public static bool RightClickRelic(string name)
+    {
+        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new ArgumentException($"No relic {name} held.");
+        return RelicRightClickHandlers.Any(handler => handler(relic).GetAwaiter().GetResult());
+    }
+
+    /// <summary>What frameworks do on a relic right-click: true when the click was handled.</summary>
+    public static List<Func<RelicModel, Task<bool>>> RelicRightClickHandlers { get; } = [];
 
     /// <summary>The state, as the example prints it.</summary>
     public static string Describe()
