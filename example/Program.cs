@@ -44,6 +44,9 @@ foreach (var step in steps)
             case "potion":
                 if (!Host.UsePotion(words[1], Index(2))) Console.WriteLine("  potion not used");
                 break;
+            case "discard":
+                if (!Host.DiscardPotion(words[1])) Console.WriteLine("  potion not discarded");
+                break;
             case "relic": Host.ObtainRelic(words[1]); break;
             case "click": Console.WriteLine(Host.RightClickRelic(words[1]) ? "  handled" : "  not handled"); break;
             case "power": Host.ApplyPower(words[1], int.Parse(words[2]), Index(3) ?? 0); break;

@@ -9,6 +9,7 @@ using MegaCrit.Sts2.Core.Entities.Players;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Modding;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Nodes.Potions;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
@@ -122,6 +123,17 @@ public static class Host
         }
         return CombatManager.Instance.UsePotion(potion, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
             .GetAwaiter().GetResult();
+    }
+
+    /// <summary>Discards the first held potion of that name with its popup's Discard button, as a player does; false when none is held or it stays.</summary>
+    public static bool DiscardPotion(string name)
+    {
+        var potion = Player.Potions.FirstOrDefault(p => p.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (potion == null) return false;
+        var popup = new NPotionPopup(potion);
+        popup._Ready();
+        if (popup.DiscardEnabled) popup.OnDiscardButtonPressed();
+        return !Player.Potions.Contains(potion);
     }
 
     /// <summary>Unblockable damage from no one to the target (0 the player), as an event or a trap deals it, in or out of a fight.</summary>
