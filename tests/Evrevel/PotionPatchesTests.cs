@@ -31,6 +31,7 @@ public class PotionPatchesTests
         Host.Choose(Hand.Where(c => c is not Mlfc).ToList().IndexOf(sealedCard));
         Host.Play("Mlfc");
         Assert.Equal((3, "Mlfcpotion"), (Host.Player.Deck.Cards.Count(c => c is Mlfy), string.Join(" ", Host.Player.Potions)));
+        Assert.Contains("MLFY", string.Join(" ", Host.Player.Potions[0].HoverTips));
         Assert.True(Host.UsePotion("Mlfcpotion", 0));
         var back = Hand.Last();
         Assert.True(back is Mlfy { BaseReplayCount: 2 } && Host.Player.Deck.Cards.Contains(back.DeckVersion!));
