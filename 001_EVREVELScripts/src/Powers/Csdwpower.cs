@@ -163,7 +163,7 @@ public class Csdwpower : ModPowerTemplate
             PileType.Hand,
             1,
             owner,
-            CardPilePosition.Bottom);
+            CardPilePosition.Top);
 
         // Assumes the new card is the last in hand; if something else ends up there the setup
         // below is skipped.

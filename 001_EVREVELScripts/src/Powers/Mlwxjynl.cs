@@ -81,7 +81,7 @@ public class Mlwxjynl : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvide
         if (player == null) return;
 
         await CardPileCmd.AddToCombatAndPreview<ShivThrowCard>(
-            new[] { Owner }, PileType.Hand, 1, player, CardPilePosition.Bottom);
+            new[] { Owner }, PileType.Hand, 1, player, CardPilePosition.Top);
 
         // Takes the last hand card as the one just added; if it is not ShivThrowCard, no cost is set.
         var handCards = PileType.Hand.GetPile(player).Cards;
@@ -170,7 +170,7 @@ public class Mlwxjynl : ModPowerTemplate, IPowerExtraIconAmountLabelSpecsProvide
 
         await CardCmd.Discard(choiceContext, card);
         await CardPileCmd.AddToCombatAndPreview<Mldjlx>(
-            new[] { Owner }, PileType.Hand, 1, Owner.Player, CardPilePosition.Bottom);
+            new[] { Owner }, PileType.Hand, 1, Owner.Player, CardPilePosition.Top);
 
         var handCardsAfter = PileType.Hand.GetPile(player).Cards;
         var newCard = handCardsAfter.LastOrDefault();
