@@ -117,7 +117,7 @@ public class CardsUncommonTests
         Fight();
         Host.Hand("Divination");
         Host.Play("Divination");
-        Assert.IsAssignableFrom<TarotCard>(S.Hand.Cards[0]);
+        Assert.IsAssignableFrom<TarotCard>(S.Hand.Cards[^1]);
     }
 
     [Fact]

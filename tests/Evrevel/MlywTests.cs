@@ -60,7 +60,7 @@ public class MlywTests
         Host.StartRun("EvrevelCharacter");
         Host.Fight("Nibbit");
         var combat = Host.Player.PlayerCombatState!;
-        Assert.Equal(typeof(Mlywcs), combat.Hand.Cards[0].GetType());
+        Assert.Contains(combat.Hand.Cards, c => c is Mlywcs);
         var cards = Host.Hand("Cscspy", "Cscspy", "Cscspy", "Mlfy");
         Assert.Equal("None None None None", string.Join(" ", cards.Select(card => Host.Play(card))));
         Assert.Equal("Cscspy Cscspy", string.Join(" ", combat.ExhaustPile.Cards));

@@ -22,7 +22,8 @@ public class CardPile(PileType type, Player? owner)
 
     internal void Insert(CardModel card, CardPilePosition position, Random.Rng? rng)
     {
-        var index = position switch
+        // A hand has no top or bottom: a card added to it goes to its end.
+        var index = Type == PileType.Hand ? Cards.Count : position switch
         {
             CardPilePosition.Top => 0,
             CardPilePosition.Random when rng != null => rng.NextInt(Cards.Count + 1),
