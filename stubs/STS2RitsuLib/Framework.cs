@@ -137,7 +137,7 @@ namespace STS2RitsuLib.Interop
             ModelDb.IsRegistered(poolType) ? (T)ModelDb.Get(poolType) : Register<T>(modId, poolType);
     }
 
-    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays, hand outlines in the state, relic right-clicks).</summary>
+    /// <summary>Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, target types, animations, overlays, hand outlines in the state, relic right-clicks).</summary>
     internal static class ServiceRuntime
     {
         private static bool _installed;
@@ -148,6 +148,7 @@ namespace STS2RitsuLib.Interop
             _installed = true;
             Combat.AttackHits.AttackHitRuntime.Install();
             MegaCrit.Sts2.Core.Entities.Players.PlayerCombatState.MaxHandSizeModifiers.Add(Combat.HandSize.MaxHandSizeRuntime.Modify);
+            PotionCmd.CustomTargetRules.Add(Combat.CardTargeting.CustomTargetType.Fits);
             CreatureCmd.AnimationTriggered += Scaffolding.Visuals.StateMachine.ModAnimStateMachine.OnAnimationTriggered;
             MegaCrit.Sts2.Core.Nodes.Cards.NCard.OverlayReloaded += Models.Capabilities.CardCapabilityRuntime.OnOverlayReloaded;
             MegaCrit.Sts2.Host.Host.ExtraStateLines.Add(Scaffolding.Cards.HandOutline.ModCardHandOutlineRegistry.StateLine);
