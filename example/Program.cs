@@ -48,6 +48,9 @@ foreach (var step in steps)
             case "potion":
                 if (!Host.UsePotion(words[1], Index(2))) Console.WriteLine("  potion not used");
                 break;
+            case "discard":
+                if (!Host.DiscardPotion(words[1])) Console.WriteLine("  potion not discarded");
+                break;
             case "relic": Host.ObtainRelic(words[1]); break;
             case "click": Console.WriteLine(Host.RightClickRelic(words[1]) ? "  handled" : "  not handled"); break;
             case "power": Host.ApplyPower(words[1], int.Parse(words[2]), Index(3) ?? 0); break;
@@ -58,6 +61,13 @@ foreach (var step in steps)
             case "option": Host.ChooseOption(int.Parse(words[1])); break;
             case "rest": Console.WriteLine("  options: " + string.Join(", ", Host.Rest(words.ElementAtOrDefault(1)))); break;
             case "reward": Console.WriteLine(Host.TakeReward(Index(1) ?? 0) ? "  taken" : "  not taken"); break;
+            case "reload": Console.WriteLine("  saved: " + string.Join(" | ", Host.ReloadRewards())); break;
+            case "setting":
+                var setting = Host.Settings.TryGetValue(words[1], out var found) ? found
+                    : throw new ArgumentException($"No setting {words[1]}; settings: {string.Join(", ", Host.Settings.Keys)}.");
+                if (words.Length > 2) setting.Write(words[2].Equals("on", StringComparison.OrdinalIgnoreCase));
+                Console.WriteLine($"  {words[1]}: {(setting.Read() ? "on" : "off")}");
+                break;
             case "shop": Console.WriteLine("  stock: " + string.Join(", ", Host.Shop().Select(c => c.Card))); break;
             case "upgrade":
                 if (Host.UpgradeRelic(words[1]) == null) Host.Upgrade(words[1]);

@@ -41,8 +41,13 @@ namespace STS2RitsuLib
         /// <summary>The settings pages registered, by mod id.</summary>
         public static Dictionary<string, ModSettingsPageBuilder> SettingsPages { get; } = new();
 
-        public static void RegisterModSettings(string modId, Func<ModSettingsPageBuilder, ModSettingsPageBuilder> build) =>
-            SettingsPages[modId] = build(new ModSettingsPageBuilder(modId));
+        /// <summary>Registers the page; the host's settings list gets its toggles (as "{modId}.{toggle id}").</summary>
+        public static void RegisterModSettings(string modId, Func<ModSettingsPageBuilder, ModSettingsPageBuilder> build)
+        {
+            var page = SettingsPages[modId] = build(new ModSettingsPageBuilder(modId));
+            foreach (var toggle in page.Sections.SelectMany(s => s.Entries).Where(e => e is { Read: not null, Write: not null }))
+                MegaCrit.Sts2.Host.Host.Settings[$"{modId}.{toggle.Id}"] = (toggle.Read!, toggle.Write!);
+        }
     }
 
     /// <summary>The framework's own set-up, run by the host when it loads the framework.</summary>
@@ -54,6 +59,7 @@ namespace STS2RitsuLib
             SecondaryResourceRuntime.Install();
             Unlocks.UnlockRuntime.Install();
             Interop.ServiceRuntime.Install();
+            Combat.Rewards.ModRewardRegistry.Install();
         }
     }
 }
@@ -132,8 +138,8 @@ namespace STS2RitsuLib.Interop
     }
 
     /// <summary>
-    /// Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, animations, overlays,
-    /// hand outlines in the state, relic right-clicks, top-bar clicks, node attachments, card UIs, creature visuals).
+    /// Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, target types, animations,
+    /// overlays, hand outlines in the state, relic right-clicks, top-bar clicks, node attachments, card UIs, creature visuals).
     /// </summary>
     internal static class ServiceRuntime
     {
@@ -145,6 +151,7 @@ namespace STS2RitsuLib.Interop
             _installed = true;
             Combat.AttackHits.AttackHitRuntime.Install();
             MegaCrit.Sts2.Core.Entities.Players.PlayerCombatState.MaxHandSizeModifiers.Add(Combat.HandSize.MaxHandSizeRuntime.Modify);
+            PotionCmd.CustomTargetRules.Add(Combat.CardTargeting.CustomTargetType.Fits);
             CreatureCmd.AnimationTriggered += Scaffolding.Visuals.StateMachine.ModAnimStateMachine.OnAnimationTriggered;
             MegaCrit.Sts2.Core.Nodes.Cards.NCard.OverlayReloaded += Models.Capabilities.CardCapabilityRuntime.OnOverlayReloaded;
             MegaCrit.Sts2.Host.Host.ExtraStateLines.Add(Scaffolding.Cards.HandOutline.ModCardHandOutlineRegistry.StateLine);

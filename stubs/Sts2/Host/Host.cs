@@ -9,6 +9,8 @@ using MegaCrit.Sts2.Core.Entities.Players;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Modding;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Nodes.Potions;
+using MegaCrit.Sts2.Core.Rewards;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
@@ -111,13 +113,30 @@ public static partial class Host
         PowerCmd.Apply(new ThrowingPlayerChoiceContext(), Model<PowerModel>(name), Target(target)!, amount, Player.Creature)
             .GetAwaiter().GetResult();
 
-    /// <summary>Gets the named potion and uses it on the target; false when it could not be had or used.</summary>
+    /// <summary>Uses the named potion on the target: the first one held, else one got into a free slot; false when it could not be had or used.</summary>
     public static bool UsePotion(string name, int? target = null)
     {
-        var procured = PotionCmd.TryToProcure(Model<PotionModel>(name), Player).GetAwaiter().GetResult();
-        if (!procured.success) return false;
-        return CombatManager.Instance.UsePotion(procured.potion!, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
+        var model = Model<PotionModel>(name);
+        var potion = Player.Potions.FirstOrDefault(p => p.GetType() == model.GetType());
+        if (potion == null)
+        {
+            var procured = PotionCmd.TryToProcure(model, Player).GetAwaiter().GetResult();
+            if (!procured.success) return false;
+            potion = procured.potion!;
+        }
+        return CombatManager.Instance.UsePotion(potion, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
             .GetAwaiter().GetResult();
+    }
+
+    /// <summary>Discards the first held potion of that name with its popup's Discard button, as a player does; false when none is held or it stays.</summary>
+    public static bool DiscardPotion(string name)
+    {
+        var potion = Player.Potions.FirstOrDefault(p => p.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (potion == null) return false;
+        var popup = new NPotionPopup(potion);
+        popup._Ready();
+        if (popup.DiscardEnabled) popup.OnDiscardButtonPressed();
+        return !Player.Potions.Contains(potion);
     }
 
     /// <summary>Unblockable damage from no one to the target (0 the player), as an event or a trap deals it, in or out of a fight.</summary>
@@ -131,9 +150,11 @@ public static partial class Host
     /// <summary>Sets the player's current HP, as an event does.</summary>
     public static void SetHp(int amount) => Await(CreatureCmd.SetCurrentHp(Player.Creature, amount));
 
+    /// <summary>Enters an event room with the named event; an event whose IsAllowed refuses this run is not started.</summary>
     public static EventModel StartEvent(string name)
     {
         var model = Model<EventModel>(name).ToMutable();
+        if (!model.IsAllowed(Run)) throw new InvalidOperationException($"Event {name} is not allowed in this run.");
         Await(RunManager.Instance.EnterRoom(new EventRoom(model)));
         return model;
     }
@@ -160,6 +181,33 @@ public static partial class Host
         index >= 0 && index < Run.PendingRewards.Count
             ? RunManager.Instance.TakeReward(index).GetAwaiter().GetResult()
             : throw new ArgumentException($"No reward {index}; {Run.PendingRewards.Count} pending.");
+
+    /// <summary>
+    /// Saves the run's pending rewards and loads them back, as quitting and continuing the run does; the saved texts.
+    /// A reward is saved by the first handler that gives a text for it; the host's own kinds stay as they are.
+    /// </summary>
+    public static List<string> ReloadRewards()
+    {
+        var rewards = Run.PendingRewards;
+        var texts = new List<string>();
+        for (var i = 0; i < rewards.Count; i++)
+        {
+            foreach (var (save, load) in RewardSaveHandlers)
+            {
+                if (save(rewards[i]) is not { } text) continue;
+                texts.Add(text);
+                rewards[i] = load(text, rewards[i].Player) ?? throw new InvalidOperationException($"The saved reward {text} could not be loaded.");
+                break;
+            }
+        }
+        return texts;
+    }
+
+    /// <summary>How frameworks save the reward kinds they add (null: not theirs) and load them back.</summary>
+    public static List<(Func<Reward, string?> Save, Func<string, Player, Reward?> Load)> RewardSaveHandlers { get; } = [];
+
+    /// <summary>Mod settings that frameworks expose (by "MOD.id"): read and write.</summary>
+    public static Dictionary<string, (Func<bool> Read, Action<bool> Write)> Settings { get; } = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Enters a merchant: its card stock (as the listeners modify it).</summary>
     public static List<CardCreationResult> Shop()

@@ -126,7 +126,7 @@ namespace MegaCrit.Sts2.Core.Nodes.Potions
 
         public bool DiscardEnabled => _discardButton?.IsEnabled ?? false;
 
-        public void OnDiscardButtonPressed() => _ = Potion.Discard();
+        public void OnDiscardButtonPressed() => Potion.Discard();
     }
 }
 
