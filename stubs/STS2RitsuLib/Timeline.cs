@@ -76,7 +76,7 @@ namespace STS2RitsuLib.Unlocks
     {
         private static readonly Dictionary<Type, Type> RequiredByModel = new();
         private static readonly Dictionary<Type, Type> RequiredByPool = new();
-        private static readonly List<(Type character, Type epoch, Func<RunState, Type, bool> condition, string rule)> Triggers = [];
+        private static readonly List<(Type character, Type epoch, Func<RunState, Type, bool> condition, Func<string> rule)> Triggers = [];
         private static bool _installed;
 
         /// <summary>Characters whose ascension selection shows once the epoch is obtained.</summary>
@@ -91,7 +91,7 @@ namespace STS2RitsuLib.Unlocks
         public static void Obtain(Type epochType) => UnlockState.Current.ObtainedEpochs.Add(TimelineRegistry.EpochOf(epochType).Id);
 
         /// <summary>The condition is read at a run's end; the rule tells it in words.</summary>
-        internal static void AddTrigger(Type character, Type epoch, Func<RunState, Type, bool> condition, string rule) =>
+        internal static void AddTrigger(Type character, Type epoch, Func<RunState, Type, bool> condition, Func<string> rule) =>
             Triggers.Add((character, epoch, condition, rule));
 
         private static int FightsWon(Type character, RoomType room) => UnlockState.Current.FightsWon.GetValueOrDefault((character, room));
@@ -100,15 +100,17 @@ namespace STS2RitsuLib.Unlocks
         {
             var name = character.Name;
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterRunAsAttribute>())
-                AddTrigger(character, a.EpochType, (_, _) => true, $"finish a run as {name}");
+                AddTrigger(character, a.EpochType, (_, _) => true, () => $"finish a run as {name}");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterWinAsAttribute>())
-                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory, $"win a run as {name}");
+                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory, () => $"win a run as {name}");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterEliteVictoriesAttribute>())
-                AddTrigger(character, a.EpochType, (_, c) => FightsWon(c, RoomType.Elite) >= a.Count, $"{a.Count} elite fights won as {name}");
+                AddTrigger(character, a.EpochType, (_, c) => FightsWon(c, RoomType.Elite) >= a.Count,
+                    () => $"{a.Count} elite fights won as {name} ({FightsWon(character, RoomType.Elite)} so far)");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterBossVictoriesAttribute>())
-                AddTrigger(character, a.EpochType, (_, c) => FightsWon(c, RoomType.Boss) >= a.Count, $"{a.Count} boss fights won as {name}");
+                AddTrigger(character, a.EpochType, (_, c) => FightsWon(c, RoomType.Boss) >= a.Count,
+                    () => $"{a.Count} boss fights won as {name} ({FightsWon(character, RoomType.Boss)} so far)");
             foreach (var a in character.GetCustomAttributes<UnlockEpochAfterAscensionOneWinAttribute>())
-                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory && run.AscensionLevel >= 1, $"win a run at ascension 1+ as {name}");
+                AddTrigger(character, a.EpochType, (run, _) => run.IsVictory && run.AscensionLevel >= 1, () => $"win a run at ascension 1+ as {name}");
             if (character.GetCustomAttribute<RevealAscensionAfterEpochAttribute>() is { } reveal) AscensionRevealEpochs[character] = reveal.EpochType;
         }
 
@@ -139,7 +141,7 @@ namespace STS2RitsuLib.Unlocks
                 text.AppendLine($"story {story.Key}:");
                 foreach (var (type, epoch) in TimelineRegistry.Epochs.Where(e => e.Value.StoryType == story.GetType()).OrderBy(e => e.Value.Order))
                 {
-                    var rules = Triggers.Where(t => t.epoch == type).Select(t => t.rule).ToList();
+                    var rules = Triggers.Where(t => t.epoch == type).Select(t => t.rule()).ToList();
                     text.AppendLine($"  {epoch.Order} {epoch.Epoch.Id}: " + (IsObtained(state, type) ? "obtained"
                         : "locked, " + (rules.Count > 0 ? string.Join(" or ", rules) : "nothing obtains it")));
                 }
@@ -175,6 +177,6 @@ namespace STS2RitsuLib.Unlocks
 
         /// <summary>Finishing a run as TCharacter obtains TEpoch.</summary>
         public void UnlockEpochAfterRunAs<TCharacter, TEpoch>() where TCharacter : CharacterModel where TEpoch : EpochModel =>
-            UnlockRuntime.AddTrigger(typeof(TCharacter), typeof(TEpoch), (_, _) => true, $"finish a run as {typeof(TCharacter).Name}");
+            UnlockRuntime.AddTrigger(typeof(TCharacter), typeof(TEpoch), (_, _) => true, () => $"finish a run as {typeof(TCharacter).Name}");
     }
 }
