@@ -125,6 +125,8 @@ public class AttackCommand
                 : _allOpponentsOf != null ? [.. Opponents(_allOpponentsOf)]
                 : _randomOpponentsOf != null && Opponents(_randomOpponentsOf) is { Count: > 0 } opponents
                     ? [_randomOpponentsOf.RunState.Rng.CombatTargets.NextItem(opponents)]
+                    // A monster's attack aimed at no one in particular hits its opponents (the players).
+                    : Monster != null && combat != null ? [.. Opponents(combat)]
                     : [];
             targets = targets.Where(t => t.IsAlive).ToList();
             if (targets.Count == 0) break;
