@@ -34,6 +34,7 @@ foreach (var step in steps)
             case "run": Host.StartRun(words[1], Index(2) ?? 1); break;
             case "ally": Host.AddPlayer(words[1]); break;
             case "fight": Host.Fight(words[1..]); break;
+            case "room": Host.ShowRoom(); break;
             case "hand": Host.Hand(words[1..]); break;
             case "play":
                 var reason = Host.Play(words[1], Index(2));

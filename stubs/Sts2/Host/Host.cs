@@ -9,6 +9,9 @@ using MegaCrit.Sts2.Core.Entities.Players;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Modding;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.MonsterMoves.Intents;
+using MegaCrit.Sts2.Core.Nodes.Combat;
+using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
@@ -66,6 +69,21 @@ public static class Host
             Await(RunManager.Instance.EnterRoom(new CombatRoom(typed ? Enum.Parse<RoomType>(names[0], true) : RoomType.Monster), monsters));
         }
         return CombatManager.Instance.State!;
+    }
+
+    /// <summary>
+    /// Shows the combat room (nothing is drawn): NCombatRoom.Instance holds a node per creature of the fight in
+    /// progress and of the fights after, so code that places or animates creature nodes runs. Null hides it again.
+    /// </summary>
+    public static NCombatRoom ShowRoom()
+    {
+        var room = new NCombatRoom();
+        NCombatRoom.Instance = room;
+        if (CombatManager.Instance.IsInProgress)
+        {
+            foreach (var creature in Combat.Creatures) room.AddChild(new NCreature { Entity = creature });
+        }
+        return room;
     }
 
     /// <summary>Puts new cards of the named types into the hand.</summary>
@@ -225,7 +243,7 @@ public static class Host
             foreach (var enemy in state.Enemies)
             {
                 var intents = enemy.Monster?.NextMove is { } move
-                    ? $" intent {move.Id}({string.Join(", ", move.Intents.Select(it => it.GetIntentLabel(state.Players.Select(p => p.Creature), enemy).GetFormattedText()))})"
+                    ? $" intent {move.Id}({string.Join(", ", move.Intents.Select(it => IntentText(it, state.Players.Select(p => p.Creature), enemy)))})"
                     : "";
                 text.AppendLine($"enemy #{i++} {enemy}{(enemy.Powers.Count > 0 ? " powers " + string.Join(", ", enemy.Powers) : "")}{intents}");
             }
@@ -237,6 +255,14 @@ public static class Host
         if (run.PendingRewards.Count > 0)
             text.AppendLine("rewards: " + string.Join(" | ", run.PendingRewards.Select((r, n) => $"{n}: {r}")));
         return text.ToString();
+    }
+
+    /// <summary>An intent's label: the table's text, or without one its prefix and the label's numbers (damage x hits, a card count).</summary>
+    public static string IntentText(AbstractIntent intent, IEnumerable<Creature> targets, Creature owner)
+    {
+        var label = intent.GetIntentLabel(targets, owner);
+        return label.Exists() || label.Variables.Count == 0 ? label.GetFormattedText()
+            : $"{intent.Prefix} {string.Join("x", label.Variables.Values)}";
     }
 
     /// <summary>Extra lines per player that frameworks add to the state (for example a secondary resource).</summary>

@@ -8,6 +8,8 @@ using MegaCrit.Sts2.Core.Entities.Potions;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Hooks;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Nodes.Combat;
+using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Rewards;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
@@ -56,8 +58,13 @@ public class CombatManager
         IsOverOrEnding = false;
         LastOutcome = null;
         IsInProgress = true;
+        if (NCombatRoom.Instance is { } shown)
+        {
+            foreach (var node in shown.GetChildren().OfType<NCreature>().ToList()) shown.RemoveChild(node);
+        }
         foreach (var player in run.Players)
         {
+            ShowInRoom(player.Creature);
             var combat = new PlayerCombatState(player);
             player.PlayerCombatState = combat;
             player.Creature.CombatState = state;
@@ -91,9 +98,13 @@ public class CombatManager
         monster.Creature = creature;
         monster.SetUpMoves();
         state.EnemyList.Add(creature);
+        ShowInRoom(creature);
         await monster.AfterAddedToRoom();
         return creature;
     }
+
+    /// <summary>While a host shows the combat room (NCombatRoom.Instance set), each creature of the fight has its node there.</summary>
+    private static void ShowInRoom(Creature creature) => NCombatRoom.Instance?.AddChild(new NCreature { Entity = creature });
 
     private static IReadOnlyList<Creature> PlayerCreatures(CombatState state) =>
         state.Players.Select(p => p.Creature).Where(c => c.IsAlive).ToList();
