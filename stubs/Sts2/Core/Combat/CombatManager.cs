@@ -8,6 +8,7 @@ using MegaCrit.Sts2.Core.Entities.Potions;
 using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Hooks;
 using MegaCrit.Sts2.Core.Models;
+using MegaCrit.Sts2.Core.Models.Powers;
 using MegaCrit.Sts2.Core.Nodes.Combat;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Rewards;
@@ -298,10 +299,15 @@ public class CombatManager
         await CheckEnd();
     }
 
-    /// <summary>After a creature died or escaped: an enemy leaves the fight.</summary>
+    /// <summary>After a creature died or escaped: an enemy leaves the fight; minions leave with the last enemy that is none.</summary>
     internal async Task AfterCreatureLeft(Creature creature)
     {
         if (State != null && creature.Monster != null) State.EnemyList.Remove(creature);
+        if (State != null && creature.Monster != null && !creature.HasPower<MinionPower>()
+            && State.EnemyList.Where(e => e.IsAlive).ToList() is { Count: > 0 } left && left.All(e => e.HasPower<MinionPower>()))
+        {
+            foreach (var minion in left) await CreatureCmd.Escape(minion, true);
+        }
         await CheckEnd();
     }
 
