@@ -11,6 +11,7 @@ using MegaCrit.Sts2.Core.Modding;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.MonsterMoves.Intents;
 using MegaCrit.Sts2.Core.Nodes.Combat;
+using MegaCrit.Sts2.Core.Nodes.Potions;
 using MegaCrit.Sts2.Core.Nodes.Rooms;
 using MegaCrit.Sts2.Core.Rooms;
 using MegaCrit.Sts2.Core.Runs;
@@ -127,13 +128,30 @@ public static class Host
         PowerCmd.Apply(new ThrowingPlayerChoiceContext(), Model<PowerModel>(name), Target(target)!, amount, Player.Creature)
             .GetAwaiter().GetResult();
 
-    /// <summary>Gets the named potion and uses it on the target; false when it could not be had or used.</summary>
+    /// <summary>Uses the named potion on the target: the first one held, else one got into a free slot; false when it could not be had or used.</summary>
     public static bool UsePotion(string name, int? target = null)
     {
-        var procured = PotionCmd.TryToProcure(Model<PotionModel>(name), Player).GetAwaiter().GetResult();
-        if (!procured.success) return false;
-        return CombatManager.Instance.UsePotion(procured.potion!, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
+        var model = Model<PotionModel>(name);
+        var potion = Player.Potions.FirstOrDefault(p => p.GetType() == model.GetType());
+        if (potion == null)
+        {
+            var procured = PotionCmd.TryToProcure(model, Player).GetAwaiter().GetResult();
+            if (!procured.success) return false;
+            potion = procured.potion!;
+        }
+        return CombatManager.Instance.UsePotion(potion, CombatManager.Instance.IsInProgress ? Target(target) : Player.Creature)
             .GetAwaiter().GetResult();
+    }
+
+    /// <summary>Discards the first held potion of that name with its popup's Discard button, as a player does; false when none is held or it stays.</summary>
+    public static bool DiscardPotion(string name)
+    {
+        var potion = Player.Potions.FirstOrDefault(p => p.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        if (potion == null) return false;
+        var popup = new NPotionPopup(potion);
+        popup._Ready();
+        if (popup.DiscardEnabled) popup.OnDiscardButtonPressed();
+        return !Player.Potions.Contains(potion);
     }
 
     /// <summary>Unblockable damage from no one to the target (0 the player), as an event or a trap deals it, in or out of a fight.</summary>
