@@ -38,6 +38,7 @@ foreach (var step in steps)
             case "nodes": Console.Write(Host.NodeTree(Host.ShowUi())); continue;
             case "ally": Host.AddPlayer(words[1]); break;
             case "fight": Host.Fight(words[1..]); break;
+            case "room": Host.ShowRoom(); break;
             case "hand": Host.Hand(words[1..]); break;
             case "play":
                 var reason = Host.Play(words[1], Index(2));
