@@ -20,6 +20,7 @@ foreach (var step in steps)
 {
     Console.WriteLine($"> {step}");
     var words = step.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+    var choicesBefore = PlayerChoices.LastOptions;
     int? Index(int i) => words.Length > i ? int.Parse(words[i]) : null;
     try
     {
@@ -76,7 +77,7 @@ foreach (var step in steps)
             case "state": break;
             default: Console.WriteLine($"  unknown step {words[0]}"); continue;
         }
-        if (PlayerChoices.LastOptions.Count > 0)
+        if (!ReferenceEquals(choicesBefore, PlayerChoices.LastOptions))
         {
             Console.WriteLine("  last choice offered: " + string.Join(", ", PlayerChoices.LastOptions));
         }
