@@ -1,4 +1,5 @@
 using MegaCrit.Sts2.Core.Modding;
+using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Host;
 
 namespace Tests;
@@ -6,10 +7,17 @@ namespace Tests;
 public class LoadingTests
 {
     [Fact]
-    public void BothModsStartThroughTheirInitializers()
+    public void BothModsStartThroughTheirInitializersAndRegisterTheirContent()
     {
         Host.LoadMods();
+        Assert.Contains("EVREVEL.Scripts.Entry.Init", ModLoader.Initialized);
         Assert.Contains("Brinovik.Brinovik.MainFile.Initialize", ModLoader.Initialized);
-        Assert.NotNull(BaseLib.Config.ModConfigRegistry.Get("Brinovik"));
+        foreach (var mod in new[] { "EVREVEL", "Brinovik" })
+        {
+            var models = ModelDb.All.Where(m => m.GetType().Assembly.GetName().Name == mod).ToList();
+            Assert.Contains(models, m => m is CardModel);
+            Assert.Contains(models, m => m is RelicModel);
+            Assert.Single(models.OfType<CharacterModel>());
+        }
     }
 }

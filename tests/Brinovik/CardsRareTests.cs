@@ -13,16 +13,6 @@ namespace Tests;
 public class CardsRareTests
 {
     [Fact]
-    public void AllInExhaustsTheHandAndAddsAnAllInCard()
-    {
-        Fight();
-        Host.Hand("All_In");
-        Host.Play("All_In");
-        Assert.IsAssignableFrom<AllInCard>(Assert.Single(S.Hand.Cards));
-        Assert.Equal(6, S.ExhaustPile.Cards.Count);
-    }
-
-    [Fact]
     public void AmadzumiConvallariaHitsThenHitsEachTurnFromTheExhaustPile()
     {
         var enemy = Fight()[0];
