@@ -206,7 +206,6 @@ public class CombatManager
         History.Finished.Add(new CardPlayFinishedEntry(play, state.RoundNumber, state.CurrentSide));
         await Hook.Each(state, l => l.AfterCardPlayed(ctx, play));
         await Hook.Each(state, l => l.AfterAutoPostPlayPhaseEntered(ctx, owner));
-        await CheckEnd();
     }
 
     /// <summary>The target of an auto-play given none: a random hittable enemy for a single-enemy card, the owner for a self or ally card.</summary>

@@ -61,15 +61,14 @@ public static class CreatureCmd
         if (props.IsPoweredAttack() && combat != null)
             amount = Hook.ModifyDamage(combat, target, amount, props, dealer, cardSource, cardPlay);
         var damage = Math.Max(0, (int)Math.Floor(amount));
-        var listeners = combat != null ? Hook.Listeners(combat)
-            : target.Player != null ? Hook.ListenersFor(target.Player) : [];
+        var listeners = Hook.ListenersOf(target);
         await Hook.Each(listeners, l => l.BeforeDamageReceived(choiceContext, target, damage, props, dealer, cardSource));
         var blocked = props.HasFlag(ValueProp.Unblockable) ? 0 : Math.Min(target.Block, damage);
         target.Block -= blocked;
         result.TotalDamage = damage;
         result.BlockedDamage = blocked;
         result.UnblockedDamage = damage - blocked;
-        var hpLoss = Math.Max(0, (int)Hook.ModifyHpLost(combat, target, result.UnblockedDamage, props, dealer, cardSource));
+        var hpLoss = Math.Max(0, (int)Hook.ModifyHpLost(target, result.UnblockedDamage, props, dealer, cardSource));
         hpLoss = Math.Min(hpLoss, target.CurrentHp);
         target.CurrentHp -= hpLoss;
         result.HpLost = hpLoss;
@@ -89,9 +88,7 @@ public static class CreatureCmd
     {
         if (creature.IsDead) return;
         choiceContext ??= new ThrowingPlayerChoiceContext();
-        var combat = creature.CombatState;
-        var listeners = combat != null ? Hook.Listeners(combat)
-            : creature.Player != null ? Hook.ListenersFor(creature.Player) : [];
+        var listeners = Hook.ListenersOf(creature);
         foreach (var listener in listeners)
         {
             if (listener.ShouldDieLate(creature)) continue;
@@ -101,7 +98,7 @@ public static class CreatureCmd
         creature.IsDead = true;
         creature.CurrentHp = 0;
         await Hook.Each(listeners, l => l.AfterDeath(choiceContext, creature, false, 0f));
-        if (combat != null) await CombatManager.Instance.AfterCreatureLeft(creature);
+        if (creature.CombatState != null) await CombatManager.Instance.AfterCreatureLeft(creature);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -161,10 +158,8 @@ public static class CreatureCmd
     {
         creature.CurrentHp = 0;
         creature.IsDead = true;
-        var combat = creature.CombatState;
-        var listeners = combat != null ? Hook.Listeners(combat) : [];
-        await Hook.Each(listeners, l => l.AfterDeath(new ThrowingPlayerChoiceContext(), creature, false, 0f));
-        if (combat != null) await CombatManager.Instance.AfterCreatureLeft(creature);
+        await Hook.Each(Hook.ListenersOf(creature), l => l.AfterDeath(new ThrowingPlayerChoiceContext(), creature, false, 0f));
+        if (creature.CombatState != null) await CombatManager.Instance.AfterCreatureLeft(creature);
     }
 
     /// <summary>The creature leaves the fight without dying.</summary>

@@ -60,10 +60,17 @@ public static class PowerCmd
             power = existing;
             power.Amount += change;
         }
-        var listeners = target.Player != null ? Hook.ListenersFor(target.Player) : target.CombatState != null ? Hook.Listeners(target.CombatState) : [power];
+        await AfterAmountChanged(choiceContext, power, change, applier, cardSource);
+        return power;
+    }
+
+    /// <summary>AfterPowerAmountChanged with the change, then removal once the amount is spent (0, or below 0 where not allowed).</summary>
+    private static async Task AfterAmountChanged(PlayerChoiceContext choiceContext, PowerModel power, int change,
+        Creature? applier, CardModel? cardSource)
+    {
+        var listeners = Hook.ListenersOf(power.Owner) is { Count: > 0 } around ? around : [power];
         await Hook.Each(listeners, l => l.AfterPowerAmountChanged(choiceContext, power, change, applier, cardSource));
         if (power.Amount == 0 || (power.Amount < 0 && !power.AllowsNegative)) await Remove(power);
-        return power;
     }
 
     public static async Task Remove(PowerModel power)
@@ -78,8 +85,6 @@ public static class PowerCmd
     {
         if (power.Owner == null || !power.Owner.PowerList.Contains(power)) return;
         power.Amount -= 1;
-        var listeners = power.Owner.Player != null ? Hook.ListenersFor(power.Owner.Player) : power.Owner.CombatState != null ? Hook.Listeners(power.Owner.CombatState) : [power];
-        await Hook.Each(listeners, l => l.AfterPowerAmountChanged(new ThrowingPlayerChoiceContext(), power, -1, null, null));
-        if (power.Amount <= 0 && !power.AllowsNegative || power.Amount == 0) await Remove(power);
+        await AfterAmountChanged(new ThrowingPlayerChoiceContext(), power, -1, null, null);
     }
 }

@@ -41,6 +41,10 @@ public static class Hook
     public static IReadOnlyList<AbstractModel> ListenersFor(Player player) =>
         player.Creature.CombatState is { } combat ? Listeners(combat) : Listeners(null, [player]);
 
+    /// <summary>The listeners around a creature: its fight's, else (a player out of a fight) its run's, else none.</summary>
+    public static IReadOnlyList<AbstractModel> ListenersOf(Creature creature) =>
+        creature.CombatState is { } combat ? Listeners(combat) : creature.Player is { } player ? ListenersFor(player) : [];
+
     public static async Task Each(IReadOnlyList<AbstractModel> listeners, Func<AbstractModel, Task> hook)
     {
         foreach (var listener in listeners) await hook(listener);
@@ -73,11 +77,9 @@ public static class Hook
         return amount;
     }
 
-    public static decimal ModifyHpLost(ICombatState? combat, Creature target, decimal amount, ValueProp props,
-        Creature? dealer, CardModel? cardSource)
+    public static decimal ModifyHpLost(Creature target, decimal amount, ValueProp props, Creature? dealer, CardModel? cardSource)
     {
-        var listeners = combat != null ? Listeners(combat) : target.Player != null ? ListenersFor(target.Player) : [];
-        foreach (var l in listeners) amount = l.ModifyHpLostAfterOsty(target, amount, props, dealer, cardSource);
+        foreach (var l in ListenersOf(target)) amount = l.ModifyHpLostAfterOsty(target, amount, props, dealer, cardSource);
         return amount;
     }
 
