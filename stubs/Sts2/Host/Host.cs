@@ -43,6 +43,10 @@ public static partial class Host
 
     private static void Await(Task task) => task.GetAwaiter().GetResult();
 
+    /// <summary>The first model of the named type (class name, any case) among the items.</summary>
+    private static T? Named<T>(IEnumerable<T> items, string name) where T : AbstractModel =>
+        items.FirstOrDefault(m => m.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+
     /// <summary>Starts a run as the character (its starting HP, gold, deck and relics), at the ascension level.</summary>
     public static Player StartRun(string character, int seed = 1, int ascension = 0)
     {
@@ -111,7 +115,7 @@ public static partial class Host
     /// <summary>Plays the first hand card of the named type on the target; the reasons it could not be played, if any.</summary>
     public static UnplayableReason Play(string name, int? target = null)
     {
-        var card = PileType.Hand.GetPile(Player).Cards.FirstOrDefault(c => c.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+        var card = Named(PileType.Hand.GetPile(Player).Cards, name)
                    ?? throw new ArgumentException($"No {name} in hand.");
         return Play(card, target);
     }
@@ -149,7 +153,7 @@ public static partial class Host
     /// <summary>Discards the first held potion of that name with its popup's Discard button, as a player does; false when none is held or it stays.</summary>
     public static bool DiscardPotion(string name)
     {
-        var potion = Player.Potions.FirstOrDefault(p => p.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        var potion = Named(Player.Potions, name);
         if (potion == null) return false;
         var popup = new NPotionPopup(potion);
         popup._Ready();
@@ -241,7 +245,7 @@ public static partial class Host
     /// <summary>Upgrades the first deck card of the named type.</summary>
     public static CardModel Upgrade(string name)
     {
-        var card = Player.Deck.Cards.First(c => c.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        var card = Named(Player.Deck.Cards, name) ?? throw new ArgumentException($"No {name} in the deck.");
         CardCmd.Upgrade(card);
         return card;
     }
@@ -249,7 +253,7 @@ public static partial class Host
     /// <summary>Replaces the player's relic of the named type by its upgrade (GetUpgradeReplacement); null when no held relic has that name.</summary>
     public static RelicModel? UpgradeRelic(string name)
     {
-        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+        var relic = Named(Player.Relics, name);
         if (relic == null) return null;
         var upgrade = relic.GetUpgradeReplacement() ?? throw new ArgumentException($"{name} has no upgrade.");
         Await(RelicCmd.Replace(relic, upgrade));
@@ -259,7 +263,7 @@ public static partial class Host
     /// <summary>Right-clicks the player's relic of the named type; true when a handler acted on the click.</summary>
     public static bool RightClickRelic(string name)
     {
-        var relic = Player.Relics.FirstOrDefault(r => r.GetType().Name.Equals(name, StringComparison.OrdinalIgnoreCase))
+        var relic = Named(Player.Relics, name)
                     ?? throw new ArgumentException($"No relic {name} held.");
         return RelicRightClickHandlers.Any(handler => handler(relic).GetAwaiter().GetResult());
     }
