@@ -2,7 +2,6 @@ using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;
 using MegaCrit.Sts2.Core.Entities.Players;
-using MegaCrit.Sts2.Core.GameActions.Multiplayer;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Host;
 
@@ -11,27 +10,20 @@ namespace Tests;
 /// <summary>Short-hands for the Brinovik card tests: a fresh run and fight, cards put into piles, counts.</summary>
 internal static class CardsB
 {
-    public static PlayerCombatState S => Host.Player.PlayerCombatState!;
+    public static PlayerCombatState S => BrinovikFight.Piles;
 
     /// <summary>A fresh Brinovik run in a fight (Nibbit unless named): 30-HP enemies, 5 cards in hand and 5 in draw.</summary>
     public static IReadOnlyList<Creature> Fight(params string[] monsters)
     {
-        PlayerChoices.Clear();
-        Host.StartRun("BrinovikCharacter");
-        return Host.Fight(monsters.Length == 0 ? ["Nibbit"] : monsters).Enemies.ToList();
+        BrinovikFight.Start(monsters);
+        return Host.Combat.Enemies.ToList();
     }
 
     /// <summary>New cards of the named types put on top of (or, for Hand, at the end of) the pile.</summary>
     public static List<CardModel> Put(PileType pile, params string[] names) =>
-        names.Select(name =>
-        {
-            var card = Host.Combat.CreateCard(Host.Model<CardModel>(name), Host.Player);
-            CardPileCmd.AddGeneratedCardToCombat(card, pile, Host.Player,
-                pile == PileType.Hand ? CardPilePosition.Bottom : CardPilePosition.Top).GetAwaiter().GetResult();
-            return card;
-        }).ToList();
+        names.Select(name => BrinovikFight.Put(name, pile)).ToList();
 
-    public static int Count<T>(this CardPile pile) => pile.Cards.Count(c => c is T);
+    public static int Count<T>(this CardPile pile) => BrinovikFight.Count<T>(pile);
 
     public static int Power(this Creature creature, string name) =>
         creature.Powers.FirstOrDefault(p => p.GetType().Name == name)?.Amount ?? 0;
