@@ -70,13 +70,10 @@ public class SecondaryResourceRegistry(string modId)
 
     public void AlwaysShowInCombatUi(string localId, int order) => Find(localId).CombatUiOrder = order;
 
-    /// <summary>The card UIs registered by key.</summary>
-    public Dictionary<string, SecondaryResourceCardUi> CardUis { get; } = new();
-
     /// <summary>A node shown on every card node: created once under the card by create, refreshed by refresh.</summary>
     public void RegisterCardUi<TNode>(string key, Func<Node, TNode> create, Action<SecondaryResourceCardUiContext<TNode>> refresh)
         where TNode : Node =>
-        SecondaryResourceRuntime.CardUis[$"{ModId}:{key}"] = CardUis[key] =
+        SecondaryResourceRuntime.CardUis[$"{ModId}:{key}"] =
             new SecondaryResourceCardUi(key, create, (node, card) => refresh(new SecondaryResourceCardUiContext<TNode>((TNode)node, card)));
 
     private SecondaryResourceDefinition Find(string localId) =>
