@@ -133,8 +133,7 @@ namespace STS2RitsuLib.Interop
             return ModelDb.Register(model, $"{modId.ToUpperInvariant()}_{model.Id.Category}_{ModelId.Slugify(type.Name)}");
         }
 
-        private static T Pool<T>(string modId, Type poolType) where T : AbstractModel =>
-            ModelDb.IsRegistered(poolType) ? (T)ModelDb.Get(poolType) : Register<T>(modId, poolType);
+        private static T Pool<T>(string modId, Type poolType) where T : AbstractModel => Register<T>(modId, poolType);
     }
 
     /// <summary>
