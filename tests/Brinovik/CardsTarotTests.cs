@@ -96,11 +96,14 @@ public class CardsTarotTests
     }
 
     [Fact]
-    public void HermitGivesIntangible()
+    public void HermitGivesIntangibleThatHoldsThroughTheEnemyTurn()
     {
         Fight();
         PlayTarot("Hermit");
         Assert.Equal(1, Host.Player.Creature.Power("IntangiblePower"));
+        Host.EndTurn();
+        // Nibbit's 6 counts as 1 toward Lust_God's 5 per exhausted card.
+        Assert.Equal((0, 1, 0), (S.ExhaustPile.Cards.Count, Host.Player.Relics[0].DisplayAmount, Host.Player.Creature.Power("IntangiblePower")));
     }
 
     [Fact]

@@ -71,6 +71,8 @@ public class CardsUncommonTests
         Assert.All(enemies, e => Assert.Equal((8, -8), (e.Power("CrabCrotchHipSwingDancePower"), e.Power("StrengthPower"))));
         Assert.Null(dew.Pile);
         Assert.IsType<Estrus>(S.Hand.Cards[5]);
+        // Lust_God: 11 + the two cards added, less the exhausted one; the transform leaves the count as it was.
+        Assert.Equal(12, Host.Player.Creature.MaxHp);
     }
 
     [Fact]

@@ -44,12 +44,15 @@ public class PowersTests
     }
 
     [Fact]
-    public void ExpansionAaccelerationBaiSemaAddsAnAccelerationToTheDrawBottomAfterEachPlay()
+    public void ExpansionAaccelerationBaiSemaAddsAnAccelerationToTheDrawBottomOncePerTurnEnd()
     {
         Start();
         Host.ApplyPower("ExpansionAaccelerationBaiSemaPower", 1);
-        Host.Hand("Fast_Step");
-        Host.Play("Fast_Step");
+        Host.Hand("BrinovikBlock");
+        Host.Play("BrinovikBlock");
+        Assert.Equal(0, Count<AaccelerationBaiSema>(Piles.DrawPile));
+        Harmless();
+        Host.EndTurn();
         Assert.IsType<AaccelerationBaiSema>(Piles.DrawPile.Cards[^1]);
         Assert.Equal(1, Count<AaccelerationBaiSema>(Piles.DrawPile));
     }

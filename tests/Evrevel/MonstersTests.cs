@@ -77,7 +77,7 @@ public class MonstersTests : IDisposable
             if (turn == 0) Assert.Equal(4, Host.Combat.Enemies.Count(e => e.HasPower<Delicious>() && e.HasPower<MinionPower>()));
         }
         Assert.Equal(["SUMMON_4", "LIGHT_ATTACK", "HEAVY_ATTACK", "SUMMON"], moves);
-        Assert.Equal((59, 5, "LIGHT_ATTACK"), (Me.CurrentHp, Host.Combat.Enemies.Count, Next));
+        Assert.Equal((39, 5, "LIGHT_ATTACK"), (Me.CurrentHp, Host.Combat.Enemies.Count, Next));
     }
 
     [Fact]

@@ -231,18 +231,19 @@ public class PowersTests
     }
 
     [Theory]
-    [InlineData("WantCola", "Cola", 10, 0, true)]
-    [InlineData("WantFries", "Fries", 0, 20, true)]
-    [InlineData("WantHamburger", "Hamburger", 0, 20, true)]
-    [InlineData("WantCola", "Hamburger", 0, 20, false)]
-    public void WantPowersEatTheCravedFoodAtTheOwnersTurnStartElseEveryFood(string want, string food, int vigor, int healed, bool satisfied)
+    [InlineData("WantCola", "Cola", 16, 0, true)]
+    [InlineData("WantFries", "Fries", 6, 20, true)]
+    [InlineData("WantHamburger", "Hamburger", 6, 20, true)]
+    [InlineData("WantCola", "Hamburger", 8, 20, false)]
+    public void WantPowersEatTheCravedFoodAtTheOwnersTurnStartElseEveryFood(string want, string food, int hit, int healed, bool satisfied)
     {
         Start("Nibbit", food);
         Host.Damage(25, 1);
         Host.ApplyPower(want, 1, 1);
         Host.EndTurn();
-        Assert.Equal((1, vigor, 5 + healed, satisfied, satisfied ? 0 : 2), (Host.Combat.Enemies.Count, Foe.GetPowerAmount<VigorPower>(),
-            Foe.CurrentHp, Foe.HasPower<Satisfied>(), Foe.GetPowerAmount<StrengthPower>()));
+        // The cola's Vigor goes into the owner's move and is spent by it.
+        Assert.Equal((1, 70 - hit, 0, 5 + healed, satisfied, satisfied ? 0 : 2), (Host.Combat.Enemies.Count, Me.CurrentHp,
+            Foe.GetPowerAmount<VigorPower>(), Foe.CurrentHp, Foe.HasPower<Satisfied>(), Foe.GetPowerAmount<StrengthPower>()));
         Assert.Equal((1, false), (Foe.GetPowerAmount<JelHunger>(), Foe.Powers.Any(p => p.GetType().Name == want)));
     }
 }

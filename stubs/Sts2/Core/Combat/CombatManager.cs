@@ -157,8 +157,7 @@ public class CombatManager
 
     /// <summary>
     /// A play: OnEnqueuePlayVfx, BeforeCardPlayed, payment, the card to the play pile, OnPlay (replays too),
-    /// the card to exhaust / out (powers) / discard unless OnPlay moved it, the play recorded as finished, AfterCardPlayed,
-    /// the post-play phase.
+    /// the card to exhaust / out (powers) / discard unless OnPlay moved it, the play recorded as finished, AfterCardPlayed.
     /// </summary>
     internal async Task ExecutePlay(CardModel card, Creature? target, AutoPlayType autoPlayType, bool payCosts, bool forceExhaust)
     {
@@ -205,7 +204,6 @@ public class CombatManager
         }
         History.Finished.Add(new CardPlayFinishedEntry(play, state.RoundNumber, state.CurrentSide));
         await Hook.Each(state, l => l.AfterCardPlayed(ctx, play));
-        await Hook.Each(state, l => l.AfterAutoPostPlayPhaseEntered(ctx, owner));
     }
 
     /// <summary>The target of an auto-play given none: a random hittable enemy for a single-enemy card, the owner for a self or ally card.</summary>
@@ -232,7 +230,7 @@ public class CombatManager
     }
 
     /// <summary>
-    /// Player side end: BeforeSideTurnEnd, each in-hand turn-end effect, ethereal cards exhausted, the rest of
+    /// Player side end: each player's post-play phase (AfterAutoPostPlayPhaseEntered), BeforeSideTurnEnd, each in-hand turn-end effect, ethereal cards exhausted, the rest of
     /// the hand discarded unless retained, AfterSideTurnEnd; an extra turn if a listener asks; otherwise the enemy
     /// side (each monster's move), then the next player turn.
     /// </summary>
@@ -242,6 +240,7 @@ public class CombatManager
         if (state == null || !IsInProgress || state.CurrentSide != CombatSide.Player) return;
         var ctx = new ThrowingPlayerChoiceContext();
         var participants = PlayerCreatures(state);
+        foreach (var player in state.Players) await Hook.Each(state, l => l.AfterAutoPostPlayPhaseEntered(ctx, player));
         await Hook.Each(state, l => l.BeforeSideTurnEnd(ctx, CombatSide.Player, participants));
         if (await CheckEnd()) return;
         foreach (var player in state.Players)

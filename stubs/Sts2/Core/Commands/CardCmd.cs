@@ -54,7 +54,7 @@ public static class CardCmd
         await CombatManager.Instance.ExecutePlay(card, target, autoPlayType, payCosts: false, forceExhaust: false);
     }
 
-    /// <summary>Puts the replacement where the original was (same pile and place) and takes the original out.</summary>
+    /// <summary>Puts the replacement where the original was (same pile and place) and takes the original out (in a fight, announced as leaving to no pile).</summary>
     public static async Task<IEnumerable<CardPileAddResult>> Transform(IEnumerable<CardTransformation> transformations)
     {
         var results = new List<CardPileAddResult>();
@@ -87,7 +87,10 @@ public static class CardCmd
         pile.Cards.Insert(Math.Min(index, pile.Cards.Count), replacement);
         replacement.Pile = pile;
         if (pile.Type != PileType.Deck && owner.Creature.CombatState is { } combat)
+        {
+            await Hook.Each(Hook.ListenersFor(owner), l => l.AfterCardChangedPiles(original, pile.Type, null));
             await Hook.Each(combat, l => l.AfterCardEnteredCombat(replacement));
+        }
         return new CardPileAddResult { cardAdded = replacement, success = true, pileType = pile.Type };
     }
 

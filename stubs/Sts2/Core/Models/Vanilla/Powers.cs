@@ -1,6 +1,7 @@
 // Stand-in for the host game: the built-in powers the mods name. Plain, with their usual effect only where a mod reads it.
 using MegaCrit.Sts2.Core.Combat;
 using MegaCrit.Sts2.Core.Commands;
+using MegaCrit.Sts2.Core.Commands.Builders;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Entities.Creatures;
 using MegaCrit.Sts2.Core.Entities.Powers;
@@ -51,16 +52,22 @@ public class DexterityPower() : PlainPower(PowerType.Buff)
     public override bool AllowsNegative => true;
 }
 
-/// <summary>Adds its amount to the owner's next attack card, then is used up.</summary>
+/// <summary>Adds its amount to the owner's next powered attack (an attack card, or a monster's move), then is used up.</summary>
 public class VigorPower() : PlainPower(PowerType.Buff)
 {
     public override decimal ModifyDamageAdditive(Creature? target, decimal amount, ValueProp props, Creature? dealer,
         CardModel? cardSource, CardPlay? cardPlay) =>
-        dealer == Owner && cardSource?.Type == CardType.Attack && props.IsPoweredAttack() ? Amount : 0m;
+        dealer == Owner && (cardSource?.Type == CardType.Attack || cardSource == null && Owner.Monster != null)
+        && props.IsPoweredAttack() ? Amount : 0m;
 
     public override async Task AfterCardPlayed(PlayerChoiceContext context, CardPlay cardPlay)
     {
         if (cardPlay.Card.Type == CardType.Attack && cardPlay.Card.Owner?.Creature == Owner) await PowerCmd.Remove(this);
+    }
+
+    public override async Task AfterAttack(PlayerChoiceContext choiceContext, AttackCommand command)
+    {
+        if (command.Attacker == Owner && command.Card == null && Owner.Monster != null) await PowerCmd.Remove(this);
     }
 }
 
@@ -91,13 +98,17 @@ public class PoisonPower() : PlainPower(PowerType.Debuff)
     }
 }
 
-/// <summary>The owner loses at most 1 HP per hit; one stack goes at the end of its turn.</summary>
-public class IntangiblePower : TurnDebuffPower
+/// <summary>The owner loses at most 1 HP per hit; one stack goes at the start of its owner's next turn.</summary>
+public class IntangiblePower() : PlainPower(PowerType.Buff)
 {
-    public override PowerType Type => PowerType.Buff;
-
     public override decimal ModifyHpLostAfterOsty(Creature target, decimal amount, ValueProp props, Creature? dealer,
         CardModel? cardSource) => target == Owner ? Math.Min(amount, 1m) : amount;
+
+    public override async Task BeforeSideTurnStart(PlayerChoiceContext choiceContext, CombatSide side,
+        IReadOnlyList<Creature> participants, ICombatState combatState)
+    {
+        if (side == Owner.Side) await PowerCmd.Decrement(this);
+    }
 }
 
 /// <summary>A minion's death does not count as a kill.</summary>
