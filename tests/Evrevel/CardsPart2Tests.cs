@@ -149,22 +149,26 @@ public class CardsPart2Tests
     }
 
     [Fact]
-    public void MldrCardsTargetOnlyTheirOwner()
+    public void MldrCardsReachAnotherPlayerAndOnTheCasterOnlyHealOrDoNothing()
     {
-        var enemy = F.Start()[0];
+        // Seed 15 rolls the poison (25%) and the Mlmd (50%) for another player.
+        Host.StartRun("EvrevelCharacter", 15);
+        var ally = Host.AddPlayer("EvrevelCharacter");
+        Host.Fight("Nibbit");
         F.Wait(PlayerCmd.GainGold(80, Host.Player));
+        F.Wait(PlayerCmd.GainEnergy(3, Host.Player));
         Host.SetHp(40);
-        Host.Hand("Mldr01", "Mldr02");
-        Host.Play("Mldr01", 1);
-        Assert.Equal((50, 58, 70), (Host.Player.Gold, F.Me.CurrentHp, F.Me.MaxHp));
-        F.Wait(PlayerCmd.GainEnergy(1, Host.Player));
-        Host.Play("Mldr02", 1);
-        Assert.Equal((0, 1, 30), (F.Energy, F.Me.GetPowerAmount<Mlyq>(), enemy.CurrentHp));
-        Host.SetHp(60);
-        F.Wait(PlayerCmd.GainEnergy(2, Host.Player));
-        Host.Hand("Mldr01");
+        F.Wait(CreatureCmd.SetCurrentHp(ally.Creature, 40));
+        Host.Hand("Mldr01", "Mldr01", "Mldr02", "Mldr02");
         Host.Play("Mldr01");
-        Assert.Equal((20, 73, 73), (Host.Player.Gold, F.Me.CurrentHp, F.Me.MaxHp));
+        Host.Play("Mldr01", -1);
+        Assert.Equal((20, 58, 70, 0), (Host.Player.Gold, F.Me.CurrentHp, F.Me.MaxHp, F.Me.GetPowerAmount<PoisonPower>()));
+        Assert.Equal((58, 70, 7), (ally.Creature.CurrentHp, ally.Creature.MaxHp, ally.Creature.GetPowerAmount<PoisonPower>()));
+        Host.Play("Mldr02", 0);
+        Assert.Equal((0, 1, 3), (F.Energy, F.Me.GetPowerAmount<Mlyq>(), ally.PlayerCombatState!.Energy));
+        F.Wait(PlayerCmd.GainEnergy(2, Host.Player));
+        Host.Play("Mldr02", -1);
+        Assert.Equal((0, 4, 6, 8), (F.Energy, F.Me.GetPowerAmount<Mlyq>(), ally.PlayerCombatState!.Energy, ally.Creature.GetPowerAmount<Mlmd>()));
         Host.Hand("Mldr01");
         Assert.True(Host.Play("Mldr01").HasFlag(UnplayableReason.NotPlayable));
     }

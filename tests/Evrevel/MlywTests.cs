@@ -55,7 +55,7 @@ public class MlywTests
     }
 
     [Fact]
-    public void TurnsAddMlywcsExhaustSomeCspyCardsAndMlewhhGivesAnExtraTurn()
+    public void TurnsAddMlywcsAndExhaustSomeCspyCards()
     {
         Host.StartRun("EvrevelCharacter");
         Host.Fight("Nibbit");
@@ -64,12 +64,24 @@ public class MlywTests
         var cards = Host.Hand("Cscspy", "Cscspy", "Cscspy", "Mlfy");
         Assert.Equal("None None None None", string.Join(" ", cards.Select(card => Host.Play(card))));
         Assert.Equal("Cscspy Cscspy", string.Join(" ", combat.ExhaustPile.Cards));
-        Host.ApplyPower("Mlewhh", 2);
-        Host.EndTurn();
-        SpinWait.SpinUntil(() => Power<Mlewhh>() == 1, 2000);
-        Assert.Equal((70, 1, 2), (Host.Player.Creature.CurrentHp, Power<Mlewhh>(), combat.TurnNumber));
-        Host.EndTurn();
-        Assert.Equal((64, 0), (Host.Player.Creature.CurrentHp, Power<Mlewhh>()));
+    }
+
+    [Fact]
+    public void MlewhhStacksAboveOneGiveExtraTurnsThatEachSpendOne()
+    {
+        // Repeated: a stack spent off the fight's own flow would be seen late on some runs.
+        for (var run = 0; run < 10; run++)
+        {
+            Host.StartRun("EvrevelCharacter");
+            var combat = Host.Fight("Nibbit").Players[0].PlayerCombatState!;
+            Host.ApplyPower("Mlewhh", 3);
+            Host.EndTurn();
+            Assert.Equal((70, 2, 2), (Host.Player.Creature.CurrentHp, Power<Mlewhh>(), combat.TurnNumber));
+            Host.EndTurn();
+            Assert.Equal((70, 1, 3), (Host.Player.Creature.CurrentHp, Power<Mlewhh>(), combat.TurnNumber));
+            Host.EndTurn();
+            Assert.Equal((64, 0), (Host.Player.Creature.CurrentHp, Power<Mlewhh>()));
+        }
     }
 
     [Fact]

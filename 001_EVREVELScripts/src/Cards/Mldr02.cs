@@ -34,7 +34,7 @@ namespace EVREVEL.Scripts.Cards
         private const int energyCost = 2;
         private const CardType type = CardType.Skill;
         private const CardRarity rarity = CardRarity.Rare;
-        private const TargetType targetType = TargetType.Self;
+        private const TargetType targetType = TargetType.AnyPlayer;
         private const bool shouldShowInCardLibrary = true;
         private const int SelfCurseGain = 3;
         private const int MlmdAmount = 8;

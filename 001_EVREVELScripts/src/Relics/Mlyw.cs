@@ -664,18 +664,10 @@ public class Mlyw : ModRelicTemplate, IMaxHandSizeModifier, ISecondaryResourceHo
         if (player == Owner && player.Creature != null)
         {
             int currentStacks = player.Creature.GetPowerAmount<Mlewhh>();
-            // Two or more stacks give an extra turn and spend one. A single stack is removed at
-            // side turn end in BeforeSideTurnEnd without giving a turn.
+            // Two or more stacks give an extra turn, and AfterTakingExtraTurn spends one. A single
+            // stack is removed at side turn end in BeforeSideTurnEnd without giving a turn.
             if (currentStacks >= 2)
             {
-                var choiceContext = new ThrowingPlayerChoiceContext();
-                // This hook returns a bool synchronously, so the stack removal is started on
-                // another task and not awaited; the extra turn is granted before the removal has
-                // finished.
-                Task.Run(async () =>
-                {
-                    await PowerCmd.Apply<Mlewhh>(choiceContext, player.Creature, decimal.MinusOne, player.Creature, null);
-                });
                 return true;
             }
         }
@@ -699,7 +691,7 @@ public class Mlyw : ModRelicTemplate, IMaxHandSizeModifier, ISecondaryResourceHo
     public override async Task AfterTakingExtraTurn(Player player)
     {
         if (player != Owner) return;
-        await Task.CompletedTask;
+        await PowerCmd.Apply<Mlewhh>(new ThrowingPlayerChoiceContext(), player.Creature, decimal.MinusOne, player.Creature, null);
     }
 
     public override bool TryModifyRestSiteOptions(Player player, ICollection<RestSiteOption> options)
