@@ -20,4 +20,18 @@ public class LoadingTests
             Assert.Single(models.OfType<CharacterModel>());
         }
     }
+
+    [Fact]
+    public void BothFrameworksHandTheirTranscendencesAndRefinementsToTheHostsRelics()
+    {
+        static List<string> Names(IEnumerable<AbstractModel> models) => models.Select(m => m.GetType().Name).ToList();
+        Host.StartRun("EvrevelCharacter");
+        Host.ObtainRelic("ArchaicTooth");
+        Host.ObtainRelic("TouchOfOrobas");
+        Assert.Equal((1, 0), (Names(Host.Player.Deck.Cards).Count(n => n == "Mllzsj"), Names(Host.Player.Deck.Cards).Count(n => n == "Mllz")));
+        Assert.Equal(["Mfsnfzsj", "Mlyw", "ArchaicTooth", "TouchOfOrobas"], Names(Host.Player.Relics));
+        Host.StartRun("BrinovikCharacter");
+        Host.ObtainRelic("ArchaicTooth");
+        Assert.Equal("Fox_Fire_Swirl", Names(Host.Player.Deck.Cards)[^1]);
+    }
 }

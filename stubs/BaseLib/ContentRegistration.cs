@@ -11,6 +11,7 @@ namespace BaseLib;
 /// BaseLib is loaded as a mod before the mods that use it. It registers every concrete mod model (the
 /// Custom* bases and other ICustomModel classes) of each mod assembly as it is loaded, before the mod's
 /// own initializer, and puts each card (autoAdd) and relic into the pool its [Pool] names. Once per type.
+/// It hands the host's ArchaicTooth the transcendence an ITranscendenceCard names.
 /// </summary>
 [ModInitializer(nameof(Initialize))]
 public static class ContentRegistration
@@ -19,6 +20,8 @@ public static class ContentRegistration
 
     public static void Initialize()
     {
+        MegaCrit.Sts2.Core.Models.Relics.ArchaicTooth.Transcendences.Add(card =>
+            card is ITranscendenceCard transcendence ? transcendence.GetTranscendenceTransformedCard() : null);
         ModLoader.AssemblyLoaded += Register;
         foreach (var assembly in ModLoader.LoadedMods.ToList()) Register(assembly);
     }

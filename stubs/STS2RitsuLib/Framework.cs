@@ -138,7 +138,8 @@ namespace STS2RitsuLib.Interop
 
     /// <summary>
     /// Connects the framework's hook interfaces to the host's extension points (attack hits, hand size, target types, animations,
-    /// overlays, hand outlines in the state, relic right-clicks, top-bar clicks, node attachments, card UIs, creature visuals).
+    /// overlays, hand outlines in the state, relic right-clicks, top-bar clicks, node attachments, card UIs, creature visuals,
+    /// the registered transcendences and refinements).
     /// </summary>
     internal static class ServiceRuntime
     {
@@ -159,6 +160,10 @@ namespace STS2RitsuLib.Interop
             MegaCrit.Sts2.Core.Nodes.Combat.NEnergyCounter.Readied += Scaffolding.Godot.NodeAttachments.ModNodeAttachmentRegistry.OnNodeReady;
             MegaCrit.Sts2.Core.Nodes.Cards.NCard.VisualsUpdated += Combat.SecondaryResources.SecondaryResourceRuntime.RefreshCardUis;
             MegaCrit.Sts2.Core.Nodes.Combat.NCreature.Readied += Scaffolding.Characters.CombatVisualsRuntime.OnCreatureReady;
+            MegaCrit.Sts2.Core.Models.Relics.ArchaicTooth.Transcendences.Add(card =>
+                Content.ModContentRegistry.Transcendences.TryGetValue(card.GetType(), out var into) ? (CardModel)ModelDb.Get(into) : null);
+            MegaCrit.Sts2.Core.Models.Relics.TouchOfOrobas.Refinements.Add(relic =>
+                Content.ModContentRegistry.Refinements.TryGetValue(relic.GetType(), out var into) ? (RelicModel)ModelDb.Get(into) : null);
         }
     }
 }

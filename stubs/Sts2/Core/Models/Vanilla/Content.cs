@@ -132,6 +132,40 @@ namespace MegaCrit.Sts2.Core.Models.Relics
             target == Owner.Creature ? Math.Max(0m, amount - DynamicVars["HpLossReduction"].BaseValue) : amount;
     }
 
+    /// <summary>On pickup the owner's first deck card with a transcendence (a rule a framework added gives one) becomes it.</summary>
+    public class ArchaicTooth() : PlainRelic(RelicRarity.Ancient)
+    {
+        /// <summary>Rules a framework adds: a card → the canonical card it transcends into, or null.</summary>
+        public static List<Func<CardModel, CardModel?>> Transcendences { get; } = [];
+
+        public override async Task AfterObtained()
+        {
+            foreach (var card in Owner.Deck.Cards.ToList())
+            {
+                if (Transcendences.Select(rule => rule(card)).FirstOrDefault(c => c != null) is not { } into) continue;
+                await CardCmd.Transform(card, card.CardScope.CreateCard(into, Owner));
+                return;
+            }
+        }
+    }
+
+    /// <summary>On pickup the owner's first starter relic with a refinement (a rule a framework added gives one) is replaced by it.</summary>
+    public class TouchOfOrobas() : PlainRelic(RelicRarity.Ancient)
+    {
+        /// <summary>Rules a framework adds: a relic → the canonical relic it is refined into, or null.</summary>
+        public static List<Func<RelicModel, RelicModel?>> Refinements { get; } = [];
+
+        public override async Task AfterObtained()
+        {
+            foreach (var relic in Owner.Relics.Where(r => r.Rarity == RelicRarity.Starter).ToList())
+            {
+                if (Refinements.Select(rule => rule(relic)).FirstOrDefault(r => r != null) is not { } into) continue;
+                await RelicCmd.Replace(relic, into);
+                return;
+            }
+        }
+    }
+
     public class Pantograph() : PlainRelic(RelicRarity.Uncommon);
     public class FakeBloodVial() : PlainRelic(RelicRarity.Event);
     public class BloodVial() : PlainRelic(RelicRarity.Common);
