@@ -75,8 +75,8 @@ public class Cshcmy : ModCardTemplate
     ];
 
     public override CardAssetProfile AssetProfile => new(
-        PortraitPath: "res://EVREVEL/ui/cards/cshcmy.png",
-        FramePath: GetFramePathByType()
+        portraitPath: "res://EVREVEL/ui/cards/cshcmy.png",
+        framePath: GetFramePathByType()
     );
     
     private string GetFramePathByType()
