@@ -57,17 +57,20 @@ public class CardsPart1GenericTests
         Assert.Contains(card, Part1.Piles.ExhaustPile.Cards);
     }
 
-    [Fact]
-    public void ManaHealCardIsRefusedBesideACurseTokenThenSpendsThirtyPercentAndHealsTheRest()
+    [Theory]
+    [InlineData(0, 7, 47)]
+    [InlineData(2, 9, 49)] // Mlxhtz lowers the 3 spent to 1, as the card shows
+    public void ManaHealCardIsRefusedBesideACurseTokenThenSpendsThirtyPercentAndHealsTheRest(int mlxhtz, int mana, int hp)
     {
         Part1.Fight();
         Host.Damage(30);
         Host.Hand("ManaHealCard");
         Part1.SetMana(10);
+        if (mlxhtz > 0) Host.ApplyPower("Mlxhtz", mlxhtz);
         Assert.Equal(UnplayableReason.NotPlayable, Host.Play("ManaHealCard"));
         Host.Play("Mlcs01");
         Assert.Equal(UnplayableReason.None, Host.Play("ManaHealCard"));
-        Assert.Equal((7, 47), (Part1.Mana, Host.Player.Creature.CurrentHp));
+        Assert.Equal((mana, hp), (Part1.Mana, Host.Player.Creature.CurrentHp));
     }
 
     [Fact]

@@ -155,7 +155,8 @@ namespace EVREVEL.Scripts.Cards
             var target = cardPlay.Target ?? Owner.Creature;
             int currentMana = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
             int baseCost = (int)Math.Ceiling(currentMana * ManaPercentCost);
-            int costNeeded = Math.Max(0, baseCost);
+            int reductionAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
+            int costNeeded = reductionAmount > 0 ? Math.Max(0, baseCost - reductionAmount) : Math.Max(0, baseCost);
 
             if (currentMana >= costNeeded)
             {
