@@ -213,7 +213,7 @@ public class CardsPart2Tests
         Host.Hand("Mlcs05ys", "Mlcs05ys", "Mlcs05ys", "Mlhfly");
         for (var i = 0; i < 3; i++) Host.Play("Mlcs05ys");
         Host.Play("Mlhfly");
-        Assert.Equal((12, 1), (enemy.CurrentHp, enemy.GetPowerAmount<Mljqzs>()));
+        Assert.Equal((11, 1), (enemy.CurrentHp, enemy.GetPowerAmount<Mljqzs>()));
     }
 
     [Fact]

@@ -79,13 +79,13 @@ public class Mlhfly : ModCardTemplate
                 // 计算前面打出的乱局扩散张数  
                 var combat = CombatManager.Instance;
                 
-                // Counts this owner's finished card plays this turn and subtracts one; if the
-                // history already holds this play, it is excluded, and the result never drops
+                // Counts this owner's finished card plays this turn; the current play is not yet
+                // in the finished history, so it is not counted, and the result never drops
                 // below zero.
                 int previousCards = System.Math.Max(0,
                     combat.History.CardPlaysFinished.Count(e =>
                         e.HappenedThisTurn(card.CombatState) &&
-                        e.CardPlay.Card.Owner == card.Owner) - 1);
+                        e.CardPlay.Card.Owner == card.Owner));
                 
                 // 每张额外伤害 = 最初伤害 * 10%  
                 int baseDamageVal = (int)card.DynamicVars.CalculationBase.BaseValue;
