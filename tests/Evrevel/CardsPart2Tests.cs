@@ -307,15 +307,17 @@ public class CardsPart2Tests
     }
 
     [Theory]
-    [InlineData("Mllz", 6)]
-    [InlineData("Mllzsj", 5)]
-    public void MllzCardsSpendManaForExtraHits(string name, int hpLeft)
+    [InlineData("Mllz", 0, 6, 1)]
+    [InlineData("Mllzsj", 0, 5, 1)]
+    [InlineData("Mllzsj", 1, 0, 2)] // Mlxhtz: each hit costs 2, so the 8 mana left after the card's cost buys the extra hits that kill
+    public void MllzCardsSpendManaForExtraHits(string name, int mlxhtz, int hpLeft, int manaLeft)
     {
         var enemy = F.Start()[0];
         F.Mana = 10;
+        if (mlxhtz > 0) Host.ApplyPower("Mlxhtz", mlxhtz);
         Host.Hand(name);
         Host.Play(name, 1);
-        Assert.Equal((hpLeft, 1), (enemy.CurrentHp, F.Mana));
+        Assert.Equal((hpLeft, manaLeft), (enemy.CurrentHp, F.Mana));
     }
 
     [Fact]

@@ -109,19 +109,20 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
             // Reads the field at evaluation time, so upgrades raise the preview cap too.
             int maxAdditionalHits = _maxExtraHits;
             int currentMana = SecondaryResourceCmd.Get(player, ManaConstants.FullId);
+            int manaCost = GetEffectiveManaCost(player.Creature);
 
-            // With 0 to 2 mana the preview still shows the single free hit.
-            if (currentMana < BaseManaCost) return 1m;
+            // With less mana than one cost the preview still shows the single free hit.
+            if (currentMana < manaCost) return 1m;
 
-            // Reserves the first BaseManaCost before counting extras, so 9 mana previews 1 + 2 = 3
-            // hits, one fewer than OnPlay counts for the same mana.
-            int remainingMana = currentMana - BaseManaCost;
+            // Reserves the first cost, which the play pays before OnPlay counts extras, so 9 mana
+            // previews 1 + 2 = 3 hits at full cost, as OnPlay deals.
+            int remainingMana = currentMana - manaCost;
             int additionalHitsFromMana = 0;
 
-            while (remainingMana >= BaseManaCost && additionalHitsFromMana < maxAdditionalHits)
+            while (remainingMana >= manaCost && additionalHitsFromMana < maxAdditionalHits)
             {
                 additionalHitsFromMana++;
-                remainingMana -= BaseManaCost;
+                remainingMana -= manaCost;
             }
 
             return 1 + additionalHitsFromMana;
@@ -144,6 +145,12 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
         };
     }
 
+    private static int GetEffectiveManaCost(Creature creature)
+    {
+        var softeningAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+        return softeningAmount > 0 ? Math.Max(0, BaseManaCost - softeningAmount) : BaseManaCost;
+    }
+
     /// <summary>
     /// Runs for every attack hit in combat, so hits from other sources are ignored.
     /// </summary>
@@ -152,14 +159,15 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
         if (context.CardSource != this)
             return;
         
-        // Extra hits pay BaseManaCost each as they land; when mana has run short the hit still
-        // happens, only unpaid.
+        // Extra hits pay the current mana cost each as they land; when mana has run short the hit
+        // still happens, only unpaid.
         if (_hitCount > 0)
         {
             var currentMana = SecondaryResourceCmd.Get(this.Owner, ManaConstants.FullId);
-            if (currentMana >= BaseManaCost)
+            int manaCost = GetEffectiveManaCost(this.Owner?.Creature);
+            if (currentMana >= manaCost)
             {
-                await SecondaryResourceCmd.Set(this.Owner, ManaConstants.FullId, currentMana - BaseManaCost, null); 
+                await SecondaryResourceCmd.Set(this.Owner, ManaConstants.FullId, currentMana - manaCost, null); 
             }
         }
 
@@ -189,13 +197,14 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
         int maxAdditionalHits = _maxExtraHits;
         int testRemaining = initialMana;
         int expectedExtraHits = 0;
+        int manaCost = GetEffectiveManaCost(this.Owner?.Creature);
 
         // Counts extras from all current mana with no reserved base cost: 9 mana gives 3 extra
         // hits, 4 in total, capped at _maxExtraHits.
-        while (testRemaining >= BaseManaCost && expectedExtraHits < maxAdditionalHits)
+        while (testRemaining >= manaCost && expectedExtraHits < maxAdditionalHits)
         {
             expectedExtraHits++;
-            testRemaining -= BaseManaCost;
+            testRemaining -= manaCost;
         }
 
         int totalHits = expectedExtraHits + 1;
