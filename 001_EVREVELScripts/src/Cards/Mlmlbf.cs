@@ -84,7 +84,7 @@ public class Mlmlbf : ModCardTemplate
 
     public override CardAssetProfile AssetProfile => new(
         PortraitPath: "res://EVREVEL/ui/cards/mlmlbf.png",
-        Frame: GetFramePathByType()
+        FramePath: GetFramePathByType()
     );
 
     private string GetFramePathByType()
