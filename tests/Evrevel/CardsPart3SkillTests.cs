@@ -54,9 +54,9 @@ public class CardsPart3SkillTests
     public void MlsjtzGivesMlewhhOnlyToEvrevel()
     {
         P3.Fight(7);
-        P3.Put(PileType.Hand, "Mlsjtz");
+        CardCmd.Upgrade(P3.Put(PileType.Hand, "Mlsjtz")[0]);
         Host.Play("Mlsjtz");
-        Assert.Equal((2, 0, "Mlsjtz"), (P3.Me.Amount<Mlewhh>(), P3.Mana, P3.Pile(PileType.Exhaust)));
+        Assert.Equal((3, 0, "Mlsjtz+"), (P3.Me.Amount<Mlewhh>(), P3.Mana, P3.Pile(PileType.Exhaust)));
         Host.StartRun("Ironclad");
         Host.Fight("Nibbit");
         Host.Hand("Mlsjtz");

@@ -168,8 +168,5 @@ public class Mlsjtz : ModCardTemplate
         }
 
         DynamicVars["EVREVEL-Bsjs"].UpgradeValueBy(1m);
-
-        // Upgrading also makes the card unplayable.
-        AddKeyword(CardKeyword.Unplayable);
     }
 }
