@@ -56,7 +56,7 @@ public class Mlsmgt : ModCardTemplate
             {
                 // The preview uses the same formula as OnPlay, so the shown total matches what a
                 // play grants at the current health.
-                if (card == null) return 0;
+                if (card == null || card.Owner == null) return 0;
                 
                 // 计算当前可以触发的 10% 次数
                 int manaPerTenPercent = _manaPerTenPercent;
