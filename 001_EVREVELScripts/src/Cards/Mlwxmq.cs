@@ -119,7 +119,9 @@ public class Mlwxmq : ModCardTemplate
                 int currentMana = SecondaryResourceCmd.Get(card.Owner, ManaConstants.FullId);
 
                 // 伤害倍率 = 当前魔力 / 10
-                return (int)card.DynamicVars.CalculationBase.BaseValue * ((decimal)currentMana / 10);
+                // The var adds the base to this value, so the base is taken off here to match OnPlay.
+                int calculationBase = (int)card.DynamicVars.CalculationBase.BaseValue;
+                return (int)(calculationBase * ((decimal)currentMana / 10)) - calculationBase;
             })
     ];
 
