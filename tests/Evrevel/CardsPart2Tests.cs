@@ -332,4 +332,16 @@ public class CardsPart2Tests
         Assert.Equal((2, 0, 4), (F.Me.GetPowerAmount<Mlyq>(), F.Mana, F.Me.GetPowerAmount<Mlnl1>()));
         Assert.Equal((10, 5), (enemy.CurrentHp, enemy.GetPowerAmount<Mlmd>()));
     }
+
+    [Fact]
+    public void Mlcsyq1HitsOnlyLivingEnemiesOnceOneDies()
+    {
+        var enemies = F.Start("Nibbit", "Nibbit");
+        Host.Damage(29, 1);
+        Host.ApplyPower("Mlyq", 11);
+        F.Mana = 10;
+        Host.Hand("Mlcsyq1");
+        Host.Play("Mlcsyq1");
+        Assert.Equal((true, 13), (enemies[0].IsDead, enemies[1].CurrentHp)); // the 20 damage, less the hit that killed
+    }
 }

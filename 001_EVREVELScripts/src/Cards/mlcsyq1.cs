@@ -229,6 +229,8 @@ public class Mlcsyq1 : ModCardTemplate
 
         for (int i = 0; i < burnAsDecay; i++)
         {
+            allEnemies = ((CardModel)this).CombatState?.HittableEnemies.ToList() ?? new List<Creature>();
+            if (allEnemies.Count == 0) break;
             var targetEnemy = rng.NextItem(allEnemies);
             // With the relic every hit strikes all enemies; without it each hit strikes one random
             // enemy.
