@@ -96,7 +96,7 @@ public class EvrevelCharacter : ModCharacterTemplate<EvrevelCardPool, EvrevelRel
                 IconTexturePath          : "res://EVREVEL/ui/mfmlxz_icon.png",
                 IconOutlineTexturePath   : "res://EVREVEL/ui/evrevel_icon.png",
                 TransitionMaterialPath   : "res://EVREVEL/ui/evrevel_transition_mat.tres",
-                EnergyCounterMaterialPath: "res://EVREVEL/ui/mltx.svg"
+                EnergyCounterMaterialPath: null
             ),
             new CharacterVfxAssetSet(
                 null,
