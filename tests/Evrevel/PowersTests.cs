@@ -206,7 +206,9 @@ public class PowersTests
         Host.ApplyPower("Mlzytxnl", 1, 1);
         Host.Play("Mldj", 1);
         Host.EndTurn();
-        Assert.Equal((70, false), (Me.CurrentHp, Foe.HasPower<Mlzytxnl>()));
+        Assert.Equal((64, true), (Me.CurrentHp, Foe.HasPower<Mlzytxnl>()));
+        Host.EndTurn();
+        Assert.Equal((64, false), (Me.CurrentHp, Foe.HasPower<Mlzytxnl>()));
     }
 
     [Fact]

@@ -63,6 +63,9 @@ namespace EVREVEL.Scripts.Powers
             // stun.
             if (Owner.Side != CombatSide.Enemy)
                 return;
+
+            if (command.Attacker != Owner)
+                return;
             
             // Stops at 0, so extra attacks cannot push the counter below zero.
             if (Counter <= 0)
