@@ -67,10 +67,9 @@ namespace EVREVEL.Scripts.Relics
                 InvokeDisplayAmountChanged();
                 Flash();
 
-                var rng = Owner.RunState.Rng.Shuffle;
-                // Picks message keys 1 to 14 if NextInt's upper bound is exclusive; any new
-                // message key must stay within this range.
-                int messageIndex = rng.NextInt(1, 15);
+                // The message is cosmetic and shown only on this client, so it uses a local roll.
+                // Picks message keys 1 to 14; any new message key must stay within this range.
+                int messageIndex = System.Random.Shared.Next(1, 15);
                 var titleLoc = new LocString("gameplay_ui", "EVREVEL_RELIC_MLCXJQ_COUNTER_TITLE");
                 var bodyLoc = new LocString("gameplay_ui", $"EVREVEL_RELIC_MLCXJQ_MESSAGE_{messageIndex}");
                 STS2RitsuLib.Ui.Toast.RitsuToastService.Show(new STS2RitsuLib.Ui.Toast.RitsuToastRequest(
@@ -132,7 +131,7 @@ namespace EVREVEL.Scripts.Relics
                 return false;
             }
             // Uses the shared Shuffle stream, so each roll advances the same sequence that other
-            // relics and the message pick use.
+            // relics use.
             var rng = player.RunState.Rng.Shuffle;
             if (rng.NextDouble() < MushroomRewardChance)
             {
