@@ -98,16 +98,17 @@ public class RelicsTests
     }
 
     [Fact]
-    public void MlxxhyBlocksMltxAndMlflCardsAndMarksEnemiesPerCardPlayed()
+    public async Task MlxxhyKeepsMltxAndMlflCardsFromAutoPlayAndMarksEnemiesPerCardPlayed()
     {
         Host.StartRun("EvrevelCharacter");
         Host.ObtainRelic("Mlxxhy");
         Host.Fight("Nibbit");
-        Host.Hand("Mldj", "Mllz", "Mlfy");
-        Assert.Equal(UnplayableReason.BlockedByListener, Host.Play("Mldj", 1));
-        Assert.Equal(UnplayableReason.BlockedByListener, Host.Play("Mllz", 1));
+        var mldj = Host.Hand("Mldj", "Mlfy")[0];
+        await CardCmd.AutoPlay(new ThrowingPlayerChoiceContext(), mldj, Host.Target(1));
+        Assert.Contains(mldj, Hand);
+        Assert.Equal(UnplayableReason.None, Host.Play("Mldj", 1));
         Assert.Equal(UnplayableReason.None, Host.Play("Mlfy"));
-        Assert.Equal(1, Power<Mlmd>(1));
+        Assert.Equal(2, Power<Mlmd>(1));
     }
 
     [Fact]

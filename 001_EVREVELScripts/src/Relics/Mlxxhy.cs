@@ -32,7 +32,7 @@ public class Mlxxhy : ModRelicTemplate
         var hasMlfl = card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlfl);
         // A card with either keyword is never auto-played for this relic's owner; it must be
         // played by hand.
-        if (hasMltx || hasMlfl)
+        if ((hasMltx || hasMlfl) && autoPlayType != AutoPlayType.None)
         {
             return false;
         }
