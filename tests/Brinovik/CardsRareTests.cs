@@ -206,7 +206,9 @@ public class CardsRareTests
     [Fact]
     public void SensoryDeprivationRemovesEveryEstrusForEnergyAndStrengthThenAddsEstrusWhileHeld()
     {
-        Fight();
+        Host.StartRun("BrinovikCharacter");
+        Host.AddPlayer("EvrevelCharacter"); // the ally's draw adds no Estrus
+        Host.Fight("Nibbit");
         Put(PileType.Draw, "Estrus", "Estrus");
         Put(PileType.Discard, "Estrus");
         var cards = Host.Hand("Sensory_Deprivation", "Estrus", "Sensory_Deprivation");

@@ -72,6 +72,7 @@ namespace Brinovik.BrinovikCode.Cards.Rare
         /// </summary>
         public override async Task BeforeHandDraw(Player player, PlayerChoiceContext choiceContext, ICombatState combatState)
         {
+            if (player != Owner) return;
             if (this.Pile?.Type == PileType.Exhaust) return;
 
             var count = DynamicVars.Cards.IntValue;
