@@ -46,7 +46,7 @@ public class Star : TarotCard
             // exhausted.
             var handPileCount = PileType.Hand.GetPile(card.Owner).Cards.Count(c => c != card);
             var totalCards = drawPileCount + discardPileCount + handPileCount;
-            return totalCards * 3;
+            return totalCards;
         })
     };
 
