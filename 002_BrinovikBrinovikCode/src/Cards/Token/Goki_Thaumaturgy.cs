@@ -39,9 +39,8 @@ public class Goki_Thaumaturgy : BrinovikTokenCard
         ArgumentNullException.ThrowIfNull(cardPlay.Target, "cardPlay.Target");
 
         await BrinovikAnimHelper.PlayMagicAttackAsync(Owner.Creature, 3f);
-        // Deals a fixed 15, not the 25 in the DamageVar, so the card text value and the actual hit
-        // differ.
-        await DamageCmd.Attack(15m)
+        // Deals the damage held in the DamageVar, so the card text value and the actual hit match.
+        await DamageCmd.Attack(DynamicVars.Damage.BaseValue)
             .FromCard(this)
             .Targeting(cardPlay.Target)
             .WithHitFx("vfx/vfx_attack_slash")
