@@ -140,8 +140,9 @@ public class Lust_God : BrinovikRelics
 				if (target == Owner.Creature)
 				{
 					_pendingDamage = amount;
+					return 0m;
 				}
-				return 0m;
+				return amount;
 			}
 
 			if (target != Owner.Creature) return amount;
