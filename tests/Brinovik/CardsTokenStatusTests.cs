@@ -1,5 +1,6 @@
 using Brinovik.BrinovikCode.Cards.Status;
 using Brinovik.BrinovikCode.Cards.Token;
+using MegaCrit.Sts2.Core.Commands;
 using MegaCrit.Sts2.Core.Combat;
 using MegaCrit.Sts2.Core.Entities.Cards;
 using MegaCrit.Sts2.Core.Models.Powers;
@@ -112,9 +113,10 @@ public class CardsTokenStatusTests
     {
         var first = Start("Nibbit", "Nibbit", "Nibbit");
         var enemies = Host.Combat.Enemies.ToList();
+        foreach (var enemy in enemies.Take(2)) Await(CreatureCmd.GainMaxHp(enemy, 10)); // 40 HP: each card's own hit of 25 is needed
         var cards = Host.Hand("Zenki_Thaumaturgy", "Goki_Thaumaturgy", "Zenki_Thaumaturgy");
         Host.Play(cards[0], 1);
-        Assert.Equal((true, 15, 15), (first.IsDead, enemies[1].CurrentHp, enemies[2].CurrentHp));
+        Assert.Equal((true, 25, 15), (first.IsDead, enemies[1].CurrentHp, enemies[2].CurrentHp));
         Host.Play(cards[1], 1);
         Assert.Equal((true, 15, -3), (enemies[1].IsDead, enemies[2].CurrentHp, enemies[2].GetPowerAmount<StrengthPower>()));
         Assert.True(Gone(cards[0]) && Gone(cards[1]));

@@ -39,8 +39,8 @@ public class Zenki_Thaumaturgy : BrinovikTokenCard
         ArgumentNullException.ThrowIfNull(cardPlay.Target, "cardPlay.Target");
 
         await BrinovikAnimHelper.PlayMagicAttackAsync(Owner.Creature, 3f);
-        // Fixed 15 rather than the DamageVar's 25, matching Goki's hit.
-        await DamageCmd.Attack(15m)
+        // Deals the damage held in the DamageVar, as Goki does, so the card text and the hit match.
+        await DamageCmd.Attack(DynamicVars.Damage.BaseValue)
             .FromCard(this)
             .Targeting(cardPlay.Target)
             .WithHitFx("vfx/vfx_attack_slash")
