@@ -182,9 +182,9 @@ namespace Brinovik.BrinovikCode.Relic
                     // Outside combat the whole amount is stored with no rod or remnant adjustment,
                     // and the return of zero means no HP is actually lost.
                     _pendingDamage = amount;
+                    return decimal.Zero;          // 战斗外永远不计数
                 }
-                // Zero is returned for every target outside combat, not only the owner.
-                return decimal.Zero;          // 战斗外永远不计数
+                return amount;
             }
             // 2. 战斗中：正常拦截计数
             if (target != Owner.Creature)
