@@ -159,7 +159,9 @@ public class CardsTokenStatusTests
     [Fact]
     public void ShikigamiHitsLeavesAndGivesEnergyEachHandDrawFromAnyPile()
     {
-        var enemy = Start();
+        Host.StartRun("BrinovikCharacter");
+        Host.AddPlayer("EvrevelCharacter"); // the ally's draw gives no energy
+        var enemy = Host.Fight("Nibbit").Enemies[0];
         var card = Upgraded("Shikigami_Of_Brinovik");
         Host.Play(card, 1);
         Assert.Equal((15, 1), (enemy.CurrentHp, Energy));

@@ -45,10 +45,11 @@ public class Shikigami_Of_Brinovik : BrinovikTokenCard
     }
 
     /// <summary>
-    /// Runs for any player's hand draw, but the energy always goes to this card's owner.
+    /// Runs for any player's hand draw; only the owner's own draw gives energy.
     /// </summary>
     public override async Task BeforeHandDraw(Player player, PlayerChoiceContext choiceContext, ICombatState combatState)
     {
+        if (player != Owner) return;
         await PlayerCmd.GainEnergy(DynamicVars.Energy.IntValue, Owner);
     }
 
