@@ -82,7 +82,7 @@ public class Mlcsyq1 : ModCardTemplate
         ModCardVars.Computed("HitCount", 0m,
             static (card, _) =>
             {
-                // Tooltip preview of the hit count; it must mirror the burnAsDecay formula in
+                // Tooltip preview of the hit count; it must mirror the hitCount formula in
                 // OnPlay or the shown number drifts from the real hits.
                 var owner = card?.Owner;
                 var creature = owner?.Creature;
@@ -90,13 +90,13 @@ public class Mlcsyq1 : ModCardTemplate
                 var mlyqAmount =
                     creature.GetPowerAmount<Mlyq>();
                 if (mlyqAmount <= 0) return 0m;
-                var isMlsmlnj = owner!.GetRelic<Mlsmlnj>() != null;
-                var absMlyq =
-                    isMlsmlnj
+                var hasMlsmlnj = owner!.GetRelic<Mlsmlnj>() != null;
+                var consumedMlyq =
+                    hasMlsmlnj
                         ? mlyqAmount
                         : Math.Min(mlyqAmount, MaxCurseCost);
                 // Example: 14 Mlyq with the relic gives 28 hits; without it the cap gives 10.
-                return isMlsmlnj ? absMlyq * 2 : absMlyq;
+                return hasMlsmlnj ? consumedMlyq * 2 : consumedMlyq;
             })
     ];
     public override IEnumerable<CardKeyword> CanonicalKeywords => [CardKeyword.Exhaust, CardKeyword.Ethereal];
@@ -154,87 +154,87 @@ public class Mlcsyq1 : ModCardTemplate
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
         // 从牌组中移除一张本卡
-        if (((CardModel)this).Owner != null)
+        if (Owner != null)
         {
             // Removes the first Mlcsyq1 found in the deck, not necessarily the instance being
             // played, and does this before the zero-stack early return so the deck copy is lost
             // even when nothing else happens.
-            var pile = PileTypeExtensions.GetPile(PileType.Deck, ((CardModel)this).Owner).Cards;
-            var self = pile.FirstOrDefault(c => c.GetType() == typeof(Mlcsyq1));
-            if (self != null)
+            var deckCards = PileTypeExtensions.GetPile(PileType.Deck, Owner).Cards;
+            var deckCopy = deckCards.FirstOrDefault(c => c.GetType() == typeof(Mlcsyq1));
+            if (deckCopy != null)
             {
-                await CardPileCmd.RemoveFromDeck(self, true);
+                await CardPileCmd.RemoveFromDeck(deckCopy, true);
             }
         }
 
-        if (((CardModel)this).Owner?.Creature == null) return;
+        if (Owner?.Creature == null) return;
 
-        var has_relicd = ((CardModel)this).Owner.GetRelic<Mlsmlnj>() != null;
-        var mlyqAmount2 = ((CardModel)this).Owner.Creature.GetPowerAmount<Mlyq>();
-        var currentHandAuto = SecondaryResourceCmd.Get(((CardModel)this).Owner, ManaConstants.FullId);
-        var absHits0 =
-            has_relicd
-                ? mlyqAmount2
-                : Math.Min(mlyqAmount2, MaxCurseCost);
+        var hasMlsmlnj = Owner.GetRelic<Mlsmlnj>() != null;
+        var mlyqAmount = Owner.Creature.GetPowerAmount<Mlyq>();
+        var currentMana = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
+        var consumedMlyq =
+            hasMlsmlnj
+                ? mlyqAmount
+                : Math.Min(mlyqAmount, MaxCurseCost);
 
         // With no Mlyq stacks the card does nothing beyond the deck removal above.
-        if (absHits0 <= 0) return;
+        if (consumedMlyq <= 0) return;
 
         // 先施加 -N,再消耗能量
-        var burnAsDecay = has_relicd ? absHits0 * 2 : absHits0;
-        // Only absHits0 stacks are removed even with the relic, though the hit count is doubled.
+        var hitCount = hasMlsmlnj ? consumedMlyq * 2 : consumedMlyq;
+        // Only consumedMlyq stacks are removed even with the relic, though the hit count is doubled.
         await PowerCmd.Apply<Mlyq>(
             choiceContext,
-            ((CardModel)this).Owner.Creature,
-            -absHits0,
-            ((CardModel)this).Owner.Creature,
+            Owner.Creature,
+            -consumedMlyq,
+            Owner.Creature,
             this);
 
-        var speedtotal = burnAsDecay * 2;
+        var manaWanted = hitCount * 2;
         // Mana spent is capped at what is held, so a short supply spends everything and lowers
         // later hits instead of failing. Example: 10 hits want 20 mana; holding 7 spends 7.
-        var goodspeed = Math.Min(speedtotal, currentHandAuto);
-        if (goodspeed > 0)
+        var manaSpent = Math.Min(manaWanted, currentMana);
+        if (manaSpent > 0)
         {
             await SecondaryResourceCmd.Spend(
-                ((CardModel)this).Owner,
+                Owner,
                 ManaConstants.FullId,
-                goodspeed);
+                manaSpent);
         }
 
         await PowerCmd.Apply<Mlnl1>(
             choiceContext,
-            ((CardModel)this).Owner.Creature,
-            has_relicd ? 4m : 2m,
-            ((CardModel)this).Owner.Creature,
+            Owner.Creature,
+            hasMlsmlnj ? 4m : 2m,
+            Owner.Creature,
             this);
 
         // 计算所有可命中的敌人
-        if (((CardModel)this).CombatState == null) return;
-        var allEnemies = ((CardModel)this).CombatState.HittableEnemies.ToList();
+        if (CombatState == null) return;
+        var allEnemies = CombatState.HittableEnemies.ToList();
         if (allEnemies.Count == 0) return;
 
         // Combat target RNG keeps random targeting on the seeded run stream.
-        var rng = ((CardModel)this).Owner.RunState.Rng.CombatTargets;
+        var rng = Owner.RunState.Rng.CombatTargets;
 
         // 力量与活力只在持有遗物时生效
         int strAmt = 0, vigAmt = 0;
-        if (has_relicd)
+        if (hasMlsmlnj)
         {
-            strAmt = ((CardModel)this).Owner.Creature.GetPowerAmount<StrengthPower>();
-            vigAmt = ((CardModel)this).Owner.Creature.GetPowerAmount<VigorPower>();
+            strAmt = Owner.Creature.GetPowerAmount<StrengthPower>();
+            vigAmt = Owner.Creature.GetPowerAmount<VigorPower>();
         }
 
         PlayRandomStartSound();
 
-        for (int i = 0; i < burnAsDecay; i++)
+        for (int i = 0; i < hitCount; i++)
         {
-            allEnemies = ((CardModel)this).CombatState?.HittableEnemies.ToList() ?? new List<Creature>();
+            allEnemies = CombatState?.HittableEnemies.ToList() ?? new List<Creature>();
             if (allEnemies.Count == 0) break;
             var targetEnemy = rng.NextItem(allEnemies);
             // With the relic every hit strikes all enemies; without it each hit strikes one random
             // enemy.
-            var targets = !has_relicd
+            var targets = !hasMlsmlnj
                 ? (targetEnemy == null ? new List<Creature>() : new List<Creature> { targetEnemy })
                 : allEnemies;
 
@@ -243,11 +243,11 @@ public class Mlcsyq1 : ModCardTemplate
             // Each hit is paid for by 2 mana in order; hit i deals FixedDamage only if at least
             // 2*(i+1) mana was spent, else LowDamage. Example: 7 mana spent means hits 1 to 3 are
             // full and the rest low.
-            var nextIntAngulation = goodspeed >= (i + 1) * 2;
-            var brbase0 = nextIntAngulation ? FixedDamage : LowDamage;
+            var isPaidHit = manaSpent >= (i + 1) * 2;
+            var hitDamage = isPaidHit ? FixedDamage : LowDamage;
             // Strength and vigor are added by hand because the damage is sent as Unpowered;
             // without the relic they are ignored.
-            var perhit = has_relicd ? brbase0 * 2 + strAmt + vigAmt : brbase0;
+            var perhit = hasMlsmlnj ? hitDamage * 2 + strAmt + vigAmt : hitDamage;
 
             foreach (var target in targets)
             {
@@ -269,16 +269,16 @@ public class Mlcsyq1 : ModCardTemplate
             }
         }
 
-        var mlmdAmount = has_relicd ? MaxCurseCost : MlmdAmount;
+        var mlmdAmount = hasMlsmlnj ? MaxCurseCost : MlmdAmount;
         // 对每个敌人施加
-        var allEnemies2 = ((CardModel)this).CombatState.HittableEnemies.ToList();
+        var allEnemies2 = CombatState.HittableEnemies.ToList();
         foreach (var target in allEnemies2)
         {
             await PowerCmd.Apply<Mlmd>(
                 choiceContext,
                 target,
                 mlmdAmount,
-                ((CardModel)this).Owner.Creature,
+                Owner.Creature,
                 this);
         }
 
