@@ -65,10 +65,10 @@ public class Cshcmy : ModCardTemplate
             (card, _) =>
             {
                 var owner = card?.Owner?.Creature;
-                var knitPowerAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                 // Each Mlxhtz stack lowers the mana cost by one, clamped at zero; with base 1 and
                 // 2 stacks the cost is 0.
-                return knitPowerAmount > 0 ? Math.Max(0, BaseManaCost - knitPowerAmount) : BaseManaCost;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }),
         new IntVar("Recycle", recycleCount),
         new CardsVar(drawCount)
@@ -116,7 +116,7 @@ public class Cshcmy : ModCardTemplate
         // room.
         player.Finished += new Action(() => player.QueueFree());
         // Without a combat room the player is never parented, and the sound is not heard.
-        NCombatRoom.Instance?.AddChildSafely((Node) player);
+        NCombatRoom.Instance?.AddChildSafely(player);
         player.Play();
     }
 
