@@ -69,10 +69,10 @@ namespace EVREVEL.Scripts.Cards
                 (card, _) =>
                 {
                     var owner = card?.Owner?.Creature;
-                    var mlxh = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                    var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                     // With no Mlxhtz the cost stays at BaseManaCost; each stack lowers it by one,
                     // floored at zero, so 1 stack gives 1 and 3 stacks give 0.
-                    return mlxh > 0 ? Math.Max(0, BaseManaCost - mlxh) : BaseManaCost;
+                    return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
                 }
             ),
             new DamageVar(_damageAmount, DamageProps.card),
