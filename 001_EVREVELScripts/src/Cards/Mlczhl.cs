@@ -45,10 +45,10 @@ public class Mlczhl : ModCardTemplate
                 {
                     // A missing card, owner or creature counts as zero Mlxhtz, which leaves the
                     // cost at the base value.
-                    var powerAmount = card?.Owner?.Creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+                    var mlxhtzAmount = card?.Owner?.Creature?.GetPowerAmount<Mlxhtz>() ?? 0;
                     // Each Mlxhtz stack lowers the shown mana cost by one, floored at 0; with 4
                     // stacks the cost is 6 - 4 = 2, with 9 stacks it is 0.
-                    return powerAmount <= 0 ? BaseManaCost : Math.Max(0, BaseManaCost - powerAmount);
+                    return mlxhtzAmount <= 0 ? BaseManaCost : Math.Max(0, BaseManaCost - mlxhtzAmount);
                 }),
             new EnergyVar(_energyGain),
             new CardsVar(_drawCount)
