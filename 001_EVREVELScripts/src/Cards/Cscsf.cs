@@ -62,12 +62,12 @@ public class Cscsf : ModCardTemplate
                 // Owner or creature may be null outside combat or in the card library; the cost
                 // then falls back to the base value.
                 var owner = card?.Owner?.Creature;
-                int stacks = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
 
                 // Each Mlxhtz stack lowers the mana cost by one, clamped at zero; with base 1, any
                 // stack makes it 0.
-                return stacks > 0
-                    ? Math.Max(0, BaseManaCost - stacks)
+                return mlxhtzAmount > 0
+                    ? Math.Max(0, BaseManaCost - mlxhtzAmount)
                     : BaseManaCost;
             }),
         new BlockVar(blockAmount, ValueProp.Move),
