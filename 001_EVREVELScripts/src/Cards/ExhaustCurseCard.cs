@@ -99,10 +99,10 @@ public class ExhaustCurseCard : ModCardTemplate {
         {
             if (!base.IsPlayable) return false;
 
-            int currentMlxhtz = Owner.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.Mlxhtz>();
+            int mlxhtzAmount = Owner.Creature.GetPowerAmount<EVREVEL.Scripts.Powers.Mlxhtz>();
             // Required mana shrinks by one per Mlxhtz stack and never goes below zero.
             // With 4 stacks the card needs 11 mana; with 20 or more it needs none.
-            int requiredMana = Math.Max(0, RequiredMana - currentMlxhtz);
+            int requiredMana = Math.Max(0, RequiredMana - mlxhtzAmount);
             var manaBalance = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
             return requiredMana <= manaBalance;
         }
