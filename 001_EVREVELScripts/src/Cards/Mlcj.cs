@@ -83,8 +83,8 @@ public class Mlcj : ModCardTemplate
             // This returns the full base cost when there is no owner, for example in the card
             // library.
             var creature = card?.Owner?.Creature;
-            int amethystUses = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
-            return amethystUses > 0 ? Math.Max(0, BaseManaCost - amethystUses) : BaseManaCost;
+            int mlxhtzAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+            return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
         }),
 
         // 额外说明提示
@@ -96,7 +96,7 @@ public class Mlcj : ModCardTemplate
         new ExtraDamageVar(1m),
 
         // 最终伤害 = 计算基数 × 当前法力 / 10
-        ((CalculatedDamageVar)new CalculatedDamageVar(ValueProp.Move)).WithMultiplier(
+        new CalculatedDamageVar(ValueProp.Move).WithMultiplier(
             static (card, target) =>
             {
                 if (card == null) return 0m;
@@ -105,7 +105,7 @@ public class Mlcj : ModCardTemplate
                 // The card text computes CalculationBase × mana / 10, while OnPlay uses base × (1
                 // + mana × 0.1). With 20 mana and base 33, the preview is 66 and the actual hit is
                 // 99.
-                return (decimal)(int)((DynamicVar)card.DynamicVars.CalculationBase).BaseValue
+                return (decimal)(int)card.DynamicVars.CalculationBase.BaseValue
                     * ((decimal)mana / 10m);
             }
         ),
@@ -160,11 +160,11 @@ public class Mlcj : ModCardTemplate
     private void PlayAttackEffect()
     {
         // 1. 挥剪音效
-        var stream1 = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlcj.mp3");
-        if (stream1 != null)
+        var stream = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlcj.mp3");
+        if (stream != null)
         {
             var player = new AudioStreamPlayer();
-            player.Stream = stream1;
+            player.Stream = stream;
             player.Finished += () => player.QueueFree();
             NCombatRoom.Instance?.AddChildSafely(player);
             player.Play();
@@ -196,10 +196,10 @@ public class Mlcj : ModCardTemplate
 
         int playerMana = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
         int actualCost = BaseManaCost;
-        int amethystUses = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        int mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
         // Each stack of Mlxhtz lowers the cost by one, down to a floor of 0. This must match the
         // ManaCost preview in CanonicalVars.
-        if (amethystUses > 0) actualCost = Math.Max(0, BaseManaCost - amethystUses);
+        if (mlxhtzAmount > 0) actualCost = Math.Max(0, BaseManaCost - mlxhtzAmount);
         // A full cast happens only when mana is strictly below the cost. Exactly enough mana
         // counts as a normal cast with no self-damage and no debuffs.
         bool isFullCast = playerMana < actualCost;
@@ -272,14 +272,14 @@ public class Mlcj : ModCardTemplate
         List<Creature>? hittableEnemies = CombatState?.HittableEnemies.ToList();
         if (hittableEnemies != null)
         {
-            foreach (Creature bullseye in hittableEnemies)
+            foreach (Creature enemy in hittableEnemies)
             {
-                NGroundFireVfx? nGroundFireVfx2 = NGroundFireVfx.Create(bullseye, VfxColor.Red);
-                if (nGroundFireVfx2 != null)
+                NGroundFireVfx? fireVfx = NGroundFireVfx.Create(enemy, VfxColor.Red);
+                if (fireVfx != null)
                 {
                     SfxCmd.Play("event:/sfx/characters/attack_fire");
-                    nGroundFireVfx2.Scale = Vector2.One * 1.5f;
-                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(nGroundFireVfx2);
+                    fireVfx.Scale = Vector2.One * 1.5f;
+                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(fireVfx);
                 }
             }
         }
