@@ -85,15 +85,15 @@ namespace EVREVEL.Scripts.Cards
                     if (player == null) return 0m;
                     int currentMana = GetCurrentMana(player);
                     if (currentMana <= 0) return 0m;
-                    int baseM = (int)Math.Ceiling(currentMana * ManaPercentCost);
-                    int reductionAmount = player.Creature.GetPowerAmount<Mlxhtz>();
-                    // For the preview, reduction stacks lower the spent portion, floored at 0.
-                    // Example: 7 mana, base 3, reduction 2 gives 1 spent and 6 healed, or 12 with
+                    int baseCost = (int)Math.Ceiling(currentMana * ManaPercentCost);
+                    int mlxhtzAmount = player.Creature.GetPowerAmount<Mlxhtz>();
+                    // For the preview, Mlxhtz stacks lower the spent portion, floored at 0.
+                    // Example: 7 mana, base 3, Mlxhtz 2 gives 1 spent and 6 healed, or 12 with
                     // Mlmllbnl.
-                    int effectiveReduction = reductionAmount > 0 ? Math.Max(0, baseM - reductionAmount) : baseM;
-                    if (currentMana < effectiveReduction) return 0m; // 魔量不足
-                    int target = currentMana - effectiveReduction;
-                    int heal = target;
+                    int costNeeded = mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : baseCost;
+                    if (currentMana < costNeeded) return 0m; // 魔量不足
+                    int manaLeft = currentMana - costNeeded;
+                    int heal = manaLeft;
                     if (player.Creature.HasPower<Mlmllbnl>())
                     {
                         heal *= 2;
@@ -111,8 +111,8 @@ namespace EVREVEL.Scripts.Cards
                 if (!base.IsPlayable) return false;
                 // Any card with the Mlcf keyword in hand blocks this card; an empty hand leaves it
                 // playable.
-                int mlgfCount = PileType.Hand.GetPile(Owner).Cards.Count(c => c.CanonicalKeywords?.Contains(MyKeywords.Mlcf) == true);
-                if (mlgfCount > 0) return false;
+                int mlcfCount = PileType.Hand.GetPile(Owner).Cards.Count(c => c.CanonicalKeywords?.Contains(MyKeywords.Mlcf) == true);
+                if (mlcfCount > 0) return false;
                 return true;
             }
         }
@@ -155,8 +155,8 @@ namespace EVREVEL.Scripts.Cards
             var target = cardPlay.Target ?? Owner.Creature;
             int currentMana = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
             int baseCost = (int)Math.Ceiling(currentMana * ManaPercentCost);
-            int reductionAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
-            int costNeeded = reductionAmount > 0 ? Math.Max(0, baseCost - reductionAmount) : Math.Max(0, baseCost);
+            int mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
+            int costNeeded = mlxhtzAmount > 0 ? Math.Max(0, baseCost - mlxhtzAmount) : Math.Max(0, baseCost);
 
             if (currentMana >= costNeeded)
             {
@@ -167,19 +167,19 @@ namespace EVREVEL.Scripts.Cards
                 // spending; reading first would heal by the full pre-spend amount.
                 await SecondaryResourceCmd.Spend(Owner, ManaConstants.FullId, costNeeded);
 
-                int wasted = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
-                int heal = wasted;
+                int manaLeft = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
+                int heal = manaLeft;
                 if (Owner.Creature.HasPower<Mlmllbnl>())
                 {
-                    heal = wasted * 2;
+                    heal = manaLeft * 2;
                 }
 
                 // The effect is shown only when the target has a node in the combat room; the heal
                 // runs either way.
-                var creature = NCombatRoom.Instance?.GetCreatureNode(target);
-                if (creature != null)
+                var creatureNode = NCombatRoom.Instance?.GetCreatureNode(target);
+                if (creatureNode != null)
                 {
-                    var vfx = NGaseousImpactVfx.Create(creature.VfxSpawnPosition, new Godot.Color("44ff44"));
+                    var vfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Godot.Color("44ff44"));
                     NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
                 }
 
