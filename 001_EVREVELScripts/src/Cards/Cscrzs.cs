@@ -162,8 +162,8 @@ public class Cscrzs() : ModCardTemplate(energyCost, type, rarity, targetType, sh
 
         // Reads the base value, so the upgrade's +2 (3 to 5) is included but any dynamic modifiers
         // are not.
-        int target = (int)DynamicVars["EVREVEL-Bsjs"].BaseValue;
-        if (!(target > 0))
+        int mlgwrhAmount = (int)DynamicVars["EVREVEL-Bsjs"].BaseValue;
+        if (!(mlgwrhAmount > 0))
             return;
 
         int beforePowerAmount = cardPlay.Target.GetPowerAmount<Mlgwrh>();
@@ -172,17 +172,17 @@ public class Cscrzs() : ModCardTemplate(energyCost, type, rarity, targetType, sh
         await PowerCmd.Apply<Mlgwrh>(
             choiceContext,
             cardPlay.Target,
-            target, // amount
+            mlgwrhAmount, // amount
             Owner.Creature, // source
             this, //  cardSource
             false
         );
 
-        int afterPowerAmout = cardPlay.Target.GetPowerAmount<Mlgwrh>();
+        int afterPowerAmount = cardPlay.Target.GetPowerAmount<Mlgwrh>();
         // Only the amount the power actually gained is used, so if the target's powers reduce or
         // block the application, strength loss shrinks to match; 3 applied but 1 landed means -1
         // strength.
-        int actuallyApplied = afterPowerAmout - beforePowerAmount;
+        int actuallyApplied = afterPowerAmount - beforePowerAmount;
 
         if (actuallyApplied > 0)
         {
