@@ -161,10 +161,10 @@ public class Cscskc() : ModCardTemplate(energyCost, type, rarity, targetType,
         if (PileType.Hand.GetPile(Owner).Cards.Contains(this))
         {
             var owner = Owner.Creature;
-            int savedMana = owner.GetPowerAmount<Mlyq>();
-            if (savedMana > 0)
+            int mlyqAmount = owner.GetPowerAmount<Mlyq>();
+            if (mlyqAmount > 0)
             {
-                EnergyCost.AddThisCombat(-savedMana, false);
+                EnergyCost.AddThisCombat(-mlyqAmount, false);
             }
         }
         return Task.CompletedTask;
