@@ -56,7 +56,7 @@ public class Cscsf : ModCardTemplate
     [
         ModCardVars.Computed(
             "ManaCost",
-            defaultValue: 1m,
+            defaultValue: BaseManaCost,
             dynamicValueCalculator: (card, _) =>
             {
                 // Owner or creature may be null outside combat or in the card library; the cost
@@ -145,7 +145,7 @@ public class Cscsf : ModCardTemplate
         await PowerCmd.Apply<Cscsfpower>(
             choiceContext,
             Owner.Creature,
-            1m,
+            addPowerAmount,
             Owner.Creature,
             this,
             false
