@@ -131,7 +131,7 @@ public class Cscsyt : ModCardTemplate
         }
         
         // 效果1: 抽1张牌
-        await CardPileCmd.Draw(choiceContext, 1, Owner);
+        await CardPileCmd.Draw(choiceContext, drawAmount, Owner);
         
         // 效果2: 获得1能量
         await PlayerCmd.GainEnergy(_energyGain, Owner);
