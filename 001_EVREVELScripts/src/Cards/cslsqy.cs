@@ -86,7 +86,7 @@ namespace EVREVEL.Scripts.Cards
             await PowerCmd.Apply<Cslsqypower>(
                 choiceContext,
                 new[] { Owner.Creature },  // 作为目标数组
-                1,  // 层数
+                ApplyAmount,  // 层数
                 Owner.Creature,  // 施加者
                 this);  // 来源卡牌
         }
