@@ -30,7 +30,7 @@ public class Csyhnt()
     private const TargetType targetType = TargetType.Self; // 目标：自身
     private const bool shouldShowInCardLibrary = true;
     /// <summary>
-    /// This constant is not read; the applied amount comes from the PowerVar below.
+    /// Seeds the PowerVar below; the applied amount is read from that var.
     /// </summary>
     private const int applyAmount = 1;                  // 检视层数固定为1
 
@@ -53,7 +53,7 @@ public class Csyhnt()
         new DynamicVar("EVREVEL-CSYHNT-MANA-REWARD", decimal.Zero)
             .WithSharedTooltip(key: "EVREVEL-CSYHNT-EXTRA", tipsTable: "static_hover_tips"),
 
-        new PowerVar<Csyhntpower>(1)  // 检视层数
+        new PowerVar<Csyhntpower>(applyAmount)  // 检视层数
     ];
     
     public override IEnumerable<CardKeyword> CanonicalKeywords =>
