@@ -103,9 +103,8 @@ public class Mlcdxn : ModCardTemplate
             await CreatureCmd.Damage(choiceContext, Owner.Creature, (decimal)hpToLose, ValueProp.Unblockable | ValueProp.Unpowered, null, this);
         }
         await PowerCmd.Apply<Mlcdxnnl>(choiceContext, Owner.Creature, 1m, Owner.Creature, this);
-        // The stack count is the literal 2, so changing BaseMlyqAmount only changes the displayed
-        // text.
-        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, 2, Owner.Creature, this);
+        // The stack count is BaseMlyqAmount, the same value the MlyqAmount var shows.
+        await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, BaseMlyqAmount, Owner.Creature, this);
 
         var manaGain = _mlmlAmount;
         if (manaGain > 0)
