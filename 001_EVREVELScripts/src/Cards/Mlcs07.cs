@@ -104,14 +104,13 @@ namespace EVREVEL.Scripts.Cards
         ];
 
         /// <summary>
-        /// YqxhVar's 8 is a literal matching CurseIncrease and the literal in OnTurnEndInHand;
-        /// change all three together.
+        /// YqxhVar shows CurseIncrease, the same constant OnTurnEndInHand applies.
         /// </summary>
         protected override IEnumerable<DynamicVar> CanonicalVars =>
         [
             new DynamicVar("EVREVEL-MLCS07-MANA-REWARD", 0).WithSharedTooltip("EVREVEL-MLCS07-EXTRA"),
             new MlxhVar(BaseManaReduce),
-            new YqxhVar(8)
+            new YqxhVar(CurseIncrease)
         ];
 
         public override CardAssetProfile AssetProfile => new(
@@ -232,7 +231,7 @@ namespace EVREVEL.Scripts.Cards
             await PowerCmd.Apply<Mlyq>(
                 choiceContext,
                 Owner.Creature,
-                8,
+                CurseIncrease,
                 Owner.Creature,
                 this
             );
