@@ -52,7 +52,7 @@ public class Mlcsyq2 : ModCardTemplate
             _combatsSeen = value;
             // Keeps the displayed remaining count in step with the saved counter: 1 combat seen
             // shows 0.
-            DynamicVars["Combats"].BaseValue = 1 - CombatsSeen;
+            DynamicVars["Combats"].BaseValue = MaxCombats - CombatsSeen;
         }
     }
 
@@ -62,7 +62,7 @@ public class Mlcsyq2 : ModCardTemplate
     public override bool HasTurnEndInHandEffect => true;
 
     protected override IEnumerable<DynamicVar> CanonicalVars => [
-        new DynamicVar("Combats", 1m)
+        new DynamicVar("Combats", MaxCombats)
     ];
     public override IEnumerable<CardKeyword> CanonicalKeywords => [CardKeyword.Exhaust, CardKeyword.Ethereal];
 
