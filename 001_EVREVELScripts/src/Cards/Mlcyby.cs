@@ -28,7 +28,7 @@ public class Mlcyby : ModCardTemplate
     /// Starts equal to BaseApplyAmount and gains 1 per upgrade, so one upgrade applies 2 stacks of
     /// Mlxjtz.
     /// </summary>
-    private int _applyAmount = 1;
+    private int _applyAmount = BaseApplyAmount;
     private const int BaseApplyAmount = 1; // 基础值
 
     [SavedProperty]
@@ -94,8 +94,7 @@ public class Mlcyby : ModCardTemplate
     {
         await CreatureCmd.TriggerAnim(Owner.Creature, "yqact", Owner.Character.CastAnimDelay);
         // Reads the field rather than the dynamic var, so the field and the var must stay in step.
-        var applyAmount = _applyAmount;
-        await PowerCmd.Apply<Mlxjtz>(choiceContext, Owner.Creature, applyAmount, Owner.Creature, this);
+        await PowerCmd.Apply<Mlxjtz>(choiceContext, Owner.Creature, _applyAmount, Owner.Creature, this);
     }
 
     /// <summary>
