@@ -53,10 +53,10 @@ public class Mldcjb : ModCardTemplate
                 {
                     // A missing card, owner or creature counts as zero Mlxhtz, which keeps the
                     // full base cost.
-                    var powerAmount = card?.Owner?.Creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+                    var mlxhtzAmount = card?.Owner?.Creature?.GetPowerAmount<Mlxhtz>() ?? 0;
                     // Each Mlxhtz stack lowers the shown cost by one, floored at 0; with 3 stacks
                     // the cost is 4 - 3 = 1.
-                    return powerAmount <= 0 ? BaseManaCost : Math.Max(0, BaseManaCost - powerAmount);
+                    return mlxhtzAmount <= 0 ? BaseManaCost : Math.Max(0, BaseManaCost - mlxhtzAmount);
                 }),
             new DamageVar(_baseDamage, DamageProps.card),
             new BsjsVar(BaseStunThreshold)   // 击晕阈值初始50%
@@ -157,7 +157,7 @@ private decimal GetStunThreshold()
                 int currentHp = target.CurrentHp;
                 // Taken before the hit; it only chooses which sound plays when the target is not
                 // stunned.
-                bool hasPower = currentHp / (decimal)maxHp < stunThreshold;
+                bool wasBelowThreshold = currentHp / (decimal)maxHp < stunThreshold;
 
                 VfxCmd.PlayOnCreature(target, "vfx/vfx_attack_lightning");
                 // Each hit is awaited before the next target, so hits land one after another.
@@ -187,7 +187,7 @@ private decimal GetStunThreshold()
                 }
                 else
                 {
-                    if (hasPower)
+                    if (wasBelowThreshold)
                         SfxCmd.Play("event:/sfx/characters/defect/defect_lightning_channel");
                     else
                         SfxCmd.Play("event:/sfx/characters/defect/defect_lightning_channel");
