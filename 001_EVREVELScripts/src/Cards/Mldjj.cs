@@ -48,7 +48,7 @@ public class Mldjj : ModCardTemplate
     /// Per-instance stack count used by OnPlay. It is raised on upgrade and mirrored into the
     /// StackCount var so the card text matches.
     /// </summary>
-    private int _stackCount = 5;
+    private int _stackCount = BaseStackCount;
 
     /// <summary>
     /// Starting secondary cost set in the constructor. The displayed ManaCost var also starts from
@@ -81,10 +81,10 @@ public class Mldjj : ModCardTemplate
                 // Card or owner can be null outside combat or in a library preview; a missing
                 // owner counts as no reduction.
                 var owner = card?.Owner?.Creature;
-                var reduction = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                 // Each Mlxhtz stack lowers the shown cost by one, floored at zero: 1 stack shows
                 // 1, 3 stacks show 0.
-                return reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }
         )
     ];
@@ -108,7 +108,7 @@ public class Mldjj : ModCardTemplate
             if (!base.IsPlayable) return false;
             // Unplayable while any card in hand has the Mlcf keyword; a single such card is enough
             // to block it.
-            var anotherSkill = PileType.Hand.GetPile(Owner)
+            var mlcfInHandCount = PileType.Hand.GetPile(Owner)
                 .Cards.Count(card =>
                 {
                     // Checks canonical keywords, so keywords added to a card only at runtime do
@@ -116,7 +116,7 @@ public class Mldjj : ModCardTemplate
                     var keywords = card.CanonicalKeywords;
                     return keywords != null && keywords.Contains(MyKeywords.Mlcf);
                 });
-            if (anotherSkill > 0) return false;
+            if (mlcfInHandCount > 0) return false;
             return true;
         }
     }
