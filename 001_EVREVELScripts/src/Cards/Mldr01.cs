@@ -129,7 +129,7 @@ namespace EVREVEL.Scripts.Cards
                 return;
 
             // 记录实际卡牌值
-            decimal healBase = target.MaxHp;
+            decimal maxHp = target.MaxHp;
             // The heal percent comes from the Bsjs variable, seeded from PoisonChancePercent, so
             // changing that constant also changes the base heal share.
             int healPercent = (int)DynamicVars["EVREVEL-Bsjs"].BaseValue;
@@ -153,21 +153,21 @@ namespace EVREVEL.Scripts.Cards
             await PlayerCmd.LoseGold(GoldCost, Owner, GoldLossType.Spent);
             // Rounds up, so any nonzero percent heals at least one point; with 25% on 70 max
             // health this gives ceil(17.5) = 18.
-            int healAmount = (int)Math.Ceiling(healBase * ((decimal)healPercent / 100m));
+            int healAmount = (int)Math.Ceiling(maxHp * ((decimal)healPercent / 100m));
             await CreatureCmd.Heal(target, healAmount, true);
             // Read after the heal so the result is compared with the maximum health captured
             // before any gain; a target already at full health still passes the check.
             decimal hpAfterHeal = target.CurrentHp;
             // A heal that exactly fills health counts as full, so maximum health rises even when
             // the heal did no work.
-            bool shouldTriggerMaxHp = hpAfterHeal >= healBase;
+            bool shouldTriggerMaxHp = hpAfterHeal >= maxHp;
             if (shouldTriggerMaxHp)
             {
                 await CreatureCmd.GainMaxHp(target, maxHpGainAmount);
                 if (targetNode != null)
                 {
-                    NGaseousImpactVfx? greenVfx2 = NGaseousImpactVfx.Create(targetNode.VfxSpawnPosition, new Color("44ff44"));
-                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(greenVfx2);
+                    NGaseousImpactVfx? greenVfx = NGaseousImpactVfx.Create(targetNode.VfxSpawnPosition, new Color("44ff44"));
+                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(greenVfx);
                 }
             }
 
