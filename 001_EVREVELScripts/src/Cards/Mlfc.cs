@@ -75,11 +75,11 @@ namespace EVREVEL.Scripts.Cards
                         (card, _) =>
                         {
                             var owner = card?.Owner?.Creature;
-                            var ampCount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                            var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                             // Each Mlxhtz stack lowers the shown mana cost by one, floored at
                             // zero. For example, 3 base with 2 stacks shows 1, and with 5 stacks
                             // it shows 0. With no owner or no stacks, the full base is shown.
-                            return ampCount > 0 ? Math.Max(0, BaseManaCost - ampCount) : BaseManaCost;
+                            return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
                         })
                 };
             }
@@ -100,8 +100,8 @@ namespace EVREVEL.Scripts.Cards
                 // potion.
                 if (!base.IsPlayable) return false;
                 if (!Owner.HasOpenPotionSlots) return false;
-                var hand = PileType.Hand.GetPile(Owner).Cards.Any(IsValidStoredCard);
-                return hand;
+                var hasOtherHandCard = PileType.Hand.GetPile(Owner).Cards.Any(IsValidStoredCard);
+                return hasOtherHandCard;
             }
         }
 
