@@ -73,10 +73,10 @@ namespace EVREVEL.Scripts.Cards
                         (card, _) =>
                         {
                             var owner = card?.Owner?.Creature;
-                            var ampCount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                            var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                             // One less per Mlxhtz stack, never below zero. For example, 2 base
                             // with 1 stack gives 1.
-                            return ampCount > 0 ? Math.Max(0, BaseManaCost - ampCount) : BaseManaCost;
+                            return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
                         })
                 };
             }
