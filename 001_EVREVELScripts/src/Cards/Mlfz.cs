@@ -128,12 +128,12 @@ namespace EVREVEL.Scripts.Cards
             if (player != null)
             {
                 // 播放 fire_burning 特效（覆盖在角色身上）
-                var activeNode = NFireBurningVfx.Create(player);
+                var fireVfx = NFireBurningVfx.Create(player);
                 // The effect is added only when it was created and a combat room exists. Otherwise
                 // it is skipped silently.
-                if (activeNode != null)
+                if (fireVfx != null)
                 {
-                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(activeNode);
+                    NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(fireVfx);
                 }
 
                 // 播放施法动画
