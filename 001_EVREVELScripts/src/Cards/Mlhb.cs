@@ -486,11 +486,11 @@ public class Mlhb : ModCardTemplate
 				player);
 
 			// === 加载记录值 ===
-			var mlqmy = player.GetRelic<Mlcqmy>();
-			var hasMlqmy = mlqmy != null;
+			var mlcqmy = player.GetRelic<Mlcqmy>();
+			var hasMlcqmy = mlcqmy != null;
 			// Mlyq at or above the limit (12, or 24 with the Mlcqmy relic) and no Mlgcjz adds one
 			// Mlcsyq1 and auto-plays it.
-			int stackLimit = hasMlqmy ? 24 : 12;
+			int stackLimit = hasMlcqmy ? 24 : 12;
 
 			int currentMlyqStacks = creature.GetPowerAmount<Mlyq>();
 			int currentMlgcjzStacks = creature.GetPowerAmount<Mlgcjz>();
@@ -575,9 +575,9 @@ public class Mlhb : ModCardTemplate
 				player);
 
 			// === 加载记录值 ===
-			var mlqmy = player.GetRelic<Mlcqmy>();
-			var hasMlqmy = mlqmy != null;
-			int stackLimit = hasMlqmy ? 24 : 12;
+			var mlcqmy = player.GetRelic<Mlcqmy>();
+			var hasMlcqmy = mlcqmy != null;
+			int stackLimit = hasMlcqmy ? 24 : 12;
 
 			int currentMlyqStacks = creature.GetPowerAmount<Mlyq>();
 			int currentMlgcjzStacks = creature.GetPowerAmount<Mlgcjz>();
