@@ -98,10 +98,10 @@ public class Mlhddl : ModCardTemplate
 
             // Any card in hand whose canonical keywords include Mlcf blocks play; cards with null
             // keyword lists are skipped, and an empty hand leaves the count at zero.
-            int lightingsParticleCount = PileType.Hand.GetPile(Owner).Cards.Count(card =>
+            int mlcfInHandCount = PileType.Hand.GetPile(Owner).Cards.Count(card =>
                 card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlcf));
 
-            return lightingsParticleCount == 0;
+            return mlcfInHandCount == 0;
         }
     }
 
@@ -132,7 +132,7 @@ public class Mlhddl : ModCardTemplate
     // =====================================================  
     private int GetManaGainReducePerPlay()
     {
-        return 2; // 每次打出减少2  
+        return ManaGainReducePerPlay; // 每次打出减少2  
     }
 
     // =====================================================  
