@@ -191,7 +191,7 @@ public class Mlhfly : ModCardTemplate
             .Execute(choiceContext);
 
         // 获取升级后的数值
-        int addLullAmount = IsUpgraded ? 2 : 1;
+        int mljqzsAmount = IsUpgraded ? UpgradedMljqzsStacks : MljqzsStacks;
 
         // 给敌人添加乱局效果  
         foreach (var result in attackCommand.Results)
@@ -202,7 +202,7 @@ public class Mlhfly : ModCardTemplate
                 // blocked hit gets none.
                 if (dr.UnblockedDamage > 0)
                 {
-                    await PowerCmd.Apply<Mljqzs>(choiceContext, dr.Receiver, addLullAmount, Owner.Creature, this);
+                    await PowerCmd.Apply<Mljqzs>(choiceContext, dr.Receiver, mljqzsAmount, Owner.Creature, this);
                 }
             }
         }
