@@ -87,12 +87,12 @@ public class Mlhylz : ModCardTemplate
                 // Null-tolerant so the description still resolves for a card with no owner, such
                 // as a library preview.
                 var owner = card?.Owner?.Creature;
-                var strengthAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
 
                 // Each point of Mlxhtz lowers the shown mana cost by one, floored at zero: 2
                 // stacks show 3, 7 stacks show 0.
-                return strengthAmount > 0
-                    ? Math.Max(0, BaseManaCost - strengthAmount)
+                return mlxhtzAmount > 0
+                    ? Math.Max(0, BaseManaCost - mlxhtzAmount)
                     : BaseManaCost;
             })
     ];
