@@ -64,7 +64,7 @@ public class Mljdnz : ModCardTemplate
 
     // 当前伤害百分比，动态变量
     private int _maxUpgradeLevel = 1;
-    private int _damagePercent = 25;
+    private int _damagePercent = BaseDamagePercent;
 
     protected override IEnumerable<DynamicVar> CanonicalVars =>
      [
