@@ -130,9 +130,9 @@ public class Mljrfb() : ModCardTemplate(energyCost, type, rarity, targetType, sh
             var brimstoneColor = new Godot.Color("FF8C00");
             // Example: X = 3 in normal mode gives a line effect lasting 0.8 + 3 × 0.3 = 1.7. X is
             // capped at 8, so the longest is 0.8 + 8 × 0.3 = 3.2, or 2.4 in fast mode.
-            double fastModeMul = SaveManager.Instance.PrefsSave.FastMode == FastModeType.Fast ? 0.2 : 0.3;
+            double secondsPerHit = SaveManager.Instance.PrefsSave.FastMode == FastModeType.Fast ? 0.2 : 0.3;
             NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(
-                NHorizontalLinesVfx.Create(brimstoneColor, 0.8 + Mathf.Min(8, energyX) * fastModeMul, true));
+                NHorizontalLinesVfx.Create(brimstoneColor, 0.8 + Mathf.Min(8, energyX) * secondsPerHit, true));
             SfxCmd.Play("event:/sfx/characters/ironclad/ironclad_whirlwind", 1f);
             NRun.Instance?.GlobalUi.AddChildSafely(NSmokyVignetteVfx.Create(brimstoneColor, brimstoneColor));
         }
