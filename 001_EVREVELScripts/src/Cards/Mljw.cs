@@ -75,10 +75,10 @@ public class Mljw : ModCardTemplate
                 {
                     // With no owner or creature, such as outside combat, this falls back to 0 and
                     // the full base cost is shown.
-                    var sharedBattlePoints = card?.Owner?.Creature?.GetPowerAmount<Mlxhtz>() ?? 0;
-                    return sharedBattlePoints <= 0
+                    var mlxhtzAmount = card?.Owner?.Creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+                    return mlxhtzAmount <= 0
                         ? BaseManaCost
-                        : Math.Max(0, BaseManaCost - sharedBattlePoints);
+                        : Math.Max(0, BaseManaCost - mlxhtzAmount);
                 }
             )
         };
