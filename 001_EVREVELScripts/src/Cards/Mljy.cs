@@ -35,8 +35,8 @@ public class Mljy() : ModCardTemplate(energyCost, type, rarity, targetType, shou
     #endregion
 
     /// <summary>
-    /// The heal var holds HealAmount for display only. OnPlay passes a literal 1 to Heal, so the
-    /// two must be changed together.
+    /// The heal var holds HealAmount for display; OnPlay passes the same HealAmount to
+    /// Heal.
     /// </summary>
     protected override IEnumerable<DynamicVar> CanonicalVars => [new HealVar( HealAmount )];
 
@@ -64,7 +64,7 @@ public class Mljy() : ModCardTemplate(energyCost, type, rarity, targetType, shou
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
         // The heal must finish before Mlyq is applied, because each await runs in order.
-        await CreatureCmd.Heal(Owner.Creature, 1M, true);
+        await CreatureCmd.Heal(Owner.Creature, HealAmount, true);
         await PowerCmd.Apply< Mlyq >( choiceContext, Owner.Creature, 1M, Owner.Creature, this );
     }
 
