@@ -68,10 +68,10 @@ public class Mlkglj : ModCardTemplate
                 var owner = card?.Owner?.Creature;
                 // With no owner or creature, for example outside combat, the stack count falls
                 // back to 0 and the full base cost is shown.
-                int mlxhtzCount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
             
                 // 叠数为1时成本为0
-                return mlxhtzCount > 0 ? Math.Max(0, BaseManaCost - mlxhtzCount) : BaseManaCost;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }),
         ModCardVars.Int("ApplyAmount", UpgradedApplyAmount)
     ];
@@ -133,7 +133,7 @@ public class Mlkglj : ModCardTemplate
                 await PowerCmd.Apply<Mlgm2>(
                     choiceContext,
                     Owner.Creature,
-                    amount: 1,
+                    amount: UpgradedApplyAmount,
                     applier: Owner.Creature,
                     source: this);
             }
@@ -155,7 +155,7 @@ public class Mlkglj : ModCardTemplate
                 await PowerCmd.Apply<Mlgm>(
                     choiceContext,
                     Owner.Creature,
-                    amount: 1,
+                    amount: BaseApplyAmount,
                     applier: Owner.Creature,
                     source: this);
             }
