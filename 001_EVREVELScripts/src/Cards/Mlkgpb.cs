@@ -52,25 +52,25 @@ public class Mlkgpb : ModCardTemplate
     }
 
     /// <summary>
-    /// Cost 4 is written as a literal here, in the fallback, and in the constructor rather than
-    /// using BaseManaCost, so all copies must be changed together.
+    /// Cost 4 comes from BaseManaCost here, in the fallback, and in the constructor, so changing
+    /// the constant changes all of them.
     /// </summary>
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
         ModCardVars.Computed(
             "ManaCost",                           // 固定为法力原语契约键
-            4, // 回退基础值
+            BaseManaCost, // 回退基础值
             compute:(card, target) =>
             {
                 var owner = card?.Owner?.Creature;
-                int mlxhtzCount = owner?.GetPowerAmount<Mlxhtz>() 
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() 
                                   ?? 0;
 
                 // Each Mlxhtz stack lowers the shown cost by one, with a floor of 0. For example,
                 // 1 stack gives 3 and 5 stacks give 0.
-                return mlxhtzCount > 0 ? 
-                    Math.Max(0, 4 - mlxhtzCount) : 
-                    4;
+                return mlxhtzAmount > 0 ? 
+                    Math.Max(0, BaseManaCost - mlxhtzAmount) : 
+                    BaseManaCost;
             }),
         new DynamicVar("EVREVEL-MLKGPB-MANA-REWARD", 0M).WithSharedTooltip("EVREVEL-MLKGPB-EXTRA", "static_hover_tips"),
         new BsjsVar((decimal)_applyAmount),
@@ -109,10 +109,10 @@ public class Mlkgpb : ModCardTemplate
             if (!base.IsPlayable)
                 return false;
 
-            var handCount = PileType.Hand.GetPile(Owner).Cards
+            var mlcfInHandCount = PileType.Hand.GetPile(Owner).Cards
                 .Count(card => card.CanonicalKeywords != null &&
                                card.CanonicalKeywords.Contains(MyKeywords.Mlcf));
-            if (handCount > 0)
+            if (mlcfInHandCount > 0)
                 return false;
 
             return true;
@@ -121,7 +121,7 @@ public class Mlkgpb : ModCardTemplate
 
     public Mlkgpb() : base(energyCost, type, rarity, targetType, shouldShowInCardLibrary)
     {
-        this.SecondaryCosts().Set(ManaConstants.FullId, 4);
+        this.SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
     }
 
     protected override async Task OnPlay(
