@@ -73,7 +73,7 @@ public class Mllcgy : ModCardTemplate
             {
                 new DynamicVar("EVREVEL-MLQZZQ-MANA-REWARD", 0m).WithSharedTooltip("EVREVEL-MLQZZQ-EXTRA", "static_hover_tips"),
                 new IntVar("BleedCount", BaseAmount),
-                new YqxhVar(1m)
+                new YqxhVar(CurseGain)
             };
         }
     }
@@ -110,7 +110,7 @@ public class Mllcgy : ModCardTemplate
         // time.
         int baseAmount = (int)this.DynamicVars["BleedCount"].BaseValue;
         // Holding Mlmllbnl doubles the amount, so base 5 gives 10 and the upgraded 7 gives 14.
-        if (base.Owner.Creature.HasPower<Mlmllbnl>())
+        if (Owner.Creature.HasPower<Mlmllbnl>())
         {
             return baseAmount * 2;  // 魔幻机遇：流血 5×2 = 10
         }
@@ -138,11 +138,11 @@ public class Mllcgy : ModCardTemplate
         await CreatureCmd.TriggerAnim(this.Owner.Creature, "yqact", this.Owner.Character.CastAnimDelay);
         // Both powers go to the same target with the same amount; the curse check runs only after
         // both, so it sees the owner's Mlyq count before this play.
-        await PowerCmd.Apply<Mllxnl>(choiceContext, cardPlay.Target, actualAmount, base.Owner.Creature, this, false);
-        await PowerCmd.Apply<Mlmd>(choiceContext, cardPlay.Target, actualAmount, base.Owner.Creature, this, false);
+        await PowerCmd.Apply<Mllxnl>(choiceContext, cardPlay.Target, actualAmount, Owner.Creature, this, false);
+        await PowerCmd.Apply<Mlmd>(choiceContext, cardPlay.Target, actualAmount, Owner.Creature, this, false);
         if (ShouldApplyCurse())
         {
-            await PowerCmd.Apply<Mlyq>(choiceContext, base.Owner.Creature, 1, base.Owner.Creature, this, false);
+            await PowerCmd.Apply<Mlyq>(choiceContext, Owner.Creature, CurseGain, Owner.Creature, this, false);
         }
     }
     
