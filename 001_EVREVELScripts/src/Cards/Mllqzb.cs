@@ -156,8 +156,8 @@ public class Mllqzb : ModCardTemplate
         // Each card gives 5 numbness, doubled with Mlmllbnl: 3 cards give 15, or 30.
         int numbnessAmount = consumedCount * NumbnessMultiplier;
      
-        bool hasManaReward = this.Owner.Creature.HasPower<Mlmllbnl>();
-        if (hasManaReward)
+        bool hasMlmllbnl = this.Owner.Creature.HasPower<Mlmllbnl>();
+        if (hasMlmllbnl)
         {
             numbnessAmount *= 2;
         }
@@ -175,9 +175,9 @@ public class Mllqzb : ModCardTemplate
     protected override void OnUpgrade()
     {
         // Cost drops by 1 on upgrade but never below 0.
-        if (base.EnergyCost.Canonical > 0)
+        if (EnergyCost.Canonical > 0)
         {
-            base.EnergyCost.UpgradeBy(-1);
+            EnergyCost.UpgradeBy(-1);
         }
 
         // 升级后选择次数 +1
