@@ -76,10 +76,10 @@ public class Mllz : ModCardTemplate, IAttackHitHookListener
             (card, _) =>
             {
                 var owner = card?.Owner?.Creature;
-                var reduce = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                 // Each Mlxhtz reduces the mana cost by 1, floored at 0: 3 with none, 1 with two, 0
                 // with three or more.
-                return reduce > 0 ? Math.Max(0, BaseManaCost - reduce) : BaseManaCost;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }),
         new IntVar("MaxHitCount", _maxExtraHits + 1),
         ModCardVars.Computed(
@@ -93,8 +93,8 @@ public class Mllz : ModCardTemplate, IAttackHitHookListener
 
                 var maxExtraHits = _maxExtraHits;
                 var availableMana = SecondaryResourceCmd.Get(owner, ManaConstants.FullId);
-                var mlxhtzPowerAmount = owner.Creature.GetPowerAmount<Mlxhtz>();
-                var actualCost = mlxhtzPowerAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzPowerAmount) : BaseManaCost;
+                var mlxhtzAmount = owner.Creature.GetPowerAmount<Mlxhtz>();
+                var actualCost = mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
 
                 // Below one cost the preview shows 1 hit. The first hit is free but, as in OnPlay,
                 // the first cost is subtracted before counting, so the preview shows one hit fewer
@@ -126,7 +126,7 @@ public class Mllz : ModCardTemplate, IAttackHitHookListener
     )
     {
         // 将法力注册为卡牌的次要消耗资源
-        this.SecondaryCosts().Set(ManaConstants.FullId, (int)BaseManaCost);
+        this.SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
     }
 
     // 添加撕裂和法力关键词
@@ -148,8 +148,8 @@ public class Mllz : ModCardTemplate, IAttackHitHookListener
         _hitCount = 0; // 重置命中计数器
 
         // 计算实际消耗的法力
-        var mlxhtzPowerAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
-        var actualCost = mlxhtzPowerAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzPowerAmount) : BaseManaCost;
+        var mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
+        var actualCost = mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
 
         // 获取当前玩家拥有的法力
         var currentMana = SecondaryResourceCmd.Get(this.Owner, ManaConstants.FullId);
@@ -215,8 +215,8 @@ public class Mllz : ModCardTemplate, IAttackHitHookListener
         if (_hitCount > 0)
         {
             // 计算实际消耗的法力
-            var mlxhtzPowerAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
-            var actualCost = mlxhtzPowerAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzPowerAmount) : BaseManaCost;
+            var mlxhtzAmount = Owner.Creature.GetPowerAmount<Mlxhtz>();
+            var actualCost = mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
 
             // 检查是否还有足够的法力用于额外攻击
             var currentMana = SecondaryResourceCmd.Get(this.Owner, ManaConstants.FullId);
