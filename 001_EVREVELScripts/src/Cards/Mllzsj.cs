@@ -57,10 +57,10 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
 
     private int _maxUpgradeLevel = 1;
     /// <summary>
-    /// Starts at BaseMaxExtraHits' value and grows by 2 per upgrade, so the hit cap is 5 unupgraded
+    /// Starts at BaseMaxExtraHits and grows by 2 per upgrade, so the hit cap is 5 unupgraded
     /// and 7 after one upgrade.
     /// </summary>
-    private int _maxExtraHits = 4;
+    private int _maxExtraHits = BaseMaxExtraHits;
 
     private const int energyCost = 2;
     private const CardType type = CardType.Attack;
@@ -90,10 +90,10 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
             // Card or owner can be null outside combat, so the whole chain is null-conditional and
             // falls back to the full cost.
             var player = card?.Owner?.Creature;
-            var softeningAmount = player?.GetPowerAmount<Mlxhtz>() ?? 0;
+            var mlxhtzAmount = player?.GetPowerAmount<Mlxhtz>() ?? 0;
             
-            return softeningAmount > 0 
-                ? Math.Max(0, BaseManaCost - softeningAmount)
+            return mlxhtzAmount > 0 
+                ? Math.Max(0, BaseManaCost - mlxhtzAmount)
                 : BaseManaCost;
         }),
         
@@ -147,8 +147,8 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
 
     private static int GetEffectiveManaCost(Creature creature)
     {
-        var softeningAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
-        return softeningAmount > 0 ? Math.Max(0, BaseManaCost - softeningAmount) : BaseManaCost;
+        var mlxhtzAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+        return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
     }
 
     /// <summary>
@@ -195,16 +195,16 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
         
         int initialMana = SecondaryResourceCmd.Get(this.Owner, ManaConstants.FullId);
         int maxAdditionalHits = _maxExtraHits;
-        int testRemaining = initialMana;
+        int remainingMana = initialMana;
         int expectedExtraHits = 0;
         int manaCost = GetEffectiveManaCost(this.Owner?.Creature);
 
         // Counts extras from all current mana with no reserved base cost: 9 mana gives 3 extra
         // hits, 4 in total, capped at _maxExtraHits.
-        while (testRemaining >= manaCost && expectedExtraHits < maxAdditionalHits)
+        while (remainingMana >= manaCost && expectedExtraHits < maxAdditionalHits)
         {
             expectedExtraHits++;
-            testRemaining -= manaCost;
+            remainingMana -= manaCost;
         }
 
         int totalHits = expectedExtraHits + 1;
@@ -213,10 +213,10 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
         if (totalHits > 0)
         {
             var vfxColor = new Color("44AAFF80");
-            double stackMultiplier = SaveManager.Instance.PrefsSave.FastMode == MegaCrit.Sts2.Core.Settings.FastModeType.Fast ? 0.2 : 0.3;
+            double secondsPerHit = SaveManager.Instance.PrefsSave.FastMode == MegaCrit.Sts2.Core.Settings.FastModeType.Fast ? 0.2 : 0.3;
             // Longer effect for more hits, counting at most 8: 5 hits give 0.8 + 5 × 0.3 = 2.3 s,
             // or 1.8 s in fast mode.
-            double vfxDuration = 0.8 + Math.Min(8, totalHits) * stackMultiplier;
+            double vfxDuration = 0.8 + Math.Min(8, totalHits) * secondsPerHit;
         
             NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(NHorizontalLinesVfx.Create(vfxColor, vfxDuration));
             SfxCmd.Play("event:/sfx/characters/ironclad/ironclad_whirlwind");
