@@ -64,19 +64,19 @@ public class Mlmlfd : ModCardTemplate
     {
         // Mana cost of 2 sits beside the energy cost; it should match the "ManaCost" display value
         // below.
-        this.SecondaryCosts().Set(ManaConstants.FullId, 2);
+        this.SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
     }
 
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
         new DamageVar(_baseDamage, ValueProp.Move),
-        ModCardVars.Computed("ManaCost", 2, (card, _) =>
+        ModCardVars.Computed("ManaCost", BaseManaCost, (card, _) =>
         {
             var creature = card?.Owner?.Creature;
-            var powerAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+            var mlxhtzAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
             // Display-only: each point of Mlxhtz lowers the shown mana cost, floored at 0. With 1
             // stack this shows 1, with 3 stacks it shows 0.
-            return powerAmount > 0 ? Math.Max(0, 2 - powerAmount) : 2;
+            return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
         }),
         ModCardVars.Computed("HitCount", 1, (card, _) =>
         {
