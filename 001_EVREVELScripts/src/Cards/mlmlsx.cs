@@ -87,7 +87,7 @@ public class Mlmlsx : ModCardTemplate
         [
             ModCardVars.Computed(
                 key: "ManaCost",
-                baseValue: 2m,
+                baseValue: BaseManaCost,
                 compute: (card, target) =>
                 {
                     // 获取玩家的攻击力
@@ -95,12 +95,12 @@ public class Mlmlsx : ModCardTemplate
                     // A missing owner, creature or Mlxhtz power counts as 0 and leaves the full
                     // cost of 2. At 1 the cost is 1, and at 2 or more it is clamped to 0, never
                     // negative.
-                    var strengthAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                    var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
 
                     // 根据攻击力计算费用
-                    return strengthAmount > 0 
-                        ? Math.Max(0, 2 - strengthAmount)  // 攻击力>0时按攻击力减费
-                        : 2;                              // 攻击力=0时费用为2
+                    return mlxhtzAmount > 0 
+                        ? Math.Max(0, BaseManaCost - mlxhtzAmount)  // 攻击力>0时按攻击力减费
+                        : BaseManaCost;                              // 攻击力=0时费用为2
                 }
             ),
             new DamageVar(_damageAmount, ValueProp.Move),
@@ -147,7 +147,7 @@ public class Mlmlsx : ModCardTemplate
         shouldShowInCardLibrary
     )
     {
-            ((CardModel)this).SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
+            this.SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
     }
 
     // 附加悬浮提示（显示通报悬浮框）
@@ -229,10 +229,10 @@ public class Mlmlsx : ModCardTemplate
         var primaryTarget = cardPlay.Target;
         
         // 检查是否拥有遗物
-        var hasRelic = HasMlzssjRelic();
+        var hasMlzssj = HasMlzssjRelic();
         
         // 如果没有遗物或者只有0/1个敌人
-        if (!hasRelic || allEnemies.Count <= 1)
+        if (!hasMlzssj || allEnemies.Count <= 1)
         {
             // 攻击目标
             PlayShivVfx(Owner.Creature, primaryTarget);
