@@ -106,11 +106,11 @@ public class Mlmp : ModCardTemplate
 
             // Only canonical keywords are checked, so a keyword added to a card during combat does
             // not count. An empty hand makes the card playable.
-            var handCount = PileType.Hand.GetPile(this.Owner).Cards
+            var mlcfInHandCount = PileType.Hand.GetPile(this.Owner).Cards
                 .Count(card => card.CanonicalKeywords != null &&
                                card.CanonicalKeywords.Contains(MyKeywords.Mlcf));
 
-            return handCount == 0;
+            return mlcfInHandCount == 0;
         }
     }
 
