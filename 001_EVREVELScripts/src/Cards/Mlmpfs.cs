@@ -114,9 +114,9 @@ public class Mlmpfs : ModCardTemplate
             if (!base.IsPlayable) return false;
             // The card cannot be played while any card in hand carries the Mlcf keyword; one such
             // card is enough to block it.
-            int hugCount = PileType.Hand.GetPile(Owner).Cards
+            int mlcfInHandCount = PileType.Hand.GetPile(Owner).Cards
                 .Count(card => card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlcf));
-            return hugCount == 0;
+            return mlcfInHandCount == 0;
         }
     }
 
@@ -187,8 +187,8 @@ public class Mlmpfs : ModCardTemplate
     {
         // Hits come from the mana spent on this play via the X cost, not from mana left
         // afterwards, so spending 4 mana gives 5 + 4 = 9 hits on every enemy.
-        var currentMana = cardPlay.SecondaryResources().Value(ManaConstants.FullId);
-        int totalHitCount = BaseHitCount + currentMana;
+        var manaSpent = cardPlay.SecondaryResources().Value(ManaConstants.FullId);
+        int totalHitCount = BaseHitCount + manaSpent;
         
         if (CombatState == null) return;
         // The enemy list is copied once so the same enemies are stripped, beamed and drawn even if
