@@ -123,11 +123,11 @@ public class Mlns : ModCardTemplate
             if (creature == null) return 0m;
             // Reads the var's BaseValue, which OnUpgrade keeps in sync with _manaGainBase, so the
             // preview follows upgrades.
-            int bonus = (int)card.DynamicVars["EVREVEL-Mlxh"].BaseValue;
+            int manaGain = (int)card.DynamicVars["EVREVEL-Mlxh"].BaseValue;
             int curse = creature.GetPowerAmount<Mlyq>();
             // Example: 3 Mlyq and 4 mana shows 3; 6 Mlyq shows 4, because no more than the mana
             // amount can be consumed.
-            return Math.Min(curse, bonus);
+            return Math.Min(curse, manaGain);
         })
     ];
 
@@ -159,7 +159,7 @@ public class Mlns : ModCardTemplate
         CardType.Power => "res://EVREVEL/ui/kakuang/skill.png",
         _ => "res://EVREVEL/ui/kakuang/attack.png"
     };
-    public Mlns() : base(1, CardType.Skill, CardRarity.Uncommon, TargetType.Self, true) { }
+    public Mlns() : base(energyCost, type, rarity, targetType, shouldShowInCardLibrary) { }
 
     private void PlayCastSound()
     {
