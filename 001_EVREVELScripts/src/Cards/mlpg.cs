@@ -138,10 +138,10 @@ public class Mlpg : ModCardTemplate
                     (card, _) =>
                     {
                         var creature = card?.Owner?.Creature;
-                        int count = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
+                        int mlxhtzAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
                         // Each Mlxhtz stack lowers the shown mana cost by one, floored at 0.
                         // Example: 3 with 2 stacks shows 1; with 5 stacks, 0.
-                        return count > 0 ? Math.Max(0, BaseManaCost - count) : BaseManaCost;
+                        return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
                     }),
 
                 baseDamageVar,
@@ -164,11 +164,11 @@ public class Mlpg : ModCardTemplate
         _ => "res://EVREVEL/ui/kakuang/attack.png"
     };
     
-    public Mlpg() : base(2, CardType.Attack, CardRarity.Rare, TargetType.AnyEnemy, true)
+    public Mlpg() : base(energyCost, CardType.Attack, CardRarity.Rare, TargetType.AnyEnemy, true)
     {
-        // The real mana cost is set here to 3 and must stay in step with BaseManaCost. The
+        // The real mana cost is set here to BaseManaCost (3). The
         // ManaCost var above only feeds the card text.
-        this.SecondaryCosts().Set(ManaConstants.FullId, 3);
+        this.SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
     }
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
