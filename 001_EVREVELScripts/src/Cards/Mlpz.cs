@@ -75,22 +75,22 @@ public class Mlpz : ModCardTemplate
             (card, target) =>
             {
                 var owner = card?.Owner?.Creature;
-                int reduction = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                 // When Mlxhtz is present it lowers the mana cost, floored at 0, so cost 2 with 3
                 // stacks shows 0. With no power or a non-positive amount the base cost is shown.
-                return reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }),
         new CalculationBaseVar(0m),
         new CalculationExtraVar(1m),
         new CalculatedBlockVar(ValueProp.Move)
-            .WithMultiplier((_, target) =>
+            .WithMultiplier((card, target) =>
             {
                 // The preview gives 0 block when there is no target or card, so the card shows no
                 // value before an enemy is picked.
                 if (target == null) return 0;
-                if (_ == null) return 0;
+                if (card == null) return 0;
 
-                var owner = _.Owner?.Creature;
+                var owner = card.Owner?.Creature;
 
                 int enemyDamage = 0;
                 var moveState = target.Monster?.NextMove;
@@ -100,7 +100,7 @@ public class Mlpz : ModCardTemplate
                     {
                         if (intent is AttackIntent attack)
                         {
-                            decimal move = attack.DamageCalc?.Invoke() ?? 0;
+                            decimal moveDamage = attack.DamageCalc?.Invoke() ?? 0;
 
                             // A Repeats value of 0 or less counts as one hit, so a single-hit
                             // attack still adds its damage.
@@ -113,10 +113,10 @@ public class Mlpz : ModCardTemplate
                             // Enemy strength and vigor plus the owner's Tainted are added per hit
                             // before multiplying by hits. For example 6 base, 2 strength and 3
                             // hits give 24.
-                            decimal single = move + strength + vigor + tainted;
+                            decimal singleHitDamage = moveDamage + strength + vigor + tainted;
                             // Each intent is truncated to an int before summing, so fractional
                             // parts from DamageCalc are dropped per intent.
-                            enemyDamage += (int)(single * hits);
+                            enemyDamage += (int)(singleHitDamage * hits);
                         }
                     }
                 }
