@@ -102,8 +102,8 @@ public class Mlqygr : ModCardTemplate
             (card, target) =>
             {
                 var owner = card?.Owner?.Creature;
-                int reduction = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
-                return reduction > 0 ? Math.Max(0, BaseManaCost - reduction) : BaseManaCost;
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             })
     ];
 
@@ -112,7 +112,7 @@ public class Mlqygr : ModCardTemplate
     private int GetCardsToPlay()
     {
         // The count is read from the dynamic var so an upgraded value is used.
-        return (int)((DynamicVar)DynamicVars.Cards).BaseValue;
+        return (int)DynamicVars.Cards.BaseValue;
     }
 
     public override CardAssetProfile AssetProfile => new(
@@ -193,7 +193,7 @@ public class Mlqygr : ModCardTemplate
         await PowerCmd.Apply<Mlxhtz>(
             choiceContext,
             Owner.Creature,
-            -99,
+            -TempMlxhtzAmount,
             Owner.Creature,
             this);
     }
@@ -203,7 +203,7 @@ public class Mlqygr : ModCardTemplate
         // The card count goes up by one and is copied into the var so the description and
         // GetCardsToPlay agree.
         _cardsToPlay = _cardsToPlay + 1; 
-        ((DynamicVar)DynamicVars.Cards).BaseValue = (decimal)_cardsToPlay;
+        DynamicVars.Cards.BaseValue = (decimal)_cardsToPlay;
 
         if (base.EnergyCost.Canonical > 0)
         {
