@@ -78,10 +78,10 @@ public class Mlqzzq : ModCardTemplate
             {
                 var owner = card?.Owner?.Creature;
                 if (owner is null) return 0m;
-                var energy = owner.GetPowerAmount<Mlyq>();
+                var mlyqAmount = owner.GetPowerAmount<Mlyq>();
                 // Integer math, so the multiplier is in percent and the result is floored, e.g. 7
                 // stacks at 300 give 21, and at 400 after upgrade give 28.
-                var dmg = energy * _damageMultiplier / 100;
+                var dmg = mlyqAmount * _damageMultiplier / 100;
                 if (owner.HasPower<Mlmllbnl>()) dmg *= 2;
                 return dmg;
             }),
@@ -130,15 +130,15 @@ public class Mlqzzq : ModCardTemplate
         var target = cardPlay.Target;
 
         // 计算伤害
-        int energy = Owner.Creature.GetPowerAmount<Mlyq>();
-        bool hasSpecial = Owner.Creature.HasPower<Mlmllbnl>();
+        int mlyqAmount = Owner.Creature.GetPowerAmount<Mlyq>();
+        bool hasMlmllbnl = Owner.Creature.HasPower<Mlmllbnl>();
         // Mirrors the DamagePreview formula so the shown number matches the damage dealt.
-        int damage = energy * _damageMultiplier / 100;
-        if (hasSpecial) damage *= 2;
+        int damage = mlyqAmount * _damageMultiplier / 100;
+        if (hasMlmllbnl) damage *= 2;
 
         // 计算生命值增加
         int hpGain = (int)(target.MaxHp * HpGainPercent);
-        if (hasSpecial) hpGain *= 2;
+        if (hasMlmllbnl) hpGain *= 2;
 
         // 动画
         await CreatureCmd.TriggerAnim(Owner.Creature, "yqact", Owner.Character.CastAnimDelay);
@@ -163,10 +163,10 @@ public class Mlqzzq : ModCardTemplate
             // 粉色红边VFX
             if (hpGain > 0)
             {
-                var goldenVfx = NSmokyVignetteVfx.Create(new Color("ff69b4"), new Color("ff69b4"));
-                if (goldenVfx is not null)
+                var vignetteVfx = NSmokyVignetteVfx.Create(new Color("ff69b4"), new Color("ff69b4"));
+                if (vignetteVfx is not null)
                 {
-                    NRun.Instance?.GlobalUi.AddChildSafely(goldenVfx);
+                    NRun.Instance?.GlobalUi.AddChildSafely(vignetteVfx);
                 }
                 await CreatureCmd.GainMaxHp(Owner.Creature, hpGain);
             }
