@@ -74,8 +74,8 @@ public class Mlrhfd : ModCardTemplate
                         // amount, floored at zero. With Mlxhtz at 3 it shows max(0, 2 - 3) = 0.
                         // With no owner it shows the base cost of 2.
                         var owner    = card?.Owner?.Creature;
-                        int lockedAmt = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
-                        return (decimal)(lockedAmt > 0 ? System.Math.Max(0, BaseManaCost - lockedAmt) : BaseManaCost);
+                        int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                        return (decimal)(mlxhtzAmount > 0 ? System.Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost);
                     }),
                 new DynamicVar("EVREVEL-MLRHFD-MANA-REWARD", 0m)
                     .WithSharedTooltip("EVREVEL-MLRHFD-EXTRA", "static_hover_tips"),
@@ -91,10 +91,10 @@ public class Mlrhfd : ModCardTemplate
 
                         int mana = SecondaryResourceCmd.Get(owner.Player, ManaConstants.FullId);
                         int manaCost = BaseManaCost;
-                        int lockedAmt = owner.GetPowerAmount<Mlxhtz>();
-                        if (lockedAmt > 0)
+                        int mlxhtzAmount = owner.GetPowerAmount<Mlxhtz>();
+                        if (mlxhtzAmount > 0)
                         {
-                            manaCost = System.Math.Max(0, BaseManaCost - lockedAmt);
+                            manaCost = System.Math.Max(0, BaseManaCost - mlxhtzAmount);
                         }
 
                         // The bonus applies when the mana left after paying is at least the
@@ -183,12 +183,12 @@ public class Mlrhfd : ModCardTemplate
             int mlgwrhBefore = cardPlay.Target.GetPowerAmount<Mlgwrh>();
             await PowerCmd.Apply<Mlgwrh>(choiceContext, cardPlay.Target, strengthLossAmount, Owner.Creature, this);
             int mlgwrhAfter = cardPlay.Target.GetPowerAmount<Mlgwrh>();
-            int actualHit   = mlgwrhAfter - mlgwrhBefore;
-            if (actualHit > 0)
+            int mlgwrhAdded   = mlgwrhAfter - mlgwrhBefore;
+            if (mlgwrhAdded > 0)
             {
                 // A negative StrengthPower amount lowers strength.
                 await PowerCmd.Apply<StrengthPower>(
-                    choiceContext, cardPlay.Target, -actualHit, Owner.Creature, this);
+                    choiceContext, cardPlay.Target, -mlgwrhAdded, Owner.Creature, this);
             }
         }
     }
