@@ -61,8 +61,8 @@ public class Mlsj : ModCardTemplate
             (card, target) =>
             {
                 var owner     = card?.Owner?.Creature;
-                int lockedAmt = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
-                return (decimal)(lockedAmt > 0 ? System.Math.Max(0, BaseManaCost - lockedAmt) : BaseManaCost);
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                return (decimal)(mlxhtzAmount > 0 ? System.Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost);
             }),
         new DynamicVar("EVREVEL-MLSJ-MANA-REWARD", 0m)
             .WithSharedTooltip("EVREVEL-MLSJ-EXTRA", "static_hover_tips"),
