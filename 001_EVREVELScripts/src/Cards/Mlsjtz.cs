@@ -59,9 +59,9 @@ public class Mlsjtz : ModCardTemplate
                 // With no owner or no Mlxhtz power the count is 0, so the shown mana cost stays 7;
                 // each stack lowers it by one, never below 0 (e.g. 3 stacks gives 4, 9 stacks
                 // gives 0).
-                int manaCount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
-                // 如果manaCount大于0，则费用减去manaCount，否则保持7
-                return manaCount > 0 ? Math.Max(0, BaseManaCost - manaCount) : BaseManaCost;
+                int mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                // 如果mlxhtzAmount大于0，则费用减去mlxhtzAmount，否则保持7
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }
         ),
         new BsjsVar(1)
@@ -99,9 +99,9 @@ public class Mlsjtz : ModCardTemplate
             if (!base.IsPlayable) return false;
             if (!IsEvrevelCharacter()) return false; // 非MFML角色不可打出
             // 检查手牌中是否有Mlcf牌
-            var handCount = PileType.Hand.GetPile(Owner).Cards.Count(card => 
+            var mlcfCount = PileType.Hand.GetPile(Owner).Cards.Count(card => 
                 card.CanonicalKeywords != null && card.CanonicalKeywords.Contains(MyKeywords.Mlcf));
-            if (handCount > 0) return false;
+            if (mlcfCount > 0) return false;
             return true;
         }
     }
