@@ -66,8 +66,8 @@ public class Mlsmgt : ModCardTemplate
                 int lostPercent = 100 - (int)(healthPercent * 100);
                 // Integer division counts only whole tenths: 9% lost gives 0, 19% gives 1, full
                 // loss would give 10.
-                int lostPercentCount = lostPercent / 10;
-                int totalManaGain = lostPercentCount * manaPerTenPercent;
+                int lostTenths = lostPercent / 10;
+                int totalManaGain = lostTenths * manaPerTenPercent;
 
                 return totalManaGain;
             }
@@ -118,8 +118,8 @@ public class Mlsmgt : ModCardTemplate
         // MaxHp is assumed nonzero; a zero max would throw on this division.
         decimal healthPercent = (decimal)Owner.Creature.CurrentHp / Owner.Creature.MaxHp;
         int lostPercent = 100 - (int)(healthPercent * 100); // 已损失的血量百分比
-        int lostPercentCount = lostPercent / 10; // 已损失的 10% 次数
-        int totalManaGain = lostPercentCount * manaPerTenPercent;
+        int lostTenths = lostPercent / 10; // 已损失的 10% 次数
+        int totalManaGain = lostTenths * manaPerTenPercent;
 
         // At full health or under 10% lost nothing happens, so the heal also needs at least one
         // tenth lost.
