@@ -74,15 +74,15 @@ public class Mlsqjc : ModCardTemplate  // 继承 ModCardTemplate 卡牌基类
 
                     // Preview of the Mlmd amount OnPlay will apply; keep both rules identical or
                     // the card text shows the wrong number.
-                    int num2 = target.Block;
+                    int targetBlock = target.Block;
                     global::MegaCrit.Sts2.Core.Entities.Creatures.Creature? creature = card.Owner?.Creature;
                     if (creature != null && creature.HasPower<Mlmllbnl>())
                     {
-                        return num2 * 2;
+                        return targetBlock * 2;
                     }
                     else
                     {
-                        return num2;
+                        return targetBlock;
                     }
                 }, null)
         ];
@@ -165,18 +165,18 @@ public class Mlsqjc : ModCardTemplate  // 继承 ModCardTemplate 卡牌基类
 
         // Must match the NumbnessAmount preview: the block, doubled when the owner has Mlmllbnl.
         // Example: 7 block gives 7 stacks, or 14 with Mlmllbnl.
-        var pForce = blockAmount;
+        var mlmdAmount = blockAmount;
         if (Owner.Creature.HasPower<Mlmllbnl>())
         {
-            pForce = blockAmount * 2;
+            mlmdAmount = blockAmount * 2;
         }
 
 
         // With no block taken there is nothing to convert, so Mlmd is skipped; vulnerability is
         // still applied below.
-        if (pForce > 0)
+        if (mlmdAmount > 0)
         {
-            await PowerCmd.Apply<Mlmd>(choiceContext,  target, pForce, Owner.Creature, this);
+            await PowerCmd.Apply<Mlmd>(choiceContext,  target, mlmdAmount, Owner.Creature, this);
         }
 
         int addVul = _vulnerableAmount;   
