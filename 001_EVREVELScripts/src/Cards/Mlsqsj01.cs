@@ -31,7 +31,7 @@ public class Mlsqsj01 : ModCardTemplate
     public override bool HasTurnEndInHandEffect => true;
 
     protected override IEnumerable<DynamicVar> CanonicalVars => [
-        new DynamicVar("Combats", 5)
+        new DynamicVar("Combats", maxCombats)
     ];
 
     public override IEnumerable<CardKeyword> CanonicalKeywords => [
