@@ -34,7 +34,7 @@ public class Mlsqsj02 : ModCardTemplate
     public override bool HasTurnEndInHandEffect => true;
 
     protected override IEnumerable<DynamicVar> CanonicalVars => [
-        new DynamicVar("Combats", 3)
+        new DynamicVar("Combats", maxCombats)
     ];
 
     public override IEnumerable<CardKeyword> CanonicalKeywords => [
