@@ -140,9 +140,9 @@ public class Mlsx : ModCardTemplate
         return (int)DynamicVars.Damage.BaseValue;
     }
     
-    private async Task TriggerRupture(PlayerChoiceContext choiceContext, int totalCount)
+    private async Task TriggerRupture(PlayerChoiceContext choiceContext, int ruptureAmount)
     {
-        await RuptureHelper.TriggerRupture(choiceContext, Owner, totalCount, this);
+        await RuptureHelper.TriggerRupture(choiceContext, Owner, ruptureAmount, this);
     }
     
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
@@ -193,8 +193,8 @@ public class Mlsx : ModCardTemplate
             {
                 // The burst size comes from the base value of the "EVREVEL-Edbh" variable, which
                 // starts at BaseRuptureAmount (5), rather than from the stack count.
-                var rupturePower = DynamicVars["EVREVEL-Edbh"];
-                var ruptureIncrement = (int)rupturePower.BaseValue;
+                var ruptureVar = DynamicVars["EVREVEL-Edbh"];
+                var ruptureIncrement = (int)ruptureVar.BaseValue;
                 await TriggerRupture(choiceContext, ruptureIncrement);
             }
         }
