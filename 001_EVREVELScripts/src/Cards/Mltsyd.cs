@@ -46,7 +46,7 @@ public class Mltsyd : ModCardTemplate
     }
     
     private int _maxUpgradeLevel = 1;
-    private int _damagePercent = 75;
+    private int _damagePercent = BaseDamagePercent;
     
     private const int energyCost = 3;
     private const CardType type = CardType.Attack;
@@ -81,13 +81,13 @@ public class Mltsyd : ModCardTemplate
             var owner = card.Owner?.Creature;
             if (owner == null) return 0m;
     
-            var hasPower = owner.HasPower<Mlmllbnl>();
+            var hasMlmllbnl = owner.HasPower<Mlmllbnl>();
             // Reads the live percent variable, so the preview follows upgrades. It must use the
             // same formula as OnPlay or the shown number will differ from the real damage.
             var damagePercent = (int)card.DynamicVars["DamagePercent"].BaseValue;
             
             var percent = (decimal)damagePercent / 100m;
-            if (hasPower)
+            if (hasMlmllbnl)
             {
                 // With the power, the base is max HP instead of current HP. For example, 80 max HP
                 // at 75% floors to 60.
@@ -149,12 +149,12 @@ public class Mltsyd : ModCardTemplate
         // 0.75, and 33 current HP gives floor(24.75) = 24.
         var percent = (decimal)damagePercent / 100m;
 
-        var hasPower = owner.HasPower<Mlmllbnl>();
+        var hasMlmllbnl = owner.HasPower<Mlmllbnl>();
         // Damage is computed once before any hit lands. Later hits do not change it even if HP
         // changes mid-play.
         int baseDamage;
 
-        if (hasPower)
+        if (hasMlmllbnl)
         {
             baseDamage = (int)Math.Floor(owner.MaxHp * percent);
         }
