@@ -78,11 +78,11 @@ namespace EVREVEL.Scripts.Cards
                     // Without an owner, for example outside a run, the preview shows no extra
                     // damage.
                     if (owner == null) return 0m;
-                    int curses = owner.GetPowerAmount<Mlyq>();
+                    int mlyqAmount = owner.GetPowerAmount<Mlyq>();
                     bool hasRelic = card.Owner?.GetRelic<Mlwqjp>() != null;
                     int maxConsume;
                     if (hasRelic)
-                        maxConsume = curses;
+                        maxConsume = mlyqAmount;
                     else
                     {
                         // Used if ConsumeCount is missing; this matches the unupgraded cap.
@@ -91,7 +91,7 @@ namespace EVREVEL.Scripts.Cards
                             maxConsume = (int)v.BaseValue;
                     }
                     // Consume count is capped by stacks held, e.g. 6 stacks with cap 4 consumes 4.
-                    int actualConsume = Math.Min(curses, maxConsume);
+                    int actualConsume = Math.Min(mlyqAmount, maxConsume);
                     return actualConsume;
                 })
         ];
@@ -146,15 +146,15 @@ namespace EVREVEL.Scripts.Cards
 
             // Stacks are read before the hit so that damage reflects what is held when the card is
             // played.
-            int curses = Owner.Creature.GetPowerAmount<Mlyq>();
+            int mlyqAmount = Owner.Creature.GetPowerAmount<Mlyq>();
             bool hasRelic = HasMlwqjpRelic();
             int consumeTarget;
             if (hasRelic)
-                consumeTarget = curses;
+                consumeTarget = mlyqAmount;
             else
                 consumeTarget = (int)DynamicVars["ConsumeCount"].BaseValue;
 
-            int consumeAmount = Math.Min(curses, consumeTarget);
+            int consumeAmount = Math.Min(mlyqAmount, consumeTarget);
             int dmgBase = (int)DynamicVars.CalculationBase.BaseValue;
             int extraPerCurse = (int)DynamicVars.ExtraDamage.BaseValue;
             // Example unupgraded: 12 + 4 × min(5 stacks, 4) = 28.
