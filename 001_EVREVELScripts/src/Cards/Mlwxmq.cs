@@ -94,15 +94,15 @@ public class Mlwxmq : ModCardTemplate
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
         //通用
-        ModCardVars.Computed("ManaCost", 1,
+        ModCardVars.Computed("ManaCost", ManaCost,
             (card, target) =>
             {
-                var manaCost = card?.Owner?.Creature;
-                var qgmzCount = manaCost?.GetPowerAmount<Mlxhtz>() ?? 0;
+                var creature = card?.Owner?.Creature;
+                var mlxhtzAmount = creature?.GetPowerAmount<Mlxhtz>() ?? 0;
                 // This is the mana cost that is displayed. Each Mlxhtz stack lowers it by 1, and
                 // it is clamped at 0, so 1 or more stacks show 0. It only feeds the display,
                 // because the constructor sets the real secondary cost to a fixed 1.
-                return qgmzCount > 0 ? Math.Max(0, 1 - qgmzCount) : 1;
+                return mlxhtzAmount > 0 ? Math.Max(0, ManaCost - mlxhtzAmount) : ManaCost;
             }),
         
         new CalculationBaseVar(_baseDamage),
@@ -150,9 +150,9 @@ public class Mlwxmq : ModCardTemplate
 
     public Mlwxmq() : base(energyCost, type, rarity, targetType, shouldShowInCardLibrary)
     {
-        // This charges 1 mana per play on top of the 0 energy cost. OnPlay's "+1" reconstruction
-        // relies on this value being 1.
-        this.SecondaryCosts().Set(ManaConstants.FullId, 1);
+        // This charges 1 mana per play on top of the 0 energy cost. OnPlay's "+ ManaCost"
+        // reconstruction relies on this value being ManaCost.
+        this.SecondaryCosts().Set(ManaConstants.FullId, ManaCost);
     }
 
     #region 音效
@@ -240,7 +240,7 @@ public class Mlwxmq : ModCardTemplate
 
         // Adding 1 back gives the mana held before this card's 1 mana secondary cost was paid.
         // Example: 7 mana left after paying means 8 before, so 12 * 8 / 10 = 9.6, truncated to 9.
-        int manaBeforeDeduction = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId) + 1;
+        int manaBeforeDeduction = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId) + ManaCost;
         // The int cast truncates toward zero, so with the base of 12 any pre-cost mana of 0 gives
         // 0 damage. Mana of 10 gives exactly the base damage.
         int calculatedDamage = (int)(_baseDamage * ((decimal)manaBeforeDeduction / 10));
