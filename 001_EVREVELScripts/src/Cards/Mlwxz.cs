@@ -126,8 +126,8 @@ public class Mlwxz : ModCardTemplate
         // ==============================
         // 第一层：红色飞刀（复用 ShivCards 用法）
         // ==============================
-        var shivVfx1 = NShivThrowVfx.Create(this.Owner.Creature, cardPlay.Target, new Color("ff4444"));
-        NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(shivVfx1);
+        var shivVfx = NShivThrowVfx.Create(this.Owner.Creature, cardPlay.Target, new Color("ff4444"));
+        NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(shivVfx);
         // This uses BaseValue, so upgrades from OnUpgrade apply. Modifiers are left to the damage
         // command.
         await DamageCmd.Attack(DynamicVars.Damage.BaseValue)
