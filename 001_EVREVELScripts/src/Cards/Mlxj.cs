@@ -56,7 +56,7 @@ public class Mlxj : ModCardTemplate
                 if (card == null) return 0m;
                 Creature? owner = card.Owner?.Creature;
                 if (owner == null) return 0m;
-                int curseAmount = owner.GetPowerAmount<Mlyq>();
+                int mlyqAmount = owner.GetPowerAmount<Mlyq>();
                 // Fallback matches the unupgraded field value, used only if the var is missing.
                 int multiplier = 200;
                 if (card.DynamicVars.TryGetValue("DamageMultiplier", out var multVar))
@@ -65,7 +65,7 @@ public class Mlxj : ModCardTemplate
                 }
                 // Must match OnPlay exactly or the preview lies. Integer division truncates: 3
                 // curse at 200% gives 6, but 1 curse at 150% gives 1, and 0 curse gives 0 damage.
-                int damagePerHit = curseAmount * multiplier / 100;
+                int damagePerHit = mlyqAmount * multiplier / 100;
                 if (owner.HasPower<Mlmllbnl>())
                 {
                     damagePerHit *= 2;
@@ -138,13 +138,13 @@ public class Mlxj : ModCardTemplate
         // The card targets AnyEnemy, so a missing target throws here instead of attacking nothing.
         ArgumentNullException.ThrowIfNull(cardPlay.Target);
         Creature target = cardPlay.Target;
-        int curseAmount = Owner.Creature.GetPowerAmount<Mlyq>();
-        bool hasManaReward = Owner.Creature.HasPower<Mlmllbnl>();
+        int mlyqAmount = Owner.Creature.GetPowerAmount<Mlyq>();
+        bool hasMlmllbnl = Owner.Creature.HasPower<Mlmllbnl>();
 
         // Uses the private field, not the DynamicVar; OnUpgrade keeps both in step, so changing
         // one without the other splits the preview from real damage.
-        int damagePerHit = curseAmount * _damageMultiplier / 100;
-        if (hasManaReward)
+        int damagePerHit = mlyqAmount * _damageMultiplier / 100;
+        if (hasMlmllbnl)
         {
             // The doubling comes after the percentage, so 3 curse at 300% with Mlmllbnl is 9 times
             // 2, 18 per hit.
