@@ -141,8 +141,8 @@ public class Mlxqjh : ModCardTemplate
             drainAmount += (int)(drainAmount * layers * NumbnessBonusPerLayer);
         }
 
-        bool hasManaReward = owner.HasPower<Mlmllbnl>();
-        if (hasManaReward)
+        bool hasMlmllbnl = owner.HasPower<Mlmllbnl>();
+        if (hasMlmllbnl)
         {
             drainAmount *= 2;
         }
