@@ -74,10 +74,10 @@ namespace EVREVEL.Scripts.Cards
             ModCardVars.Computed("ManaCost", BaseManaCost, (card, _) =>
             {
                 var owner = card?.Owner?.Creature;
-                var mlResPower = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
+                var mlxhtzAmount = owner?.GetPowerAmount<Mlxhtz>() ?? 0;
                 // Mlxhtz stacks lower the displayed mana cost, never below zero; with 3 stacks the
                 // 2 base cost shows 0.
-                return mlResPower > 0 ? Math.Max(0, BaseManaCost - mlResPower) : BaseManaCost;
+                return mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
             }),
             new CalculationBaseVar(0m),
             new ExtraDamageVar(1m),
@@ -98,7 +98,7 @@ namespace EVREVEL.Scripts.Cards
                     {
                         if (intent is not AttackIntent attackIntent) continue;
                         
-                        var move = attackIntent.DamageCalc?.Invoke() ?? 0m;
+                        var moveDamage = attackIntent.DamageCalc?.Invoke() ?? 0m;
                         // A Repeats value of zero or less still counts as one hit.
                         var repeats = attackIntent.Repeats > 0 ? attackIntent.Repeats : 1;
                         // Target Strength, target Vigor and owner Tainted are added once per
@@ -107,43 +107,43 @@ namespace EVREVEL.Scripts.Cards
                         var vigor = target.GetPowerAmount<VigorPower>();
                         var tainted = owner?.GetPowerAmount<TaintedPower>() ?? 0;
                         
-                        var singleDamage = move + str + vigor + tainted;
+                        var singleDamage = moveDamage + str + vigor + tainted;
                         // Truncation happens per intent: 6.5 damage times 2 repeats adds 13, then
                         // fractional parts of other intents are dropped separately.
                         totalIntentDamage += (int)(singleDamage * repeats);
                     }
                 }
                 
-                var baseMultiplier = (decimal)totalIntentDamage;
+                var predictedDamage = (decimal)totalIntentDamage;
 
-                var weakPower = target.GetPowerAmount<WeakPower>();
+                var weakAmount = target.GetPowerAmount<WeakPower>();
                 var hasDebilitatePower = target.HasPower<DebilitatePower>();
                 
                 // Weak scales by 0.75, or 0.5 when the target also has Debilitate; its stack count
                 // matters only for being positive.
-                if (weakPower > 0)
+                if (weakAmount > 0)
                 {
                     if (hasDebilitatePower)
                     {
-                        baseMultiplier *= 0.5m;
+                        predictedDamage *= 0.5m;
                     }
                     else
                     {
-                        baseMultiplier *= 0.75m;
+                        predictedDamage *= 0.75m;
                     }
                 }
                 
 
                 if (target.HasPower<ShrinkPower>())
                 {
-                    baseMultiplier *= 0.7m;
+                    predictedDamage *= 0.7m;
                 }
                 
                 // Vulnerable on the card's owner raises the mirrored value, since it is the owner
                 // who would take the enemy's hit.
                 if (owner != null && owner.HasPower<VulnerablePower>())
                 {
-                    baseMultiplier *= 1.5m;
+                    predictedDamage *= 1.5m;
                 }
                 
                 if (owner != null)
@@ -152,7 +152,7 @@ namespace EVREVEL.Scripts.Cards
                     if (hardToKill > 0)
                     {
                         // Hard To Kill caps the value at its amount: 20 with 5 stacks becomes 5.
-                        baseMultiplier = Math.Min(baseMultiplier, hardToKill);
+                        predictedDamage = Math.Min(predictedDamage, hardToKill);
                     }
                 }
                 
@@ -160,7 +160,7 @@ namespace EVREVEL.Scripts.Cards
                 // percent is applied.
                 if (owner != null && owner.HasPower<IntangiblePower>())
                 {
-                    baseMultiplier = 1m;
+                    predictedDamage = 1m;
                 }
                 
                 var multiplierPercent = 100;
@@ -170,8 +170,8 @@ namespace EVREVEL.Scripts.Cards
                 }
                 // Example: 20 intent damage under Weak gives 15; at 150 percent that is 22.5,
                 // returned as 22.
-                baseMultiplier *= multiplierPercent / 100m;
-                return (int)baseMultiplier;
+                predictedDamage *= multiplierPercent / 100m;
+                return (int)predictedDamage;
             })
         ];
 
@@ -198,7 +198,7 @@ namespace EVREVEL.Scripts.Cards
         public Mlxzdj() : base(energyCost, type, rarity, targetType, shouldShowInCardLibrary)
         {
             // Playing also carries a secondary mana cost of 2, matching BaseManaCost.
-            this.SecondaryCosts().Set(ManaConstants.FullId, 2);
+            this.SecondaryCosts().Set(ManaConstants.FullId, BaseManaCost);
         }
         private void PlaySound(string soundPath)
         {
