@@ -135,9 +135,9 @@ public class Mlyd : ModCardTemplate
 
         // Per-application amount. It is applied once per Mlcf card, so 3 Mlyq, 2 cards and
         // Mlmllbnl give two applications of 6, which is 12 per enemy and matches the preview.
-        var totalNumbness = mlyqAmount;
-        var hasBoost = owner.Creature.HasPower<Mlmllbnl>();
-        if (hasBoost) totalNumbness *= 2;
+        var numbnessPerApplication = mlyqAmount;
+        var hasMlmllbnl = owner.Creature.HasPower<Mlmllbnl>();
+        if (hasMlmllbnl) numbnessPerApplication *= 2;
 
         await CreatureCmd.TriggerAnim(owner.Creature, "yqact", owner.Character.CastAnimDelay);
 
@@ -147,7 +147,7 @@ public class Mlyd : ModCardTemplate
         {
             for (int i = 0; i < mlcfCount; i++)
             {
-                await PowerCmd.Apply<Mlmd>(choiceContext, enemy, totalNumbness, owner.Creature, this);
+                await PowerCmd.Apply<Mlmd>(choiceContext, enemy, numbnessPerApplication, owner.Creature, this);
             }
         }
     }
