@@ -60,7 +60,7 @@ public class Mlyszd : ModCardTemplate
     private const int CurseGain = 3;
 
     /// <summary>
-    /// Unused here; both reward paths compare against a literal 5 instead.
+    /// Both reward paths double the potions when more Mlcf cards than this are found.
     /// </summary>
     private const int DoubleThreshold = 5;
 
@@ -101,7 +101,7 @@ public class Mlyszd : ModCardTemplate
 
                 // Strictly more than 5 doubles the reward: 5 cards give 1 (2 upgraded), 6 cards
                 // give 2 (4 upgraded).
-                if (total > 5)
+                if (total > DoubleThreshold)
                 {
                     return potionCount * 2;
                 }
@@ -184,10 +184,10 @@ public class Mlyszd : ModCardTemplate
 
         // The effect is skipped when no combat room or creature node exists; the game logic still
         // runs.
-        var creature = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
-        if (creature != null)
+        var creatureNode = NCombatRoom.Instance?.GetCreatureNode(Owner.Creature);
+        if (creatureNode != null)
         {
-            var vfx = NGaseousImpactVfx.Create(creature.VfxSpawnPosition, new Color("FFD700"));
+            var vfx = NGaseousImpactVfx.Create(creatureNode.VfxSpawnPosition, new Color("FFD700"));
             NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(vfx);
         }
 
@@ -225,7 +225,7 @@ public class Mlyszd : ModCardTemplate
             var potionCount = IsUpgraded ? 2 : 1;
 
             // Six or more exhausted cards double the potions, giving 2 base or 4 upgraded.
-            if (totalCards > 5)
+            if (totalCards > DoubleThreshold)
             {
                 potionCount *= 2;
             }
