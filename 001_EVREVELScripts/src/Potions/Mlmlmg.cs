@@ -25,7 +25,7 @@ namespace EVREVEL.Scripts.Potions;
 [RegisterPotion(typeof(EvrevelPotionPool))]
 public class Mlmlmg : ModPotionTemplate
 {
-    private const int MlmlAmount = 3;
+    private const int DamagePerMana = 3;
     private const int MaxManaIncrease = 3;
 
     public override PotionRarity Rarity => PotionRarity.Event;
@@ -77,10 +77,10 @@ public class Mlmlmg : ModPotionTemplate
         {
             // The owner's mana counts, not the target's, e.g. 7 mana deals 21 unpowered damage.
             // Zero mana does nothing.
-            int mlmlStacks = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
-            if (mlmlStacks > 0)
+            int ownerMana = SecondaryResourceCmd.Get(Owner, ManaConstants.FullId);
+            if (ownerMana > 0)
             {
-                int damage = mlmlStacks * MlmlAmount;
+                int damage = ownerMana * DamagePerMana;
                 await CreatureCmd.Damage(choiceContext, target, damage, ValueProp.Unpowered, null);
             }
         }
