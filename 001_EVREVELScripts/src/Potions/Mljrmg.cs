@@ -52,11 +52,11 @@ public class Mljrmg : ModPotionTemplate
             }
             else
             {
-                Mlsmmz? mmz = target.GetPower<Mlsmmz>();
-                if (mmz == null || mmz.Amount <= 0) return;
+                Mlsmmz? mlsmmzPower = target.GetPower<Mlsmmz>();
+                if (mlsmmzPower == null || mlsmmzPower.Amount <= 0) return;
                 int mana = SecondaryResourceCmd.Get(targetPlayer, ManaConstants.FullId);
                 if (mana <= 0) return;
-                currentMaxMana = mmz.Amount;
+                currentMaxMana = mlsmmzPower.Amount;
             }
 
             if (currentMaxMana <= 0) return;
