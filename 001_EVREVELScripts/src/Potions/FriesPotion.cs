@@ -87,12 +87,12 @@ namespace EVREVEL.Scripts.Potions
             // another food gets the block but keeps its rage.
             if (target.IsMonster && target.HasPower<WantFries>())
             {
-                var wantFriesFeed = target.GetPower<WantFries>();
-                if (wantFriesFeed != null)
+                var wantFries = target.GetPower<WantFries>();
+                if (wantFries != null)
                 {
                     // Set only after the want power is actually removed, so Satisfied is never
                     // applied without a matching removal.
-                    await PowerCmd.Remove(wantFriesFeed);
+                    await PowerCmd.Remove(wantFries);
                     isCorrectFeed = true;
                 }
 

@@ -85,10 +85,10 @@ namespace EVREVEL.Scripts.Potions
             // keeps its rage.
             if (target.IsMonster && target.HasPower<WantHamburger>())
             {
-                var wantHamburgerFeed = target.GetPower<WantHamburger>();
-                if (wantHamburgerFeed != null)
+                var wantHamburger = target.GetPower<WantHamburger>();
+                if (wantHamburger != null)
                 {
-                    await PowerCmd.Remove(wantHamburgerFeed);
+                    await PowerCmd.Remove(wantHamburger);
                     isCorrectFeed = true;
                 }
 
