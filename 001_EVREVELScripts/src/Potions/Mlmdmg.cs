@@ -117,7 +117,7 @@ public class Mlmdmg : ModPotionTemplate
                 currentStateId = originalStateMachine.States.FirstOrDefault().Key;
             }
 
-            var mlmdmgIntent = new MlmdmgIntent(2);
+            var mlmdmgIntent = new MlmdmgIntent(CardsToAdd);
             var forcedMoveState = new MoveState(
                 "MLMDMG_ATTACK",
                 async targets =>
@@ -128,7 +128,7 @@ public class Mlmdmg : ModPotionTemplate
                     await CardPileCmd.AddToCombatAndPreview<Dazed>(
                         targets,
                         PileType.Discard,
-                        2
+                        CardsToAdd
                     );
                 },
                 mlmdmgIntent)
