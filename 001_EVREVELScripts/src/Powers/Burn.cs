@@ -39,10 +39,10 @@ public class Burn : ModPowerTemplate
 
         // Damage has no player choice to make, so a throwing context is passed rather than one
         // from a caller.
-        var burnDamage = new ThrowingPlayerChoiceContext();
+        var damageContext = new ThrowingPlayerChoiceContext();
 
         await CreatureCmd.Damage(
-            burnDamage,
+            damageContext,
             Owner,
             currentStacks,
             ValueProp.Unpowered | ValueProp.Move,
