@@ -39,14 +39,14 @@ public class Csyhntpower : ModPowerTemplate
         if (enemies.Count == 0) return;
 
         // Uses the total after the change, not just the amount gained.
-        var currentYq = Owner.GetPowerAmount<Mlyq>();
+        var currentMlyq = Owner.GetPowerAmount<Mlyq>();
         var powerStacks = Amount;
-        var yuhuoAmount = currentYq * powerStacks;
-        if (yuhuoAmount <= 0) return;
+        var mlmdAmount = currentMlyq * powerStacks;
+        if (mlmdAmount <= 0) return;
 
         Flash();
         var target = ownerPlayer.RunState.Rng.CombatTargets.NextItem(enemies);
         if (target == null) return;
-        await PowerCmd.Apply<Mlmd>(choiceContext, target, yuhuoAmount, Owner, cardSource);
+        await PowerCmd.Apply<Mlmd>(choiceContext, target, mlmdAmount, Owner, cardSource);
     }
 }
