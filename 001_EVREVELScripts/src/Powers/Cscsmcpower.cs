@@ -84,10 +84,10 @@ public sealed class Cscsmcpower : ModPowerTemplate
         var hasCanonical = card.CanonicalKeywords != null
             && card.CanonicalKeywords.Any(k => k == MyKeywords.Cspy);
 
-        var hasBase = card.Keywords != null
+        var hasCurrent = card.Keywords != null
             && card.Keywords.Any(k => k == MyKeywords.Cspy);
 
-        return hasCanonical || hasBase;
+        return hasCanonical || hasCurrent;
     }
 
     private class Data
