@@ -41,7 +41,7 @@ namespace EVREVEL.Scripts.Powers
                     && props.IsPoweredAttack())
                 {
                     // Multiplier grows 5% per stack, e.g. 4 stacks gives 1.20.
-                    return (1m + (decimal)Amount * DamageMultiplierPerStack);
+                    return (1m + Amount * DamageMultiplierPerStack);
                 }
             }
             
