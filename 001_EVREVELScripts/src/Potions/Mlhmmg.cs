@@ -81,21 +81,21 @@ namespace EVREVEL.Scripts.Potions
         /// </summary>
         private void PlayAttackEffectOnTarget(Creature target)
         {
-            // A new player node is created per hit and frees itself when playback finishes.
+            // A new audio player node is created per hit and frees itself when playback finishes.
             var audioStream = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlcj.mp3");
             if (audioStream != null)
             {
-                var player = new AudioStreamPlayer();
-                player.Stream = audioStream;
-                player.Finished += () => player.QueueFree();
+                var audioPlayer = new AudioStreamPlayer();
+                audioPlayer.Stream = audioStream;
+                audioPlayer.Finished += () => audioPlayer.QueueFree();
                 var combatRoomNode = NCombatRoom.Instance;
-                // Without a combat room the player is never added to the tree, though Play is
+                // Without a combat room the audio player is never added to the tree, though Play is
                 // still called.
                 if (combatRoomNode != null)
                 {
-                    combatRoomNode.AddChildSafely(player);
+                    combatRoomNode.AddChildSafely(audioPlayer);
                 }
-                player.Play();
+                audioPlayer.Play();
             }
 
             var fireVfx = NGroundFireVfx.Create(target, VfxColor.Purple);

@@ -88,12 +88,12 @@ public class Mlewhh : ModPowerTemplate
         var sound = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlsjtzfz.mp3");
         if (sound != null)
         {
-            var player = new AudioStreamPlayer();
-            player.Stream = sound;
-            // Each playback gets its own player, which frees itself when the sound finishes.
-            player.Finished += () => player.QueueFree();
-            NCombatRoom.Instance?.AddChildSafely(player);
-            player.Play();
+            var audioPlayer = new AudioStreamPlayer();
+            audioPlayer.Stream = sound;
+            // Each playback gets its own audio player, which frees itself when the sound finishes.
+            audioPlayer.Finished += () => audioPlayer.QueueFree();
+            NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+            audioPlayer.Play();
         }
     }
 

@@ -49,11 +49,11 @@ public class Mlsxnl : ModPowerTemplate
 
         if (sound != null)
         {
-            var player = new AudioStreamPlayer();
-            player.Stream = sound;
-            player.Finished += () => player.QueueFree();
-            NCombatRoom.Instance?.AddChildSafely(player);
-            player.Play(0f);
+            var audioPlayer = new AudioStreamPlayer();
+            audioPlayer.Stream = sound;
+            audioPlayer.Finished += () => audioPlayer.QueueFree();
+            NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+            audioPlayer.Play(0f);
         }
     }
 
