@@ -47,9 +47,9 @@ public static class ManaConstants
 
         // With either power, the gain is not clamped to the remaining room and may go past the
         // effective max.
-        var convertsMissingToFill = player.Creature?.HasPower<Mlcdxnnl>() == true ||
+        var manaCapLiftedByPowers = player.Creature?.HasPower<Mlcdxnnl>() == true ||
                                     player.Creature?.HasPower<Mlhddlpower>() == true;
-        if (!convertsMissingToFill)
+        if (!manaCapLiftedByPowers)
         {
             var maxMana = GetEffectiveMax(player);
             var currentMana = SecondaryResourceCmd.Get(player, FullId);
