@@ -103,8 +103,8 @@ namespace EVREVEL.Scripts.Relics
             // its creation does not count.
             if (cardPlay.Card.CanonicalKeywords?.Contains(MyKeywords.Mltx) == true)
             {
-                var bottomContext = new ThrowingPlayerChoiceContext();
-                NotifyCardPlayed(bottomContext);
+                var choiceContext = new ThrowingPlayerChoiceContext();
+                NotifyCardPlayed(choiceContext);
             }
             return Task.CompletedTask;
         }
