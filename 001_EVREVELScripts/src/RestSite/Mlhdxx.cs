@@ -74,15 +74,15 @@ namespace EVREVEL.Scripts.RestSite
             var stream = GD.Load<AudioStreamWav>("res://EVREVEL/sounds/psjs.wav");
             if (stream != null)
             {
-                var player = new AudioStreamPlayer();
-                player.Stream = stream;
-                player.VolumeDb = Mathf.LinearToDb(volume);
-                // Frees the player node once playback ends so repeated selections do not pile up
+                var audioPlayer = new AudioStreamPlayer();
+                audioPlayer.Stream = stream;
+                audioPlayer.VolumeDb = Mathf.LinearToDb(volume);
+                // Frees the audio player node once playback ends so repeated selections do not pile up
                 // nodes.
-                player.Finished += () => player.QueueFree();
-                // With no rest-site room the player is never parented, but Play is still called.
-                NRestSiteRoom.Instance?.AddChildSafely(player);
-                player.Play();
+                audioPlayer.Finished += () => audioPlayer.QueueFree();
+                // With no rest-site room the audio player is never parented, but Play is still called.
+                NRestSiteRoom.Instance?.AddChildSafely(audioPlayer);
+                audioPlayer.Play();
             }
         }
 
