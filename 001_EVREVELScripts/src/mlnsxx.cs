@@ -106,7 +106,7 @@ public class Mlnsxx : ModCardTemplate
     /// </summary>
     public override bool GainsBlock => true;
 
-    private int _szxxAmount = 3;
+    private int _mlszxxAmount = 3;
     private int _baseBlock = 5;
 
     /// <summary>
@@ -115,7 +115,7 @@ public class Mlnsxx : ModCardTemplate
     /// </summary>
     protected override IEnumerable<DynamicVar> CanonicalVars =>
     [
-        new BsjsVar(_szxxAmount),
+        new BsjsVar(_mlszxxAmount),
         new BlockVar(_baseBlock, ValueProp.Move)
     ];
 
@@ -159,10 +159,10 @@ public class Mlnsxx : ModCardTemplate
     {
         var sound = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/mlheal.mp3");
         if (sound == null) return;
-        var player = new AudioStreamPlayer { Stream = sound };
-        player.Finished += () => player.QueueFree();
-        NCombatRoom.Instance?.AddChildSafely(player);
-        player.Play();
+        var audioPlayer = new AudioStreamPlayer { Stream = sound };
+        audioPlayer.Finished += () => audioPlayer.QueueFree();
+        NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+        audioPlayer.Play();
     }
 
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
@@ -185,14 +185,14 @@ public class Mlnsxx : ModCardTemplate
         // change this block.
         await CreatureCmd.GainBlock(Owner.Creature, DynamicVars.Block, cardPlay, false);
 
-        int currentMlfzjnCounter = Owner.Creature.GetPowerAmount<Mlfzjn>();
-        int amountToApply = _szxxAmount;
+        int mlfzjnAmount = Owner.Creature.GetPowerAmount<Mlfzjn>();
+        int amountToApply = _mlszxxAmount;
         
         // Example: base 3 gives 6 stacks with no Mlfzjn and 3 stacks otherwise; after upgrade, 5
         // gives 10 or 5. The text shows only the base.
-        if (currentMlfzjnCounter < 1)
+        if (mlfzjnAmount < 1)
         {
-            amountToApply = _szxxAmount * 2;
+            amountToApply = _mlszxxAmount * 2;
         }
         
         await PowerCmd.Apply<Mlszxx>(
@@ -211,8 +211,8 @@ public class Mlnsxx : ModCardTemplate
     /// </summary>
     protected override void OnUpgrade()
     {
-        _szxxAmount += 2;
-        DynamicVars["EVREVEL-Bsjs"].BaseValue = _szxxAmount;
+        _mlszxxAmount += 2;
+        DynamicVars["EVREVEL-Bsjs"].BaseValue = _mlszxxAmount;
         _baseBlock += 2;
         DynamicVars.Block.BaseValue = _baseBlock;
     }
