@@ -65,13 +65,13 @@ public class Mljlboss : ModMonsterTemplate
         var audioStream = GD.Load<AudioStreamMP3>("res://EVREVEL/sounds/jlph.mp3");
         if (audioStream != null)
         {
-            var player = new AudioStreamPlayer();
-            player.Stream = audioStream;
-            // The player frees itself when playback ends so repeated attacks do not pile up nodes;
+            var audioPlayer = new AudioStreamPlayer();
+            audioPlayer.Stream = audioStream;
+            // The audio player frees itself when playback ends so repeated attacks do not pile up nodes;
             // if no combat room exists it is never added to the tree.
-            player.Finished += () => player.QueueFree();
-            NCombatRoom.Instance?.AddChildSafely(player);
-            player.Play();
+            audioPlayer.Finished += () => audioPlayer.QueueFree();
+            NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+            audioPlayer.Play();
         }
     }
 
