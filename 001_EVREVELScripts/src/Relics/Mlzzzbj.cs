@@ -41,7 +41,7 @@ namespace EVREVEL.Scripts.Relics;
 public class Mlzzzbj : ModRelicTemplate
 {
     private const float DefaultTriggerChance = 0.3f;
-    private const float GuaranteedTriggerChance = 0.7f;
+    private const float MlmdTriggerChance = 0.7f;
     private static readonly string[] Type0Sounds =
     [
         "res://EVREVEL/sounds/sqgjxx1.wav",
@@ -120,13 +120,13 @@ public class Mlzzzbj : ModRelicTemplate
         var sound = GD.Load<AudioStreamWav>(selectedSound);
         if (sound != null)
         {
-            var player = new AudioStreamPlayer();
-            player.Stream = sound;
-            // The player frees itself once playback ends, so repeated triggers do not pile up
+            var audioPlayer = new AudioStreamPlayer();
+            audioPlayer.Stream = sound;
+            // The audio player frees itself once playback ends, so repeated triggers do not pile up
             // nodes.
-            player.Finished += () => player.QueueFree();
-            NCombatRoom.Instance?.AddChildSafely(player);
-            player.Play();
+            audioPlayer.Finished += () => audioPlayer.QueueFree();
+            NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+            audioPlayer.Play();
         }
     }
 
@@ -233,9 +233,9 @@ public class Mlzzzbj : ModRelicTemplate
 
                 // 获取触发概率
                 bool hasMlmd = HasMlmdPower(enemy);
-                // The guaranteed constant is 0.7, so even a marked enemy can still keep its normal
+                // MlmdTriggerChance is 0.7, so even a marked enemy can still keep its normal
                 // attack.
-                float triggerChance = hasMlmd ? GuaranteedTriggerChance : DefaultTriggerChance;
+                float triggerChance = hasMlmd ? MlmdTriggerChance : DefaultTriggerChance;
 
                 // 使用游戏随机数生成器判断是否触发
                 Rng rng = player.RunState.Rng.Shuffle;
@@ -260,7 +260,7 @@ public class Mlzzzbj : ModRelicTemplate
                     LoadMlgjxxEffectScene();
 
                     var attackIntent = new MlgjxxIntent(0, 5);
-                    var escapeIntent = new MlzzIntent(false); 
+                    var curseIntent = new MlzzIntent(false); 
 
                     var attackState = new MoveState(
                         "MLZZZBJ_ATTACK_TYPE0",
@@ -285,15 +285,15 @@ public class Mlzzzbj : ModRelicTemplate
                                 await CardPileCmd.AddToCombatAndPreview<Mljy>(new[] { target }, PileType.Draw, 1,
                                     targetPlayer, CardPilePosition.Random);
 
-                                Mlcqmy? mlqmcRelic = targetPlayer.GetRelic<Mlcqmy>();
-                                bool hasRelic = mlqmcRelic != null;
+                                Mlcqmy? mlcqmyRelic = targetPlayer.GetRelic<Mlcqmy>();
+                                bool hasMlcqmy = mlcqmyRelic != null;
                                 // The threshold doubles from 12 to 24 when the player holds that
                                 // relic, and the extra card is added only while no stacks of the
                                 // other power are present.
-                                int requiredMlaq = hasRelic ? 24 : 12;
-                                int mlaqStacks = target.GetPowerAmount<Mlyq>();
-                                int mlqmcStacks = target.GetPowerAmount<Mlgcjz>();
-                                if (mlaqStacks >= requiredMlaq && mlqmcStacks < 1)
+                                int requiredMlyq = hasMlcqmy ? 24 : 12;
+                                int mlyqAmount = target.GetPowerAmount<Mlyq>();
+                                int mlgcjzAmount = target.GetPowerAmount<Mlgcjz>();
+                                if (mlyqAmount >= requiredMlyq && mlgcjzAmount < 1)
                                 {
                                     await CardPileCmd.AddToCombatAndPreview<Mlcsyq1>(new[] { target }, PileType.Draw, 1,
                                         targetPlayer, CardPilePosition.Random);
@@ -313,7 +313,7 @@ public class Mlzzzbj : ModRelicTemplate
                                 }
                             }
                         },
-                        attackIntent, escapeIntent
+                        attackIntent, curseIntent
                     )
                     {
                         // Once the special move has run, the monster resumes the move it was about
@@ -330,7 +330,7 @@ public class Mlzzzbj : ModRelicTemplate
                     LoadMlgjxbEffectScene();
 
                     var attackIntent = new MlgjxbIntent(0, 2);
-                    var escapeIntent = new MlzzIntent(false); 
+                    var curseIntent = new MlzzIntent(false); 
 
                     var attackState = new MoveState(
                         "MLZZZBJ_ATTACK_TYPE1",
@@ -350,12 +350,12 @@ public class Mlzzzbj : ModRelicTemplate
                                 await CardPileCmd.AddToCombatAndPreview<Mlcs05ys>(new[] { target }, PileType.Draw, 1,
                                     targetPlayer, CardPilePosition.Random);
 
-                                Mlcqmy? mlcqyRelic = targetPlayer.GetRelic<Mlcqmy>();
-                                bool hasRelic = mlcqyRelic != null;
-                                int requiredMlaq = hasRelic ? 24 : 12;
-                                int mlaqStacks = target.GetPowerAmount<Mlyq>();
-                                int mlqmcStacks = target.GetPowerAmount<Mlgcjz>();
-                                if (mlaqStacks >= requiredMlaq && mlqmcStacks < 1)
+                                Mlcqmy? mlcqmyRelic = targetPlayer.GetRelic<Mlcqmy>();
+                                bool hasMlcqmy = mlcqmyRelic != null;
+                                int requiredMlyq = hasMlcqmy ? 24 : 12;
+                                int mlyqAmount = target.GetPowerAmount<Mlyq>();
+                                int mlgcjzAmount = target.GetPowerAmount<Mlgcjz>();
+                                if (mlyqAmount >= requiredMlyq && mlgcjzAmount < 1)
                                 {
                                     await CardPileCmd.AddToCombatAndPreview<Mlcsyq1>(new[] { target }, PileType.Draw, 1,
                                         targetPlayer, CardPilePosition.Random);
@@ -372,7 +372,7 @@ public class Mlzzzbj : ModRelicTemplate
                                 }
                             }
                         },
-                        attackIntent, escapeIntent
+                        attackIntent, curseIntent
                     )
                     {
                         FollowUpStateId = currentStateId,
