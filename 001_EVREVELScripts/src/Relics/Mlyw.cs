@@ -243,18 +243,18 @@ public class Mlyw : ModRelicTemplate, IMaxHandSizeModifier, ISecondaryResourceHo
         
         if (soundStream != null)
         {
-            var player = new AudioStreamPlayer
+            var audioPlayer = new AudioStreamPlayer
             {
                 Stream = soundStream,
             };
             
-            // The player frees itself once its sound ends. If there is no combat room it is never
+            // The audio player frees itself once its sound ends. If there is no combat room it is never
             // added to the tree, so Finished may never fire.
-            player.Finished += () => player.QueueFree();
+            audioPlayer.Finished += () => audioPlayer.QueueFree();
             
             // Add to the current room instead of this node's parent
-            NCombatRoom.Instance?.AddChildSafely(player);
-            player.Play();
+            NCombatRoom.Instance?.AddChildSafely(audioPlayer);
+            audioPlayer.Play();
         }
     }
     public int ModifyMaxHandSize(Player? player, int currentMaxHandSize)
@@ -371,29 +371,29 @@ public class Mlyw : ModRelicTemplate, IMaxHandSizeModifier, ISecondaryResourceHo
         var currentMana = StoredCurrentMana;
 
         // 通知能量图标显示当前值
-        var relic = Owner.GetRelic<Mfsnfz>();
-        if (relic != null)
+        var mfsnfz = Owner.GetRelic<Mfsnfz>();
+        if (mfsnfz != null)
         {
-            relic.UpdateDisplayFromPower(currentMana);
+            mfsnfz.UpdateDisplayFromPower(currentMana);
         }
 
-        var relicTime = Owner.GetRelic<Mfsnfzfy>();
-        if (relicTime != null)
+        var mfsnfzfy = Owner.GetRelic<Mfsnfzfy>();
+        if (mfsnfzfy != null)
         {
-            relicTime.UpdateDisplayFromPower(currentMana);
+            mfsnfzfy.UpdateDisplayFromPower(currentMana);
         }
 
         // 通知牌堆能量图标显示当前值
-        var pileRelic = Owner.GetRelic<Mfsnfzsj>();
-        if (pileRelic != null)
+        var mfsnfzsj = Owner.GetRelic<Mfsnfzsj>();
+        if (mfsnfzsj != null)
         {
-            pileRelic.UpdateDisplayFromPower(currentMana);
+            mfsnfzsj.UpdateDisplayFromPower(currentMana);
         }
 
-        var pileRelicTime = Owner.GetRelic<Mfsnfzsjfy>();
-        if (pileRelicTime != null)
+        var mfsnfzsjfy = Owner.GetRelic<Mfsnfzsjfy>();
+        if (mfsnfzsjfy != null)
         {
-            pileRelicTime.UpdateDisplayFromPower(currentMana);
+            mfsnfzsjfy.UpdateDisplayFromPower(currentMana);
         }
     }
 
@@ -597,10 +597,10 @@ public class Mlyw : ModRelicTemplate, IMaxHandSizeModifier, ISecondaryResourceHo
     {
         if (cardPlay.Card.Owner != Owner) return;
 
-        bool isCardPlayedByOwner = cardPlay.Card.CanonicalKeywords != null &&
+        bool isCspyCard = cardPlay.Card.CanonicalKeywords != null &&
                                   cardPlay.Card.CanonicalKeywords.Contains(MyKeywords.Cspy);
 
-        if (isCardPlayedByOwner)
+        if (isCspyCard)
         {
             var rng = Owner.RunState.Rng.Shuffle;
             // A card with the Cspy keyword is exhausted with 30% chance. The roll uses the run's
