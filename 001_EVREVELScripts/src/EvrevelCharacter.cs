@@ -163,10 +163,10 @@ public class EvrevelCharacter : ModCharacterTemplate<EvrevelCardPool, EvrevelRel
             return null;
         }
 
-        var autoBackend = new AnimatedSprite2DBackend(sprite);
+        var spriteBackend = new AnimatedSprite2DBackend(sprite);
         // The wrapper sends every Play and Queue through Resolve, so callers pass base names and
         // get the status variant.
-        var backend = new EvrevelResolvingBackend(autoBackend);
+        var backend = new EvrevelResolvingBackend(spriteBackend);
 
         // 把 backend 绑定到对应的生物实例
         // 从 visuals 向上查找 NCreature，它的 .Entity 就是生物
