@@ -100,10 +100,10 @@ namespace EVREVEL.Scripts.UI
             int mana = STS2RitsuLib.Combat.SecondaryResources.SecondaryResourceCmd.Get(_localPlayer, ManaConstants.FullId);
             int maxMana = GetCurrentMaxMana();
 
-            bool isMlCharacter = _localPlayer.Character is EvrevelCharacter;
+            bool isEvrevelCharacter = _localPlayer.Character is EvrevelCharacter;
             // Shown to the EvrevelCharacter always, and to other characters only while they hold
             // mana.
-            bool shouldBeVisible = (mana > 0) || isMlCharacter;
+            bool shouldBeVisible = (mana > 0) || isEvrevelCharacter;
             if (_rootDisplay != null && _rootDisplay.Visible != shouldBeVisible)
             {
                 _rootDisplay.Visible = shouldBeVisible;
