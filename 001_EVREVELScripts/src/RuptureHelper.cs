@@ -33,12 +33,12 @@ namespace EVREVEL.Scripts
             if (forceDirected || relic != null)
             {
                 relic?.Flash();
-                await ExhaustChosenResolveCardsFromDrawAndDiscard(choiceContext, player, totalCount, excludedCard);
+                await ExhaustChosenCardsFromPiles(choiceContext, player, totalCount, excludedCard);
             }
             else
             {
                 CardType? preservedType = await ChoosePreservedCardType(choiceContext, player, excludedCard);
-                await ExhaustRandomResolveCardsFromDrawAndDiscard(choiceContext, player, totalCount, excludedCard, preservedType);
+                await ExhaustRandomCardsFromPiles(choiceContext, player, totalCount, excludedCard, preservedType);
             }
 
             // The health cut runs after exhausting, whichever path was taken and however many
@@ -88,7 +88,7 @@ namespace EVREVEL.Scripts
         // ─────────────────────────────────────────────────────────────
         // 直接消耗（无偏向）
         // ─────────────────────────────────────────────────────────────
-        private static async Task ExhaustRandomResolveCardsFromDrawAndDiscard(PlayerChoiceContext choiceContext, MegaCrit.Sts2.Core.Entities.Players.Player player, int totalCount, CardModel excludedCard, CardType? preservedType)
+        private static async Task ExhaustRandomCardsFromPiles(PlayerChoiceContext choiceContext, MegaCrit.Sts2.Core.Entities.Players.Player player, int totalCount, CardModel excludedCard, CardType? preservedType)
         {
             // Draws from the Shuffle stream, while the enemy health cut uses CombatTargets.
             var rng = player.RunState.Rng.Shuffle;
@@ -217,7 +217,7 @@ namespace EVREVEL.Scripts
         // ─────────────────────────────────────────────────────────────
         // 导向消耗 —— 玩家先选牌堆，再从中选牌
         // ─────────────────────────────────────────────────────────────
-        private static async Task ExhaustChosenResolveCardsFromDrawAndDiscard(PlayerChoiceContext choiceContext, MegaCrit.Sts2.Core.Entities.Players.Player player, int totalCount, CardModel excludedCard)
+        private static async Task ExhaustChosenCardsFromPiles(PlayerChoiceContext choiceContext, MegaCrit.Sts2.Core.Entities.Players.Player player, int totalCount, CardModel excludedCard)
         {
             int remain = totalCount;
 
