@@ -212,7 +212,7 @@ namespace EVREVEL.Scripts.Events
         {
             if (Owner == null) return;
 
-            await AddMlcsyq01AndRareReward();
+            await AddMlcsyq1AndRareReward();
 
             SetEventFinished(L10NLookup($"{Id.Entry}.pages.STOP_END.description"));
         }
@@ -221,7 +221,7 @@ namespace EVREVEL.Scripts.Events
         {
             if (Owner == null) return;
 
-            await AddMlcsyq01AndRareReward();
+            await AddMlcsyq1AndRareReward();
 
             SetEventState(
                 description: L10NLookup($"{Id.Entry}.pages.PHASE5.description"),
@@ -234,7 +234,7 @@ namespace EVREVEL.Scripts.Events
         /// then offer the same pick of upgraded rares. The curse goes in before the selection
         /// screen opens.
         /// </summary>
-        private async Task AddMlcsyq01AndRareReward()
+        private async Task AddMlcsyq1AndRareReward()
         {
             if (Owner == null) return;
 
