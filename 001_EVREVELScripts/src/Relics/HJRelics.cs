@@ -628,6 +628,6 @@ public class Mlxtd : ModRelicTemplate
         // or the card belongs to the Owner.
         if (dealer != Owner.Creature && cardSource.Owner != Owner) return 0m;
         // Adds the flat 5 from the DamageVar to each qualifying hit.
-        return (decimal)DynamicVars.Damage.BaseValue;
+        return DynamicVars.Damage.BaseValue;
     }
 }
