@@ -93,7 +93,7 @@ public class Mlbxzj : ModRelicTemplate
         
         foreach (var card in allCards)
         {
-            if (card is Mlcsyq2 frail)
+            if (card is Mlcsyq2)
             {
                 // Each turn start repeats this, which also covers copies added after the previous
                 // turn.
