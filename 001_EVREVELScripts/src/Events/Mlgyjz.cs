@@ -37,8 +37,7 @@ namespace EVREVEL.Scripts.Events
 
         public override async Task AfterEventStarted()
         {
-            var player = Owner;
-            var relic = player?.GetRelic<Mlyw>();
+            var relic = Owner?.GetRelic<Mlyw>();
             // The gallery picture unlocks as soon as the event starts, whatever option is picked
             // later; an owner without the relic unlocks nothing.
             relic?.UnlockCg(33);

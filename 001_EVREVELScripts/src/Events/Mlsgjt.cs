@@ -37,8 +37,7 @@ namespace EVREVEL.Scripts.Events
 
         public override async Task AfterEventStarted()
         {
-            var player = Owner;
-            var relic = player?.GetRelic<Mlyw>();
+            var relic = Owner?.GetRelic<Mlyw>();
             // Unlocks this encounter's gallery picture on start, whichever option follows.
             relic?.UnlockCg(31);
             await Task.CompletedTask;

@@ -44,10 +44,9 @@ public class Mlsysy : ModEventTemplate
     // 解锁圆谷游觉事件背景
     public override async Task AfterEventStarted()
     {
-        var player = Owner;
         // Unlocks gallery image 36 only when the owner holds the storage relic; otherwise nothing
         // happens.
-        var relic = player?.GetRelic<Scripts.Relics.Mlyw>();
+        var relic = Owner?.GetRelic<Scripts.Relics.Mlyw>();
         relic?.UnlockCg(36);
         await Task.CompletedTask;
     }

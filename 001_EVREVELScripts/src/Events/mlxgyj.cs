@@ -45,8 +45,7 @@ public class Mlxgyj : ModEventTemplate
     // 解锁虚星鉴定背景
     public override async Task AfterEventStarted()
     {
-        var player = Owner;
-        var relic = player?.GetRelic<Scripts.Relics.Mlyw>();
+        var relic = Owner?.GetRelic<Scripts.Relics.Mlyw>();
         // Unlocks gallery image 34 only when the owner holds the storage relic; otherwise nothing
         // happens.
         relic?.UnlockCg(34);
