@@ -265,9 +265,9 @@ public partial class NCgGalleryScreen : Control
         _customTooltip.Visible = true;
         
         _customTooltip.Size = new Vector2(800, 0);
-        var minWidth = _customTooltip.GetMinimumSize();
-        var width = Mathf.Min(minWidth.X + 24, 600);
-        var height = minWidth.Y + 16;
+        var minSize = _customTooltip.GetMinimumSize();
+        var width = Mathf.Min(minSize.X + 24, 600);
+        var height = minSize.Y + 16;
         _customTooltip.Size = new Vector2(width, height);
         
         // The tooltip sits 15px below and to the right of the cursor. If it would pass the right
@@ -349,30 +349,30 @@ public partial class NCgGalleryScreen : Control
 
         // Centres of tile columns 2 and 3, which are 488 and 673. Their midpoint, 580, is where
         // the left title is centred.
-        int battleCenterX = leftPanelX + 2 * (ItemWidth + padding) + 84;
-        int eventCenterX = leftPanelX + 3 * (ItemWidth + padding) + 84;
-        int labelCenterX = (battleCenterX + eventCenterX) / 2;
+        int column2CenterX = leftPanelX + 2 * (ItemWidth + padding) + 84;
+        int column3CenterX = leftPanelX + 3 * (ItemWidth + padding) + 84;
+        int labelCenterX = (column2CenterX + column3CenterX) / 2;
 
-        var uiLabel = new Label();
-        uiLabel.Text = new LocString("gameplay_ui", "cg_gallery.battle_cg").GetFormattedText();
-        uiLabel.HorizontalAlignment = HorizontalAlignment.Center;
-        uiLabel.AddThemeFontSizeOverride("font_size", 34);
-        uiLabel.AddThemeColorOverride("font_color", new Godot.Color(1f, 0.85f, 0.5f, 1f));
+        var battleTitleLabel = new Label();
+        battleTitleLabel.Text = new LocString("gameplay_ui", "cg_gallery.battle_cg").GetFormattedText();
+        battleTitleLabel.HorizontalAlignment = HorizontalAlignment.Center;
+        battleTitleLabel.AddThemeFontSizeOverride("font_size", 34);
+        battleTitleLabel.AddThemeColorOverride("font_color", new Godot.Color(1f, 0.85f, 0.5f, 1f));
         // 336 + 17 = 353 matches the width of the two-column right grid, so the right title spans
         // exactly that grid. rightLabelX = 34 + 6*185 = 1144 is the same x as the first splitter.
-        uiLabel.Size = new Vector2((336 + padding), 50);
-        uiLabel.Position = new Vector2(labelCenterX - uiLabel.Size.X / 2f, 14);
-        panel.AddChild(uiLabel);
+        battleTitleLabel.Size = new Vector2((336 + padding), 50);
+        battleTitleLabel.Position = new Vector2(labelCenterX - battleTitleLabel.Size.X / 2f, 14);
+        panel.AddChild(battleTitleLabel);
 
         int rightLabelX = leftPanelX + 6 * (ItemWidth + padding);
-        var imageLabel = new Label();
-        imageLabel.Text = new LocString("gameplay_ui", "cg_gallery.event_cg").GetFormattedText();
-        imageLabel.HorizontalAlignment = HorizontalAlignment.Center;
-        imageLabel.AddThemeFontSizeOverride("font_size", 34);
-        imageLabel.AddThemeColorOverride("font_color", new Godot.Color(0.7f, 0.8f, 1f, 1f));
-        imageLabel.Size = new Vector2((336 + padding), 50);
-        imageLabel.Position = new Vector2(rightLabelX, 14);
-        panel.AddChild(imageLabel);
+        var eventTitleLabel = new Label();
+        eventTitleLabel.Text = new LocString("gameplay_ui", "cg_gallery.event_cg").GetFormattedText();
+        eventTitleLabel.HorizontalAlignment = HorizontalAlignment.Center;
+        eventTitleLabel.AddThemeFontSizeOverride("font_size", 34);
+        eventTitleLabel.AddThemeColorOverride("font_color", new Godot.Color(0.7f, 0.8f, 1f, 1f));
+        eventTitleLabel.Size = new Vector2((336 + padding), 50);
+        eventTitleLabel.Position = new Vector2(rightLabelX, 14);
+        panel.AddChild(eventTitleLabel);
 
         // With no run state, player or relic, every tile shows as locked rather than failing.
         var gameState = RunManager.Instance?.DebugOnlyGetState();
@@ -583,26 +583,26 @@ public partial class NCgGalleryScreen : Control
         {
             // Unlocked-but-undrawn tiles and locked tiles use two different shared images. Each
             // falls back to a flat colour if its file is missing.
-            var lockedCgPath = "res://EVREVEL/ui/CG/sjcg00b.png";
-            if (ResourceLoader.Exists(lockedCgPath))
+            var unfinishedCgPath = "res://EVREVEL/ui/CG/sjcg00b.png";
+            if (ResourceLoader.Exists(unfinishedCgPath))
             {
-                var lockedTexture = ResourceLoader.Load<Texture2D>(lockedCgPath);
-                if (lockedTexture != null)
+                var unfinishedTexture = ResourceLoader.Load<Texture2D>(unfinishedCgPath);
+                if (unfinishedTexture != null)
                 {
-                    textureRect.Texture = lockedTexture;
+                    textureRect.Texture = unfinishedTexture;
                 }
                 else
                 {
-                    var lockedImage = Godot.Image.CreateEmpty(ItemWidth - 12, ItemHeight - 32, false, Godot.Image.Format.Rgba8);
-                    lockedImage.Fill(new Godot.Color(0.5f, 0.15f, 0.3f, 1f));
-                    textureRect.Texture = ImageTexture.CreateFromImage(lockedImage);
+                    var unfinishedImage = Godot.Image.CreateEmpty(ItemWidth - 12, ItemHeight - 32, false, Godot.Image.Format.Rgba8);
+                    unfinishedImage.Fill(new Godot.Color(0.5f, 0.15f, 0.3f, 1f));
+                    textureRect.Texture = ImageTexture.CreateFromImage(unfinishedImage);
                 }
             }
             else
             {
-                var lockedImage = Godot.Image.CreateEmpty(ItemWidth - 12, ItemHeight - 32, false, Godot.Image.Format.Rgba8);
-                lockedImage.Fill(new Godot.Color(0.5f, 0.15f, 0.3f, 1f));
-                textureRect.Texture = ImageTexture.CreateFromImage(lockedImage);
+                var unfinishedImage = Godot.Image.CreateEmpty(ItemWidth - 12, ItemHeight - 32, false, Godot.Image.Format.Rgba8);
+                unfinishedImage.Fill(new Godot.Color(0.5f, 0.15f, 0.3f, 1f));
+                textureRect.Texture = ImageTexture.CreateFromImage(unfinishedImage);
             }
         }
         else
