@@ -52,12 +52,11 @@ public static class BrinovikOutCombatManager
         // real damage.
         if (owner == null || amount <= 0) return;
         _damageCounter += amount;
-        // The loop uses the literal 10 rather than DamageThreshold, so changing that field alone
-        // does not change the rate. Excess carries over: 7 then 8 HP lost deletes one card and
+        // Excess carries over: with DamageThreshold at 10, 7 then 8 HP lost deletes one card and
         // leaves 5.
-        while (_damageCounter >= 10)
+        while (_damageCounter >= DamageThreshold)
         {
-            _damageCounter -= 10;
+            _damageCounter -= DamageThreshold;
             // Each deletion is awaited before the next, so large hits remove cards one at a time
             // from the shrinking deck.
             await DeleteRandomCard(owner);
@@ -87,11 +86,11 @@ public static class BrinovikOutCombatManager
         }
 
         _healCounter += amount;
-        // Like damage, this uses the literal 15 and keeps the remainder: healing 40 queues 2
+        // Like damage, this uses HealThreshold (15) and keeps the remainder: healing 40 queues 2
         // rewards and leaves 10.
-        while (_healCounter >= 15)
+        while (_healCounter >= HealThreshold)
         {
-            _healCounter -= 15;
+            _healCounter -= HealThreshold;
             _pendingRewards++;
         }
     }
