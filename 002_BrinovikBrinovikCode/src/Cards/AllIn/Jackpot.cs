@@ -45,8 +45,8 @@ public class Jackpot : AllInCard
 
         // At most 15 cards are moved. If only 4 are exhausted, 4 are moved, and an empty pile
         // moves none.
-        int toHandCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
-        for (int i = 0; i < toHandCount; i++)
+        int toDrawPileCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
+        for (int i = 0; i < toDrawPileCount; i++)
         {
             CardModel? pickCard = Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
             if (pickCard == null) continue;

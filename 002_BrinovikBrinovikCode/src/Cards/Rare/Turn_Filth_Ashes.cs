@@ -36,8 +36,8 @@ namespace Brinovik.BrinovikCode.Cards.Rare
             var cardsInExhaust = exhaustPile.Cards.ToList();
             // Returns up to the Cards value from exhaust, 3 or 5 upgraded; with 2 exhausted cards
             // only 2 return.
-            int toHandCount = Math.Min(this.DynamicVars.Cards.IntValue, cardsInExhaust.Count);
-            for (int i = 0; i < toHandCount; i++)
+            int toDrawPileCount = Math.Min(this.DynamicVars.Cards.IntValue, cardsInExhaust.Count);
+            for (int i = 0; i < toDrawPileCount; i++)
             {
                 // Selection uses the combat card selection stream, separate from card generation
                 // randomness.

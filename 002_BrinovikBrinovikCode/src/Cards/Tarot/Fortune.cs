@@ -38,16 +38,16 @@ public class Fortune : TarotCard
 
 
         // At most Cards entries are recovered; an empty exhaust pile gives 0 and skips the loop.
-        var toHandCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
+        var toDrawPileCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
 
-        for (var i = 0; i < toHandCount; i++)
+        for (var i = 0; i < toDrawPileCount; i++)
         {
-            var cardToHand = Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
-            if (cardToHand != null)
+            var cardToDrawPile = Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
+            if (cardToDrawPile != null)
             {
                 // The pick is removed from the local copy so the same card can't be chosen twice.
-                cardsInExhaust.Remove(cardToHand);
-                await CardPileCmd.Add(cardToHand, PileType.Draw);
+                cardsInExhaust.Remove(cardToDrawPile);
+                await CardPileCmd.Add(cardToDrawPile, PileType.Draw);
             }
         }
 

@@ -35,18 +35,18 @@ public class Hierophant : TarotCard
         var cardsInExhaust = exhaustPile.Cards.ToList();
         // At most 5 cards are recovered, fewer if the exhaust pile is smaller; an empty pile
         // recovers none.
-        var toHandCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
+        var toDrawPileCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
 
-        for (var i = 0; i < toHandCount; i++)
+        for (var i = 0; i < toDrawPileCount; i++)
         {
             // Picks are made from the local copy, which shrinks with each pick, so no card is
             // chosen twice.
-            var cardToHand = Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
-            if (cardToHand != null)
+            var cardToDrawPile = Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
+            if (cardToDrawPile != null)
             {
-                cardsInExhaust.Remove(cardToHand);
+                cardsInExhaust.Remove(cardToDrawPile);
                 // Recovered cards go to the draw pile, not the hand.
-                await CardPileCmd.Add(cardToHand, PileType.Draw);
+                await CardPileCmd.Add(cardToDrawPile, PileType.Draw);
             }
         }
 
