@@ -34,18 +34,18 @@ public class Endure_Fear : BrinovikCard
 
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
-        CardPile exhaustPile = PileType.Exhaust.GetPile(((CardModel)this).Owner);
+        CardPile exhaustPile = PileType.Exhaust.GetPile(Owner);
         // The random picks run on a copy, so the exhaust pile is never changed while it is being
         // iterated.
         List<CardModel> cardsInExhaust = new List<CardModel>(exhaustPile.Cards);
 
         // The count is capped by the exhaust size, so an exhaust pile of 2 returns both cards and
         // an empty one returns nothing.
-        int toHandCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
+        int toDrawPileCount = Math.Min(DynamicVars.Cards.IntValue, cardsInExhaust.Count);
 
-        for (int i = 0; i < toHandCount; i++)
+        for (int i = 0; i < toDrawPileCount; i++)
         {
-            CardModel? cardModel = ((CardModel)this).Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
+            CardModel? cardModel = Owner.RunState.Rng.CombatCardSelection.NextItem(cardsInExhaust);
             if (cardModel != null)
             {
                 // Removing the pick keeps later draws from selecting the same card twice.
@@ -57,6 +57,6 @@ public class Endure_Fear : BrinovikCard
 
     protected override void OnUpgrade()
     {
-        ((DynamicVar)DynamicVars.Cards).UpgradeValueBy(decimal.One);
+        DynamicVars.Cards.UpgradeValueBy(decimal.One);
     }
 }
