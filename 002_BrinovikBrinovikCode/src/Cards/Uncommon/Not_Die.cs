@@ -28,13 +28,13 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       var cardsInExhaust = exhaustPile.Cards.ToList();
       // Limited by the exhaust pile size: with 6 allowed and only 2 exhausted, 2 cards come back.
       // An empty pile moves nothing.
-      int toHandCount = Math.Min(this.DynamicVars.Cards.IntValue, cardsInExhaust.Count);
+      int toDrawPileCount = Math.Min(this.DynamicVars.Cards.IntValue, cardsInExhaust.Count);
 
-      for (int i = 0; i < toHandCount; i++)
+      for (int i = 0; i < toDrawPileCount; i++)
       {
         // Draws from the combat card-selection RNG, so choices stay consistent with the run's
         // seeded randomness.
-        var cardModel = this.Owner.RunState.Rng.CombatCardSelection.NextItem<CardModel>((IEnumerable<CardModel>) cardsInExhaust);
+        var cardModel = this.Owner.RunState.Rng.CombatCardSelection.NextItem<CardModel>(cardsInExhaust);
         if (cardModel != null)
         {
           // Removing the picked card from the local list means the same card cannot be chosen
