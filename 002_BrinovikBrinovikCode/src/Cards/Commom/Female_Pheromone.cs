@@ -50,8 +50,8 @@ public class Female_Pheromone : BrinovikCard
             Owner.Creature, 
             this);
         
-        var eruptions = CombatState.CreateCard<Estrus>(Owner); 
-        var result = await CardPileCmd.AddGeneratedCardToCombat(eruptions, PileType.Draw, Owner, CardPilePosition.Top);
+        var estrus = CombatState.CreateCard<Estrus>(Owner); 
+        var result = await CardPileCmd.AddGeneratedCardToCombat(estrus, PileType.Draw, Owner, CardPilePosition.Top);
         CardCmd.PreviewCardPileAdd(result, 1.2f, CardPreviewStyle.MessyLayout);
     }
 

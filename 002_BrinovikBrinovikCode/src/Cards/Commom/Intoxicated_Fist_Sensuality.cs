@@ -41,16 +41,16 @@ public class Intoxicated_Fist_Sensuality : BrinovikCard
         
         BrinovikAnimHelper.SwitchToIdle();
         
-        var myList = new List<CardModel>();
+        var estrusCards = new List<CardModel>();
         // Three Estrus cards are added in one batch to the top of the draw pile after the attack,
         // so they are added even if the attack kills the target.
         for (int i = 0; i < 3; i++)
         {
-            var eruptions = CombatState.CreateCard<Estrus>(Owner);
-            myList.Add(eruptions);
+            var estrus = CombatState.CreateCard<Estrus>(Owner);
+            estrusCards.Add(estrus);
             
         }
-        var result = await CardPileCmd.AddGeneratedCardsToCombat(myList, PileType.Draw, Owner,
+        var result = await CardPileCmd.AddGeneratedCardsToCombat(estrusCards, PileType.Draw, Owner,
             CardPilePosition.Top);
         CardCmd.PreviewCardPileAdd(result, 1.2f, CardPreviewStyle.MessyLayout);
     }
