@@ -29,7 +29,7 @@ public class Fox_Fire_Defensive_Wall : BrinovikCard
     /// </summary>
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
-        var myList = new List<CardModel>();
+        var foxFires = new List<CardModel>();
         for (int i = 0; i < 3; i++)
         {
             
@@ -41,10 +41,10 @@ public class Fox_Fire_Defensive_Wall : BrinovikCard
             {
                 CardCmd.Upgrade(new[] { fox }, CardPreviewStyle.MessyLayout);
             }
-            myList.Add(fox);
+            foxFires.Add(fox);
             
         }
-        var result = await CardPileCmd.AddGeneratedCardsToCombat(myList, PileType.Draw, Owner,
+        var result = await CardPileCmd.AddGeneratedCardsToCombat(foxFires, PileType.Draw, Owner,
             CardPilePosition.Top);
         CardCmd.PreviewCardPileAdd(result, 1.2f, CardPreviewStyle.MessyLayout);
     }
