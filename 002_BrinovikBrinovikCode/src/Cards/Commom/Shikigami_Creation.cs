@@ -28,14 +28,14 @@ namespace Brinovik.BrinovikCode.Cards.Commom
 		{
 			// The Shikigami_Of_Brinovik card is upgraded before it is added, so it reaches the hand
 			// already upgraded.
-			var ShikigamiOfBrinovik = CombatState.CreateCard<Shikigami_Of_Brinovik>(Owner);
+			var shikigami = CombatState.CreateCard<Shikigami_Of_Brinovik>(Owner);
 			
 			if (IsUpgraded)
 			{
-				CardCmd.Upgrade(new []{ ShikigamiOfBrinovik });
+				CardCmd.Upgrade(new []{ shikigami });
 			}
 			// Goes straight to the hand, so it can be played on the same turn.
-			await CardPileCmd.AddGeneratedCardToCombat(ShikigamiOfBrinovik, PileType.Hand, Owner);
+			await CardPileCmd.AddGeneratedCardToCombat(shikigami, PileType.Hand, Owner);
 		}
 	}
 }
