@@ -58,7 +58,7 @@ namespace Brinovik.BrinovikCode.Cards.Commom
 			await CardCmd.Exhaust(choiceContext, selectedCard);
 			// The type is read before the attacks, from the card already exhausted, so the bonus
 			// depends only on what was chosen.
-			var isSon = selectedCard is Shikigami_Of_Brinovik;
+			var isShikigami = selectedCard is Shikigami_Of_Brinovik;
 			// The first hit does not switch back to idle by itself; the loop or the end of the
 			// play follows it.
 			await BrinovikAnimHelper.PlayMagicAttackAsync(Owner.Creature);
@@ -68,7 +68,7 @@ namespace Brinovik.BrinovikCode.Cards.Commom
 				.Targeting(cardPlay.Target)
 				.Execute(choiceContext);
 			// Total hits are 1 plus HitCount, e.g. 2 hits of 10 base, or 3 once upgraded.
-			if (isSon)
+			if (isShikigami)
 			{
 				// 获取额外攻击次数
 				var extraCount = DynamicVars["HitCount"].IntValue;
