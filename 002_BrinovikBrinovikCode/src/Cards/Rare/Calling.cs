@@ -21,14 +21,14 @@ public class Calling : BrinovikCard
         var exhaustPile = PileType.Exhaust.GetPile(Owner);
         // Unplayable cards are filtered out, so the player cannot pick a card that could not be
         // auto-played.
-        var cardsIn = exhaustPile.Cards
+        var playableCards = exhaustPile.Cards
             .Where(c => !c.Keywords.Contains(CardKeyword.Unplayable))
             .ToList();
         // With no eligible cards, no selection screen opens.
-        if (cardsIn.Count == 0) return;
+        if (playableCards.Count == 0) return;
 
         var prefs = new CardSelectorPrefs(SelectionScreenPrompt, 1);
-        var selected = (await CardSelectCmd.FromSimpleGrid(choiceContext, cardsIn, Owner, prefs)).FirstOrDefault();
+        var selected = (await CardSelectCmd.FromSimpleGrid(choiceContext, playableCards, Owner, prefs)).FirstOrDefault();
         // Covers the case where the selection returns no card.
         if (selected == null) return;
 
