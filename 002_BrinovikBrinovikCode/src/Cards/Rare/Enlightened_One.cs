@@ -30,10 +30,10 @@ public class Enlightened_One : BrinovikCard
             .Execute(choiceContext);
         BrinovikAnimHelper.SwitchToIdle();
         
-        int getcards = DynamicVars.Cards.IntValue;
+        int tokenCount = DynamicVars.Cards.IntValue;
         // Tokens are created one at a time, and each one is added to the hand before the next is
         // made.
-        for (int i = 0; i < getcards; i++)
+        for (int i = 0; i < tokenCount; i++)
         {
             var aaccelerationBaiSema = CombatState.CreateCard<AaccelerationBaiSema>(Owner);
             await CardPileCmd.AddGeneratedCardToCombat(aaccelerationBaiSema, PileType.Hand, Owner);
