@@ -30,11 +30,11 @@ public class Lewd_Pattern : BrinovikCard
     public override IEnumerable<CardKeyword> CanonicalKeywords => [BrinovikKeyword.Automatic];
 
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay) {
-        var drawPile = PileType.Draw.GetPile(Owner).Cards.Where(c => c is Cards.Status.Estrus).ToList();
-        var handPile = PileType.Hand.GetPile(Owner).Cards.Where(c => c is Cards.Status.Estrus).ToList();
-        var discardPile = PileType.Discard.GetPile(Owner).Cards.Where(c => c is Cards.Status.Estrus).ToList();
+        var estrusInDraw = PileType.Draw.GetPile(Owner).Cards.Where(c => c is Cards.Status.Estrus).ToList();
+        var estrusInHand = PileType.Hand.GetPile(Owner).Cards.Where(c => c is Cards.Status.Estrus).ToList();
+        var estrusInDiscard = PileType.Discard.GetPile(Owner).Cards.Where(c => c is Cards.Status.Estrus).ToList();
         // Exhausted Estrus cards are not looked at, so they stay as they are.
-        var estruses = drawPile.Concat(handPile).Concat(discardPile).ToList();
+        var estruses = estrusInDraw.Concat(estrusInHand).Concat(estrusInDiscard).ToList();
 
         foreach (var estrus in estruses) {
             var result = await CardCmd.TransformTo<Tingle>(estrus, CardPreviewStyle.MessyLayout);

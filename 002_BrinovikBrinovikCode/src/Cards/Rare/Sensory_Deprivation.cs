@@ -44,11 +44,11 @@ namespace Brinovik.BrinovikCode.Cards.Rare
         {
             // Estrus is gathered from draw, hand and discard only; copies already exhausted are
             // neither removed nor counted.
-            var drawPile = PileType.Draw.GetPile(Owner).Cards.Where(c => c is Estrus).ToList();
-            var handPile = PileType.Hand.GetPile(Owner).Cards.Where(c => c is Estrus).ToList();
-            var discardPile = PileType.Discard.GetPile(Owner).Cards.Where(c => c is Estrus).ToList();
+            var estrusInDraw = PileType.Draw.GetPile(Owner).Cards.Where(c => c is Estrus).ToList();
+            var estrusInHand = PileType.Hand.GetPile(Owner).Cards.Where(c => c is Estrus).ToList();
+            var estrusInDiscard = PileType.Discard.GetPile(Owner).Cards.Where(c => c is Estrus).ToList();
             // Lists are copied before removal so the loop is unaffected by pile changes.
-            var allEstrus = drawPile.Concat(handPile).Concat(discardPile).ToList();
+            var allEstrus = estrusInDraw.Concat(estrusInHand).Concat(estrusInDiscard).ToList();
             
             int count = allEstrus.Count;
             // With no Estrus the card does nothing else, granting no energy or Strength.
