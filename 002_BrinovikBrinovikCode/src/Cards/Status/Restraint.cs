@@ -48,12 +48,12 @@ public class Restraint : BrinovikCard
     {
         // Asks for exactly one card from the hand; the selection can come back empty, for example
         // when the hand holds no other card.
-        IEnumerable<CardModel> cardsModel = await CardSelectCmd.FromHandForDiscard(choiceContext, base.Owner, new CardSelectorPrefs(CardSelectorPrefs.DiscardSelectionPrompt, 1), null, this);
-        CardModel cardModel = cardsModel.FirstOrDefault<CardModel>();
+        IEnumerable<CardModel> selectedCards = await CardSelectCmd.FromHandForDiscard(choiceContext, base.Owner, new CardSelectorPrefs(CardSelectorPrefs.DiscardSelectionPrompt, 1), null, this);
+        CardModel selectedCard = selectedCards.FirstOrDefault<CardModel>();
         // Only discards when a card was picked; removal below happens either way.
-        if (cardModel != null)
+        if (selectedCard != null)
         {
-            await CardCmd.Discard(choiceContext, cardModel);
+            await CardCmd.Discard(choiceContext, selectedCard);
         }
         await CardPileCmd.RemoveFromCombat(this);
     }
