@@ -34,9 +34,9 @@ public class Empress : TarotCard
     {
         // The result is materialized because exhausting a status changes its pile and would alter
         // the lazy query while it is being iterated.
-        var discardPile = GetStatuses(Owner).ToList();
+        var statuses = GetStatuses(Owner).ToList();
 
-        foreach (var card in discardPile)
+        foreach (var card in statuses)
         {
             await CardCmd.Exhaust(choiceContext, card);
         }
