@@ -36,13 +36,13 @@ public class Lovers : TarotCard
         var drawpile = PileType.Draw.GetPile(Owner);
         // The random pick draws from the combat card selection stream, so replays with the same
         // seed exhaust the same card; an empty draw pile gives null and skips this step.
-        CardModel? card0 = Owner.RunState.Rng.CombatCardSelection.NextItem(drawpile.Cards);
+        CardModel? cardToExhaust = Owner.RunState.Rng.CombatCardSelection.NextItem(drawpile.Cards);
         
-        if (card0 != null)
+        if (cardToExhaust != null)
         {
             // The exhaust happens before the selection grid is built, so the card just burned can
             // be chosen and returned to the hand.
-            await CardCmd.Exhaust(choiceContext, card0, causedByEthereal: false, skipVisuals: false);
+            await CardCmd.Exhaust(choiceContext, cardToExhaust, causedByEthereal: false, skipVisuals: false);
         }
 
         var prefs = new CardSelectorPrefs(SelectionScreenPrompt, 1);
