@@ -48,8 +48,8 @@ public class Goki_Thaumaturgy : BrinovikTokenCard
         BrinovikAnimHelper.SwitchToIdle();
 
         // Synergy: if Zenki Thaumaturgy in hand, apply -3 Strength to all enemies
-        bool hasZt = PileType.Hand.GetPile(Owner).Cards.Any(c => c is Zenki_Thaumaturgy);
-        if (hasZt)
+        bool hasZenki = PileType.Hand.GetPile(Owner).Cards.Any(c => c is Zenki_Thaumaturgy);
+        if (hasZenki)
         {
             // Copied to a list first so the enemy set can change during the loop without
             // disturbing it.

@@ -47,8 +47,8 @@ public class Zenki_Thaumaturgy : BrinovikTokenCard
             .Execute(choiceContext);
 
         // Synergy: if Goki Thaumaturgy in hand, deal 15 damage to all enemies
-        bool hasGt = PileType.Hand.GetPile(Owner).Cards.Any(c => c is Goki_Thaumaturgy);
-        if (hasGt)
+        bool hasGoki = PileType.Hand.GetPile(Owner).Cards.Any(c => c is Goki_Thaumaturgy);
+        if (hasGoki)
         {
             // Snapshot taken after the first hit, so an enemy killed by it is already out of the
             // set.
