@@ -29,17 +29,17 @@ public class Seeds_And_Mechanisms() : BrinovikCard(1, CardType.Skill, CardRarity
         int count = DynamicVars["GetCards"].IntValue;
 
         // Step 1: If the exhaust pile holds other cards, choose some to put into hand
-        var drawPile = PileType.Exhaust.GetPile(Owner);
+        var exhaustPile = PileType.Exhaust.GetPile(Owner);
         // Filters out cards whose Id equals this card's Id, so it cannot return itself from the
         // exhaust pile.
-        var drawCards = drawPile.Cards.Where(c => c.Id != Id).ToList();
-        if (drawCards.Count > 0)
+        var eligibleCards = exhaustPile.Cards.Where(c => c.Id != Id).ToList();
+        if (eligibleCards.Count > 0)
         {
             // Caps the pick count at what is available, e.g. GetCards 2 with one eligible card
             // asks for only 1.
-            int pickCount = Math.Min(count, drawCards.Count);
+            int pickCount = Math.Min(count, eligibleCards.Count);
             var prefs = new CardSelectorPrefs(SelectionScreenPrompt, pickCount);
-            var selected = await CardSelectCmd.FromSimpleGrid(choiceContext, drawCards, Owner, prefs);
+            var selected = await CardSelectCmd.FromSimpleGrid(choiceContext, eligibleCards, Owner, prefs);
             foreach (var card in selected)
             {
                 await CardPileCmd.Add(card, PileType.Hand);
