@@ -41,7 +41,7 @@ public class Divination : BrinovikCard
         // The unupgraded branch reads the target's player, so a play without a target fails here
         // before any animation runs.
         ArgumentNullException.ThrowIfNull(cardPlay.Target, "cardPlay.Target");
-        await CreatureCmd.TriggerAnim(((CardModel)this).Owner.Creature, "Cast", ((CardModel)this).Owner.Character.CastAnimDelay);
+        await CreatureCmd.TriggerAnim(Owner.Creature, "Cast", Owner.Character.CastAnimDelay);
 
         // The pool is every registered card that is a TarotCard; if none are registered the card
         // does nothing beyond the cast animation.
@@ -56,21 +56,21 @@ public class Divination : BrinovikCard
                 // Each player gets an independent draw of one card from the shared combat
                 // generation stream, so the order of CombatState.Players affects which card each
                 // player receives.
-                CardModel? card = CardFactory.GetDistinctForCombat(player, tarotCards, 1, ((CardModel)this).Owner.RunState.Rng.CombatCardGeneration).FirstOrDefault();
+                CardModel? card = CardFactory.GetDistinctForCombat(player, tarotCards, 1, Owner.RunState.Rng.CombatCardGeneration).FirstOrDefault();
                 if (card != null)
                 {
                     // The generated card is recorded as created by this card's owner even when it
                     // goes into another player's hand.
-                    await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, ((CardModel)this).Owner, CardPilePosition.Top);
+                    await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, Owner, CardPilePosition.Top);
                 }
             }
         }
         else
         {
-            CardModel? card = CardFactory.GetDistinctForCombat(cardPlay.Target.Player, tarotCards, 1, ((CardModel)this).Owner.RunState.Rng.CombatCardGeneration).FirstOrDefault();
+            CardModel? card = CardFactory.GetDistinctForCombat(cardPlay.Target.Player, tarotCards, 1, Owner.RunState.Rng.CombatCardGeneration).FirstOrDefault();
             if (card != null)
             {
-                await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, ((CardModel)this).Owner, CardPilePosition.Top);
+                await CardPileCmd.AddGeneratedCardToCombat(card, PileType.Hand, Owner, CardPilePosition.Top);
             }
         }
     }
