@@ -43,27 +43,27 @@ public class Exorcism_Tag_Goki : BrinovikCard
     {
         // The token goes on top first, so a newly created Zenki tag is added after it and ends up
         // above it.
-        Goki_Thaumaturgy goki = CombatState!.CreateCard<Goki_Thaumaturgy>(((CardModel)this).Owner);
-        CardPileAddResult resultGoki = await CardPileCmd.AddGeneratedCardToCombat(goki, PileType.Draw, ((CardModel)this).Owner, CardPilePosition.Top);
+        Goki_Thaumaturgy goki = CombatState!.CreateCard<Goki_Thaumaturgy>(Owner);
+        CardPileAddResult resultGoki = await CardPileCmd.AddGeneratedCardToCombat(goki, PileType.Draw, Owner, CardPilePosition.Top);
         CardCmd.PreviewCardPileAdd(resultGoki, 1.2f, CardPreviewStyle.EventLayout);
 
         // The search covers draw, hand, discard and exhaust, so one Zenki tag anywhere in those
         // piles blocks a second copy.
         bool hasZenki = false;
-        hasZenki |= PileType.Draw.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
-        hasZenki |= PileType.Hand.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
-        hasZenki |= PileType.Discard.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
-        hasZenki |= PileType.Exhaust.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
+        hasZenki |= PileType.Draw.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
+        hasZenki |= PileType.Hand.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
+        hasZenki |= PileType.Discard.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
+        hasZenki |= PileType.Exhaust.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Zenki);
 
         if (!hasZenki)
         {
-            Exorcism_Tag_Zenki zenki = CombatState!.CreateCard<Exorcism_Tag_Zenki>(((CardModel)this).Owner);
+            Exorcism_Tag_Zenki zenki = CombatState!.CreateCard<Exorcism_Tag_Zenki>(Owner);
             // The created partner matches this card's upgrade state.
             if (IsUpgraded)
             {
                 CardCmd.Upgrade(zenki, CardPreviewStyle.EventLayout);
             }
-            CardPileAddResult resultZenki = await CardPileCmd.AddGeneratedCardToCombat(zenki, PileType.Draw, ((CardModel)this).Owner, CardPilePosition.Top);
+            CardPileAddResult resultZenki = await CardPileCmd.AddGeneratedCardToCombat(zenki, PileType.Draw, Owner, CardPilePosition.Top);
             CardCmd.PreviewCardPileAdd(resultZenki, 1.2f, CardPreviewStyle.EventLayout);
         }
     }

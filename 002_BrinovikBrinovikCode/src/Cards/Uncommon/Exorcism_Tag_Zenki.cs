@@ -41,27 +41,27 @@ public class Exorcism_Tag_Zenki : BrinovikCard
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
         // The token is added first, so a newly created Goki tag lands above it on the draw pile.
-        Zenki_Thaumaturgy zenki = CombatState!.CreateCard<Zenki_Thaumaturgy>(((CardModel)this).Owner);
-        CardPileAddResult resultZenki = await CardPileCmd.AddGeneratedCardToCombat(zenki, PileType.Draw, ((CardModel)this).Owner, CardPilePosition.Top);
+        Zenki_Thaumaturgy zenki = CombatState!.CreateCard<Zenki_Thaumaturgy>(Owner);
+        CardPileAddResult resultZenki = await CardPileCmd.AddGeneratedCardToCombat(zenki, PileType.Draw, Owner, CardPilePosition.Top);
         CardCmd.PreviewCardPileAdd(resultZenki, 1.2f, CardPreviewStyle.EventLayout);
 
         // Any Goki tag in draw, hand, discard or exhaust counts, which keeps the pair from
         // multiplying when the two tags keep creating each other.
         bool hasGoki = false;
-        hasGoki |= PileType.Draw.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
-        hasGoki |= PileType.Hand.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
-        hasGoki |= PileType.Discard.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
-        hasGoki |= PileType.Exhaust.GetPile(((CardModel)this).Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
+        hasGoki |= PileType.Draw.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
+        hasGoki |= PileType.Hand.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
+        hasGoki |= PileType.Discard.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
+        hasGoki |= PileType.Exhaust.GetPile(Owner).Cards.Any(c => c is Exorcism_Tag_Goki);
 
         if (!hasGoki)
         {
-            Exorcism_Tag_Goki goki = CombatState!.CreateCard<Exorcism_Tag_Goki>(((CardModel)this).Owner);
+            Exorcism_Tag_Goki goki = CombatState!.CreateCard<Exorcism_Tag_Goki>(Owner);
             // The created partner is upgraded only when this tag is upgraded.
             if (IsUpgraded)
             {
                 CardCmd.Upgrade(goki, CardPreviewStyle.EventLayout);
             }
-            CardPileAddResult resultGoki = await CardPileCmd.AddGeneratedCardToCombat(goki, PileType.Draw, ((CardModel)this).Owner, CardPilePosition.Top);
+            CardPileAddResult resultGoki = await CardPileCmd.AddGeneratedCardToCombat(goki, PileType.Draw, Owner, CardPilePosition.Top);
             CardCmd.PreviewCardPileAdd(resultGoki, 1.2f, CardPreviewStyle.EventLayout);
         }
     }
