@@ -30,7 +30,7 @@ public class Expansion_Attack_Bai_Sema : BrinovikCard
 
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
-        Attack_Bai_Sema attackBai = CombatState!.CreateCard<Attack_Bai_Sema>(((CardModel)this).Owner);
+        Attack_Bai_Sema attackBai = CombatState!.CreateCard<Attack_Bai_Sema>(Owner);
         // The upgrade is applied to the generated attack instead of to this card, so OnUpgrade is
         // empty.
         if (IsUpgraded)
@@ -38,7 +38,7 @@ public class Expansion_Attack_Bai_Sema : BrinovikCard
             CardCmd.Upgrade(attackBai, CardPreviewStyle.EventLayout);
         }
 
-        CardPileAddResult result = await CardPileCmd.AddGeneratedCardToCombat(attackBai, PileType.Draw, ((CardModel)this).Owner, CardPilePosition.Top);
+        CardPileAddResult result = await CardPileCmd.AddGeneratedCardToCombat(attackBai, PileType.Draw, Owner, CardPilePosition.Top);
         // The preview runs after the add, so it shows the card in its final place.
         CardCmd.PreviewCardPileAdd(result, 1.2f, CardPreviewStyle.EventLayout);
     }
