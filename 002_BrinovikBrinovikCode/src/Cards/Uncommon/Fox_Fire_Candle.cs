@@ -32,9 +32,9 @@ public class Fox_Fire_Candle : BrinovikCard
 
     protected override async Task OnPlay(PlayerChoiceContext choiceContext, CardPlay cardPlay)
     {
-        await CreatureCmd.TriggerAnim(((CardModel)this).Owner.Creature, "Cast", ((CardModel)this).Owner.Character.CastAnimDelay);
+        await CreatureCmd.TriggerAnim(Owner.Creature, "Cast", Owner.Character.CastAnimDelay);
         // Each play adds 1 stack, and the owner is both the target and the source of the power.
-        await PowerCmd.Apply<Fox_Fire_Candle_Power>(choiceContext, ((CardModel)this).Owner.Creature, 1m, ((CardModel)this).Owner.Creature, (CardModel)(object)this, false);
+        await PowerCmd.Apply<Fox_Fire_Candle_Power>(choiceContext, Owner.Creature, 1m, Owner.Creature, this, false);
     }
 
     protected override void OnUpgrade()
