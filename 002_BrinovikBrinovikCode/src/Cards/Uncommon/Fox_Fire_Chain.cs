@@ -56,17 +56,17 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       {
         var toDraw = this.CombatState.CreateCard<Fox_Fire>(this.Owner);
         var toHand = this.CombatState.CreateCard<Fox_Fire>(this.Owner);
-        toDrawCards.Add((CardModel) toDraw);
-        toHandCards.Add((CardModel) toHand);
+        toDrawCards.Add(toDraw);
+        toHandCards.Add(toHand);
       }
       
       // 添加抽牌堆
-      var resultDraw = await CardPileCmd.AddGeneratedCardsToCombat((IEnumerable<CardModel>) toDrawCards, PileType.Draw, this.Owner, CardPilePosition.Bottom);
+      var resultDraw = await CardPileCmd.AddGeneratedCardsToCombat(toDrawCards, PileType.Draw, this.Owner, CardPilePosition.Bottom);
       // Only the draw-pile batch is previewed; the copies going to hand show up there directly.
       CardCmd.PreviewCardPileAdd(resultDraw, 1.2f, CardPreviewStyle.HorizontalLayout);
       
       // 添加手牌
-      var resultHand = await CardPileCmd.AddGeneratedCardsToCombat((IEnumerable<CardModel>) toHandCards, PileType.Hand, this.Owner, CardPilePosition.Bottom);
+      var resultHand = await CardPileCmd.AddGeneratedCardsToCombat(toHandCards, PileType.Hand, this.Owner, CardPilePosition.Bottom);
       
       // 计算并伤害（包括抽牌堆、手牌、弃牌堆中的所有狐火）
       var countInDraw = PileType.Draw.GetPile(this.Owner).Cards.Count(c => c is Fox_Fire);
@@ -82,7 +82,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
         int totalDamage = totalCount * damagePerFox;
         await BrinovikAnimHelper.PlayAttackAsync(this.Owner.Creature, 3.0f);
         await DamageCmd.Attack((decimal) totalDamage)
-          .FromCard((CardModel) this)
+          .FromCard(this)
           .Targeting(cardPlay.Target)
           .WithHitFx("vfx/vfx_attack_slash", null, "blunt_attack.mp3")
           .BeforeDamage((Func<Task>) (() =>
@@ -94,7 +94,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
             {
               SfxCmd.Play("event:/sfx/characters/attack_fire", 1f);
               hitVfx.Scale = Vector2.One * 0.8f;
-              NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely((Node) hitVfx);
+              NCombatRoom.Instance?.CombatVfxContainer.AddChildSafely(hitVfx);
             }
             return Task.CompletedTask;
           }))
