@@ -35,13 +35,13 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       await CreatureCmd.TriggerAnim(this.Owner.Creature, "Cast", this.Owner.Character.CastAnimDelay);
       // The power is always applied with amount 1; upgrading only raises how many Fox_Fire go to
       // hand.
-      await PowerCmd.Apply<FoxfireConflagrationPower>(choiceContext, this.Owner.Creature, 1M, this.Owner.Creature, (CardModel) this);
+      await PowerCmd.Apply<FoxfireConflagrationPower>(choiceContext, this.Owner.Creature, 1M, this.Owner.Creature, this);
       // 直接将狐火加入手牌
       int count = this.DynamicVars.Cards.IntValue;
       for (int i = 0; i < count; i++)
       {
         Fox_Fire foxFire = this.CombatState.CreateCard<Fox_Fire>(this.Owner);
-        await CardPileCmd.AddGeneratedCardToCombat((CardModel) foxFire, PileType.Hand, this.Owner);
+        await CardPileCmd.AddGeneratedCardToCombat(foxFire, PileType.Hand, this.Owner);
         // Short scaled pause between adds so each card's arrival is shown on its own.
         await Cmd.CustomScaledWait(0.1f, 0.2f);
       }

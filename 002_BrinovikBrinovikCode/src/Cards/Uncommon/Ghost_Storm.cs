@@ -28,7 +28,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       // Power amount is 3, or 4 once upgraded, and goes straight into Ghost_Storm_Power as the
       // stack count.
       int amount = this.DynamicVars["Power"].IntValue;
-      await PowerCmd.Apply<Powers.Ghost_Storm_Power>(choiceContext, this.Owner.Creature, amount, this.Owner.Creature, (CardModel) this);
+      await PowerCmd.Apply<Powers.Ghost_Storm_Power>(choiceContext, this.Owner.Creature, amount, this.Owner.Creature, this);
     }
 
     protected override void OnUpgrade() => this.DynamicVars["Power"].UpgradeValueBy(1M);

@@ -31,7 +31,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       await CreatureCmd.TriggerAnim(this.Owner.Creature, "Cast", this.Owner.Character.CastAnimDelay);
       // Power amount is 4, or 6 once upgraded, passed as the stack count of Little_Flame_Power.
       int amount = this.DynamicVars["Power"].IntValue;
-      await PowerCmd.Apply<Powers.Little_Flame_Power>(choiceContext, this.Owner.Creature, amount, this.Owner.Creature, (CardModel) this);
+      await PowerCmd.Apply<Powers.Little_Flame_Power>(choiceContext, this.Owner.Creature, amount, this.Owner.Creature, this);
     }
     protected override void OnUpgrade() => this.DynamicVars["Power"].UpgradeValueBy(2M);
   }
