@@ -38,12 +38,12 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       if (this.IsUpgraded)
       {
         // Upgrading happens before the cards are added, so they reach the hand already upgraded.
-        CardCmd.Upgrade((IEnumerable<CardModel>) new List<CardModel> { foxFire, shikigami }, CardPreviewStyle.HorizontalLayout);
+        CardCmd.Upgrade(new List<CardModel> { foxFire, shikigami }, CardPreviewStyle.HorizontalLayout);
       }
       
       // 添加到手牌
-      await CardPileCmd.AddGeneratedCardToCombat((CardModel) foxFire, PileType.Hand, this.Owner);
-      await CardPileCmd.AddGeneratedCardToCombat((CardModel) shikigami, PileType.Hand, this.Owner);
+      await CardPileCmd.AddGeneratedCardToCombat(foxFire, PileType.Hand, this.Owner);
+      await CardPileCmd.AddGeneratedCardToCombat(shikigami, PileType.Hand, this.Owner);
     }
     
     protected override void OnUpgrade() { }
