@@ -47,7 +47,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
         // Each enemy gets its own animation and its own separate hit, not one shared hit.
         await BrinovikAnimHelper.PlayMagicAttackAsync(this.Owner.Creature, 3.0f);
         await DamageCmd.Attack((decimal) damage)
-          .FromCard((CardModel) this)
+          .FromCard(this)
           .Targeting(enemy)
           .WithHitFx("vfx/vfx_attack_slash")
           .Execute(choiceContext);
@@ -62,7 +62,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
       {
         // Weak is applied only after every hit resolves, so it has no effect on this card's own
         // damage.
-        await PowerCmd.Apply<WeakPower>(choiceContext, enemy, weakAmount, this.Owner.Creature, (CardModel) this);
+        await PowerCmd.Apply<WeakPower>(choiceContext, enemy, weakAmount, this.Owner.Creature, this);
       }
     }
     /// <summary>
@@ -72,7 +72,7 @@ namespace Brinovik.BrinovikCode.Cards.Uncommon
     public override async Task BeforeHandDraw(Player player, PlayerChoiceContext choiceContext, ICombatState combatState)
     {
       if (this.Pile != null && this.Pile.Type == PileType.Exhaust && player == this.Owner)
-        await CardCmd.AutoPlay(choiceContext, (CardModel) this, (Creature) null, AutoPlayType.Default);
+        await CardCmd.AutoPlay(choiceContext, this, null, AutoPlayType.Default);
     }
     protected override void OnUpgrade() => this.DynamicVars.Damage.UpgradeValueBy(3M);
   }
