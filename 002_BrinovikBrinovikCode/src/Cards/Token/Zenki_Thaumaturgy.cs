@@ -56,7 +56,7 @@ public class Zenki_Thaumaturgy : BrinovikTokenCard
             foreach (var enemy in enemies)
             {
                 // Each enemy gets its own animation and hit, so the primary target is struck a
-                // second time for 15, total 30.
+                // second time for 15, total 40.
                 await BrinovikAnimHelper.PlayMagicAttackAsync(Owner.Creature, 3f);
                 await DamageCmd.Attack(15m)
                     .FromCard(this)
