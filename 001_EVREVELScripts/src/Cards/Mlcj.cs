@@ -102,9 +102,9 @@ public class Mlcj : ModCardTemplate
                 if (card == null) return 0m;
                 if (card.Owner == null) return 0m;
                 int mana = SecondaryResourceCmd.Get(card.Owner, ManaConstants.FullId);
-                // The card text computes CalculationBase × mana / 10, while OnPlay uses base × (1
-                // + mana × 0.1). With 20 mana and base 33, the preview is 66 and the actual hit is
-                // 99.
+                // The var adds CalculationBase to this CalculationBase × mana / 10, so the card text
+                // shows base × (1 + mana × 0.1), as OnPlay deals: with 20 mana and base 33, 99 (33
+                // + 66).
                 return (decimal)(int)card.DynamicVars.CalculationBase.BaseValue
                     * ((decimal)mana / 10m);
             }

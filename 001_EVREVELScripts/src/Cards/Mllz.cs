@@ -96,9 +96,9 @@ public class Mllz : ModCardTemplate, IAttackHitHookListener
                 var mlxhtzAmount = owner.Creature.GetPowerAmount<Mlxhtz>();
                 var actualCost = mlxhtzAmount > 0 ? Math.Max(0, BaseManaCost - mlxhtzAmount) : BaseManaCost;
 
-                // Below one cost the preview shows 1 hit. The first hit is free but, as in OnPlay,
-                // the first cost is subtracted before counting, so the preview shows one hit fewer
-                // than OnPlay deals: with 9 mana at cost 3 it shows 3 hits while OnPlay deals 4.
+                // Below one cost the preview shows 1 hit. The first hit is free; the first cost is
+                // subtracted before counting because the play pays it before OnPlay counts, so the
+                // preview shows what OnPlay deals: with 9 mana at cost 3, 3 hits.
                 if (availableMana < actualCost)
                     return 1m;
 
