@@ -14,13 +14,13 @@ public class RuptureTests
 {
     private static (Creature enemy, List<CardModel> draw) DisarmedFight()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.ApplyPower("StrengthPower", -3, 1);
         Host.Hand("Cscrzs");
-        return (enemy, Part1.Piles.DrawPile.Cards.ToList());
+        return (enemy, NibbitFight.Piles.DrawPile.Cards.ToList());
     }
 
-    private static List<CardModel> Exhausted() => Part1.Piles.ExhaustPile.Cards.Where(c => c is not Cscrzs).ToList();
+    private static List<CardModel> Exhausted() => NibbitFight.Piles.ExhaustPile.Cards.Where(c => c is not Cscrzs).ToList();
 
     [Fact]
     public void RandomRuptureExhaustsFromTheDrawPileThenCutsEveryEnemysMaxHp()
@@ -52,7 +52,7 @@ public class RuptureTests
     {
         var (enemy, draw) = DisarmedFight();
         Host.ObtainRelic("Csbhkz");
-        var hand = Part1.Piles.Hand.Cards.ToList();
+        var hand = NibbitFight.Piles.Hand.Cards.ToList();
         Host.Choose(1);
         Host.Choose(0, 1);
         Host.Choose(0);

@@ -11,8 +11,8 @@ using STS2RitsuLib.Combat.SecondaryResources;
 
 namespace Tests.Evrevel;
 
-/// <summary>Set-up for the part-3 card tests: an EVREVEL fight with an empty hand, a draw pile of deck cards only, no player powers and a set mana.</summary>
-internal static class P3
+/// <summary>Set-up for the card tests: an EVREVEL fight with an empty hand, a draw pile of deck cards only, no player powers and a set mana.</summary>
+internal static class EmptyHand
 {
     public static Player Fight(int mana, params string[] monsters)
     {

@@ -16,8 +16,8 @@ using STS2RitsuLib.Unlocks;
 
 namespace Tests.Evrevel;
 
-/// <summary>Shortcuts for the part-1 card tests: a fresh EVREVEL run fighting one Nibbit (30 HP).</summary>
-internal static class Part1
+/// <summary>Shortcuts for the card tests: a fresh EVREVEL run fighting one Nibbit (30 HP).</summary>
+internal static class NibbitFight
 {
     public static Creature Fight()
     {
@@ -45,7 +45,7 @@ internal static class Part1
     public static void Energy(int amount) => PlayerCmd.GainEnergy(amount, Host.Player).GetAwaiter().GetResult();
 }
 
-public class CardsPart1Tests
+public class CsCardsTests
 {
     [Theory]
     [InlineData("Cscsmc", "Cscsmcpower", 2)]
@@ -56,7 +56,7 @@ public class CardsPart1Tests
     [InlineData("Csxnss", "Csapower", 1)]
     public void PowerCardsApplyTheirPower(string card, string power, int amount)
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand(card);
         Assert.Equal(UnplayableReason.None, Host.Play(card));
         Assert.Equal(amount, Host.Player.Creature.Powers.Single(p => p.GetType().Name == power).Amount);
@@ -65,73 +65,73 @@ public class CardsPart1Tests
     [Fact]
     public void UpgradedCslsqyIsRetainedAtTurnEnd()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         var card = Host.Hand("Cslsqy")[0];
         CardCmd.Upgrade(card);
         Host.EndTurn();
-        Assert.Contains(card, Part1.Piles.Hand.Cards);
+        Assert.Contains(card, NibbitFight.Piles.Hand.Cards);
     }
 
     [Fact]
     public void CscrzsTakesStrengthAndItsExhaustTakesMore()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.Hand("Cscrzs");
         Host.Play("Cscrzs", 1);
-        var exhausted = Part1.Count<Cscrzs>(Part1.Piles.ExhaustPile) * 2;
+        var exhausted = NibbitFight.Count<Cscrzs>(NibbitFight.Piles.ExhaustPile) * 2;
         Assert.Equal((3, -3 - exhausted, 30), (enemy.GetPowerAmount<Mlgwrh>(), enemy.GetPowerAmount<StrengthPower>(), enemy.MaxHp));
     }
 
     [Fact]
     public void CscsfBlocksAndShufflesTwoCszzIntoDiscard()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("Cscsf");
         Host.Play("Cscsf");
-        Assert.Equal((11, 1, 2, 2), (Host.Player.Creature.Block, Part1.Me<Cscsfpower>(), Part1.Count<Cszz>(Part1.Piles.DiscardPile), Part1.Mana));
+        Assert.Equal((11, 1, 2, 2), (Host.Player.Creature.Block, NibbitFight.Me<Cscsfpower>(), NibbitFight.Count<Cszz>(NibbitFight.Piles.DiscardPile), NibbitFight.Mana));
     }
 
     [Fact]
     public void CscskcGetsCheaperWithEachCspyPlayAndMarksEveryEnemyPerFivePileCards()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.ApplyPower("Mlyq", 43);
         var cscskc = Host.Hand("Cscskc", "Cscspy")[0];
         Assert.Equal(44, cscskc.GetEnergyCostWithModifiers());
         Host.Play("Cscspy");
         Assert.Equal(0, cscskc.GetEnergyCostWithModifiers());
-        var stacks = (Part1.Piles.DrawPile.Cards.Count + Part1.Piles.DiscardPile.Cards.Count + Part1.Piles.ExhaustPile.Cards.Count) / 5;
+        var stacks = (NibbitFight.Piles.DrawPile.Cards.Count + NibbitFight.Piles.DiscardPile.Cards.Count + NibbitFight.Piles.ExhaustPile.Cards.Count) / 5;
         Assert.Equal(UnplayableReason.None, Host.Play("Cscskc"));
         Assert.Equal(stacks, enemy.GetPowerAmount<Mlsxnl>());
-        Assert.Contains(cscskc, Part1.Piles.ExhaustPile.Cards);
+        Assert.Contains(cscskc, NibbitFight.Piles.ExhaustPile.Cards);
     }
 
     [Fact]
     public void CscslzPicksFromTheTopAndRupturesOnTheSecondPlayOfTheTurn()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         var first = (Cscslz)Host.Hand("Cscslz", "Cscslz")[0];
-        var top = Part1.Piles.DrawPile.Cards[0];
+        var top = NibbitFight.Piles.DrawPile.Cards[0];
         Host.Choose(0);
         Host.Play(first);
         Assert.Equal(5, PlayerChoices.LastOptions.Count);
-        Assert.Contains(top, Part1.Piles.Hand.Cards);
+        Assert.Contains(top, NibbitFight.Piles.Hand.Cards);
         Assert.Equal((7, 30), (first.CurrentTopSelectCount, enemy.MaxHp));
-        var second = Part1.Piles.Hand.Cards.OfType<Cscslz>().Single();
+        var second = NibbitFight.Piles.Hand.Cards.OfType<Cscslz>().Single();
         Assert.Equal(0, second.GetEnergyCostWithModifiers());
-        var exhaustedBefore = Part1.Piles.ExhaustPile.Cards.Count(c => c != second);
+        var exhaustedBefore = NibbitFight.Piles.ExhaustPile.Cards.Count(c => c != second);
         Host.Play(second);
-        Assert.Equal(exhaustedBefore + 6, Part1.Piles.ExhaustPile.Cards.Count(c => c != second));
+        Assert.Equal(exhaustedBefore + 6, NibbitFight.Piles.ExhaustPile.Cards.Count(c => c != second));
         Assert.InRange(enemy.MaxHp, 20, 25);
     }
 
     [Fact]
     public void CscspyRaisesMlyqToThreeAndShufflesCszzIn()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("Cscspy");
         Host.Play("Cscspy");
-        Assert.Equal((3, 3), (Part1.Me<Mlyq>(), Part1.Count<Cszz>(Part1.Piles.DrawPile)));
+        Assert.Equal((3, 3), (NibbitFight.Me<Mlyq>(), NibbitFight.Count<Cszz>(NibbitFight.Piles.DrawPile)));
     }
 
     [Fact]
@@ -141,13 +141,13 @@ public class CardsPart1Tests
         UnlockRuntime.Obtain(typeof(EVREVEL.Scripts.Timeline.EVREVELCharacterEpoch));
         try
         {
-            Part1.Fight();
+            NibbitFight.Fight();
             Host.Hand("Cscspy", "Cscsyj");
             Host.Play("Cscspy");
             Host.Play("Cscsyj");
-            Assert.Equal((0, 3), (Part1.Count<Cszz>(Part1.Piles.DrawPile), Part1.Count<Cszz>(Part1.Piles.ExhaustPile)));
-            Assert.Equal(1, Part1.Count<Cscsyt>(Part1.Piles.Hand));
-            var gift = Part1.Piles.Hand.Cards.Last();
+            Assert.Equal((0, 3), (NibbitFight.Count<Cszz>(NibbitFight.Piles.DrawPile), NibbitFight.Count<Cszz>(NibbitFight.Piles.ExhaustPile)));
+            Assert.Equal(1, NibbitFight.Count<Cscsyt>(NibbitFight.Piles.Hand));
+            var gift = NibbitFight.Piles.Hand.Cards.Last();
             Assert.Contains(MyKeywords.Cspy, gift.Keywords);
             Assert.Equal(0, gift.GetEnergyCostWithModifiers());
         }
@@ -157,50 +157,50 @@ public class CardsPart1Tests
     [Fact]
     public void CscsytDrawsGivesEnergyAndTurnsTwoMoreIntoCscskc()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("Cscsyt");
-        var hand = Part1.Piles.Hand.Cards.Count;
+        var hand = NibbitFight.Piles.Hand.Cards.Count;
         Host.Play("Cscsyt");
-        Assert.Equal((hand, 4), (Part1.Piles.Hand.Cards.Count, Part1.Piles.Energy));
-        var stacked = new[] { Part1.ToPile("Cscsyt", PileType.Draw), Part1.ToPile("Cscsyt", PileType.Draw) };
+        Assert.Equal((hand, 4), (NibbitFight.Piles.Hand.Cards.Count, NibbitFight.Piles.Energy));
+        var stacked = new[] { NibbitFight.ToPile("Cscsyt", PileType.Draw), NibbitFight.ToPile("Cscsyt", PileType.Draw) };
         Host.Hand("Cscsyt");
         Host.Play("Cscsyt");
-        Assert.All(stacked, c => Assert.Contains(c, Part1.Piles.ExhaustPile.Cards));
-        Assert.Equal(1, Part1.Count<Cscskc>(Part1.Piles.Hand));
+        Assert.All(stacked, c => Assert.Contains(c, NibbitFight.Piles.ExhaustPile.Cards));
+        Assert.Equal(1, NibbitFight.Count<Cscskc>(NibbitFight.Piles.Hand));
     }
 
     [Fact]
     public void CsedxtTransformsCspyAndCurseCardsIntoFreeClassCards()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("Cscspy", "Csedxt");
         Host.Play("Cscspy");
-        var piles = () => Part1.Piles.DrawPile.Cards.Concat(Part1.Piles.DiscardPile.Cards);
+        var piles = () => NibbitFight.Piles.DrawPile.Cards.Concat(NibbitFight.Piles.DiscardPile.Cards);
         var targets = piles().Count(c => c.Keywords.Contains(MyKeywords.Cspy) || c.Keywords.Contains(MyKeywords.Mlcf));
         Host.Play("Csedxt");
         var foreign = piles().Where(c => c.GetType().Namespace!.StartsWith("MegaCrit")).ToList();
-        Assert.Equal(1, Part1.Me<Csedxtpower>());
-        Assert.Equal((targets, targets), (foreign.Count, Part1.Count<Cszz>(Part1.Piles.DrawPile)));
+        Assert.Equal(1, NibbitFight.Me<Csedxtpower>());
+        Assert.Equal((targets, targets), (foreign.Count, NibbitFight.Count<Cszz>(NibbitFight.Piles.DrawPile)));
         Assert.All(foreign, c => Assert.Equal(0, c.GetEnergyCostWithModifiers()));
     }
 
     [Fact]
     public void CshcmyPutsThreeHandCardsOnTopAndDrawsTwo()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("Cshcmy");
-        var (hand, draw) = (Part1.Piles.Hand.Cards.Count - 1, Part1.Piles.DrawPile.Cards.Count);
+        var (hand, draw) = (NibbitFight.Piles.Hand.Cards.Count - 1, NibbitFight.Piles.DrawPile.Cards.Count);
         Host.Play("Cshcmy");
-        Assert.Equal((hand - 1, draw + 1, 2), (Part1.Piles.Hand.Cards.Count, Part1.Piles.DrawPile.Cards.Count, Part1.Mana));
+        Assert.Equal((hand - 1, draw + 1, 2), (NibbitFight.Piles.Hand.Cards.Count, NibbitFight.Piles.DrawPile.Cards.Count, NibbitFight.Mana));
     }
 
     [Fact]
     public void CssyszGivesAHandCardCspyWithItsFrameThenRupturesAsDirected()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         var (strike, cscrzs) = (Host.Hand("Mldj")[0], Host.Hand("Cscrzs")[0]);
         Host.Hand("Cssysz");
-        var hand = Part1.Piles.Hand.Cards;
+        var hand = NibbitFight.Piles.Hand.Cards;
         Host.Choose(hand.IndexOf(strike));
         Host.Choose(1);
         Host.Choose(hand.IndexOf(cscrzs));
@@ -208,7 +208,7 @@ public class CardsPart1Tests
         Host.Play("Cssysz");
         Assert.Contains(MyKeywords.Cspy, strike.Keywords);
         Assert.Contains(STS2RitsuLib.Models.Capabilities.CardCapabilityRuntime.OverlaysFor(strike), o => o.Id == "EVREVEL.cspy-frame");
-        Assert.Contains(cscrzs, Part1.Piles.ExhaustPile.Cards);
+        Assert.Contains(cscrzs, NibbitFight.Piles.ExhaustPile.Cards);
         Assert.Equal(-2, enemy.GetPowerAmount<StrengthPower>());
         Assert.InRange(enemy.MaxHp, 20, 25);
     }
@@ -216,7 +216,7 @@ public class CardsPart1Tests
     [Fact]
     public void CsyjelBurnsMlmdDownToNothing()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.ApplyPower("Mlmd", 8, 1);
         Host.Hand("Csyjel");
         Host.Play("Csyjel", 1);
@@ -226,44 +226,44 @@ public class CardsPart1Tests
     [Fact]
     public void CszzDrawsWhenPlayedAndGivesManaWhenHeldAtTurnEnd()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("Cszz");
-        var hand = Part1.Piles.Hand.Cards.Count;
+        var hand = NibbitFight.Piles.Hand.Cards.Count;
         Host.Play("Cszz");
-        Assert.Equal((hand + 1, 1), (Part1.Piles.Hand.Cards.Count, Part1.Me<Cszzpower>()));
+        Assert.Equal((hand + 1, 1), (NibbitFight.Piles.Hand.Cards.Count, NibbitFight.Me<Cszzpower>()));
         var held = Host.Hand("Cszz")[0];
-        Part1.SetMana(0);
+        NibbitFight.SetMana(0);
         Host.EndTurn();
-        Assert.Equal(5, Part1.Mana);
-        Assert.Contains(held, Part1.Piles.ExhaustPile.Cards);
+        Assert.Equal(5, NibbitFight.Mana);
+        Assert.Contains(held, NibbitFight.Piles.ExhaustPile.Cards);
     }
 
     [Fact]
     public void CsjchxHitsAndCopiesADiscardCardRupturingWhenItLacksCspy()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.Hand("Mldj", "Csjchx");
         Host.Play("Mldj", 1);
-        var (exhausted, strikes) = (Part1.Piles.ExhaustPile.Cards.Count, Part1.Count<Mldj>(Part1.Piles.Hand));
+        var (exhausted, strikes) = (NibbitFight.Piles.ExhaustPile.Cards.Count, NibbitFight.Count<Mldj>(NibbitFight.Piles.Hand));
         Host.Play("Csjchx", 1);
-        Assert.Equal((12, 1, strikes + 1), (enemy.CurrentHp, Part1.Mana, Part1.Count<Mldj>(Part1.Piles.Hand)));
-        Assert.Equal(exhausted + 4, Part1.Piles.ExhaustPile.Cards.Count(c => c is not Csjchx));
+        Assert.Equal((12, 1, strikes + 1), (enemy.CurrentHp, NibbitFight.Mana, NibbitFight.Count<Mldj>(NibbitFight.Piles.Hand)));
+        Assert.Equal(exhausted + 4, NibbitFight.Piles.ExhaustPile.Cards.Count(c => c is not Csjchx));
         Assert.InRange(enemy.MaxHp, 20, 25);
     }
 
     [Fact]
     public void CsqmtlCostsLessWithMlyqAndSkipsRuptureWhenACspyCardIsDiscarded()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         var (cszz, csqmtl) = (Host.Hand("Cszz")[0], Host.Hand("Csqmtl")[0]);
         Assert.Equal(2, csqmtl.GetEnergyCostWithModifiers());
         Host.ApplyPower("Mlyq", 1);
         Assert.Equal(1, csqmtl.GetEnergyCostWithModifiers());
-        var hand = Part1.Piles.Hand.Cards.Count;
-        Host.Choose(Part1.Piles.Hand.Cards.IndexOf(cszz));
+        var hand = NibbitFight.Piles.Hand.Cards.Count;
+        Host.Choose(NibbitFight.Piles.Hand.Cards.IndexOf(cszz));
         Host.Play(csqmtl);
-        Assert.Equal((2, Math.Min(hand + 2, Part1.Piles.MaxHandSize)), (Part1.Piles.Energy, Part1.Piles.Hand.Cards.Count));
-        Assert.Contains(cszz, Part1.Piles.DiscardPile.Cards);
+        Assert.Equal((2, Math.Min(hand + 2, NibbitFight.Piles.MaxHandSize)), (NibbitFight.Piles.Energy, NibbitFight.Piles.Hand.Cards.Count));
+        Assert.Contains(cszz, NibbitFight.Piles.DiscardPile.Cards);
         Assert.Equal(30, enemy.MaxHp);
     }
 }

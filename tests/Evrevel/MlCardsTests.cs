@@ -49,7 +49,7 @@ file static class F
     public static void Bulk(Creature enemy, int maxHp) => Wait(CreatureCmd.GainMaxHp(enemy, maxHp - enemy.MaxHp));
 }
 
-public class CardsPart2Tests
+public class MlCardsTests
 {
     [Fact]
     public void MlbmAndMlcdxnGainManaAndLust()

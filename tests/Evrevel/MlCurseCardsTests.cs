@@ -10,7 +10,7 @@ using MegaCrit.Sts2.Host;
 
 namespace Tests.Evrevel;
 
-public class CardsPart3CurseTests
+public class MlCurseCardsTests
 {
     [Theory]
     [InlineData("Mlsqsj01", 5)]
@@ -32,30 +32,30 @@ public class CardsPart3CurseTests
     [Fact]
     public void Mlsqsj01HeldAtTurnEndGivesWeakAndTwoMlyq()
     {
-        P3.Fight(0);
-        P3.Put(PileType.Hand, "Mlsqsj01");
+        EmptyHand.Fight(0);
+        EmptyHand.Put(PileType.Hand, "Mlsqsj01");
         Host.EndTurn();
-        Assert.True(P3.Me.HasPower<WeakPower>());
-        Assert.Equal(2, P3.Me.Amount<Mlyq>());
+        Assert.True(EmptyHand.Me.HasPower<WeakPower>());
+        Assert.Equal(2, EmptyHand.Me.Amount<Mlyq>());
     }
 
     [Fact]
     public void Mlsqsj02HeldAtTurnEndGivesTwoMlyqPerCardPlayed()
     {
-        P3.Fight(0);
-        P3.Put(PileType.Hand, "Mlsqsj02", "Mlmlbf", "Mlmlbf", "Mlmlbf");
+        EmptyHand.Fight(0);
+        EmptyHand.Put(PileType.Hand, "Mlsqsj02", "Mlmlbf", "Mlmlbf", "Mlmlbf");
         foreach (var _ in Enumerable.Range(0, 3)) Host.Play("Mlmlbf");
         Host.EndTurn();
-        Assert.Equal(6, P3.Me.Amount<Mlyq>());
+        Assert.Equal(6, EmptyHand.Me.Amount<Mlyq>());
     }
 
     [Fact]
     public void Mlsqsj03PlayedEndsTheTurnAndHeldGivesTenMlyq()
     {
-        P3.Fight(0);
-        P3.Put(PileType.Hand, "Mlsqsj03", "Mlsqsj03");
+        EmptyHand.Fight(0);
+        EmptyHand.Put(PileType.Hand, "Mlsqsj03", "Mlsqsj03");
         Host.Play("Mlsqsj03");
-        Assert.Equal((2, 10), (Host.Player.PlayerCombatState!.TurnNumber, P3.Me.Amount<Mlyq>()));
+        Assert.Equal((2, 10), (Host.Player.PlayerCombatState!.TurnNumber, EmptyHand.Me.Amount<Mlyq>()));
     }
 
     [Theory]
@@ -67,8 +67,8 @@ public class CardsPart3CurseTests
     [InlineData("Mlwb05")]
     public void PlaceholderAndChoiceCardsCannotBePlayed(string name)
     {
-        P3.Fight(0);
-        P3.Put(PileType.Hand, name);
+        EmptyHand.Fight(0);
+        EmptyHand.Put(PileType.Hand, name);
         Assert.True(Host.Play(name).HasFlag(UnplayableReason.Unplayable));
     }
 
@@ -76,17 +76,17 @@ public class CardsPart3CurseTests
     public void KnowledgeDemonsChoiceRunsTheChosenCard()
     {
         int Pick<T>() => ModelDb.AllCards.Where(c => c is IChoosable).ToList().FindIndex(c => c is T);
-        var player = P3.Fight(0, "KnowledgeDemon");
+        var player = EmptyHand.Fight(0, "KnowledgeDemon");
         Host.Choose(Pick<Mlwb05>());
         Host.EndTurn();
         Assert.InRange(player.Gold, 80, 110);
 
-        player = P3.Fight(0, "KnowledgeDemon");
+        player = EmptyHand.Fight(0, "KnowledgeDemon");
         Host.Choose(Pick<Mlwb06>());
         Host.EndTurn();
         Assert.Equal(1, player.GetRelic<Mlsgsj>()!.EVREVEL_AttackBonus);
 
-        player = P3.Fight(0, "KnowledgeDemon");
+        player = EmptyHand.Fight(0, "KnowledgeDemon");
         Host.Choose(Pick<Mlwb07>());
         Host.EndTurn();
         Assert.Single(player.Potions);
@@ -96,10 +96,10 @@ public class CardsPart3CurseTests
     [Fact]
     public void HandOutlinesFollowEnemyBlockAndOwnerHp()
     {
-        P3.Fight(0);
-        P3.Put(PileType.Hand, "Mlsj", "Mlsmgt");
+        EmptyHand.Fight(0);
+        EmptyHand.Put(PileType.Hand, "Mlsj", "Mlsmgt");
         Assert.Contains("outlined: Mlsj (#ff0000)\n", Host.Describe());
-        P3.Block(P3.Enemy(), 5);
+        EmptyHand.Block(EmptyHand.Enemy(), 5);
         Host.SetHp(21);
         Assert.Contains("outlined: Mlsmgt (#00ff00)\n", Host.Describe());
         Host.SetHp(22);

@@ -10,51 +10,51 @@ using MegaCrit.Sts2.Host;
 
 namespace Tests.Evrevel;
 
-public class CardsPart1GenericTests
+public class GenericCardsTests
 {
     [Fact]
     public void CurseGainCardAddsMlyqAndFreesOtherYqtxCardsInHand()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         var multiHit = Host.Hand("MultiHitAttackCard", "CurseGainCard")[0];
         Host.Play("CurseGainCard");
-        Assert.Equal((5, 0), (Part1.Me<Mlyq>(), multiHit.GetEnergyCostWithModifiers()));
+        Assert.Equal((5, 0), (NibbitFight.Me<Mlyq>(), multiHit.GetEnergyCostWithModifiers()));
     }
 
     [Fact]
     public void ExhaustCurseCardLocksTheHandNeedsFifteenManaAndPunishesAtTurnEnd()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Hand("ExhaustCurseCard", "Mldj");
         Assert.Equal(UnplayableReason.BlockedByListener, Host.Play("Mldj", 1));
         Assert.Equal(UnplayableReason.NotPlayable, Host.Play("ExhaustCurseCard"));
         Host.EndTurn();
-        Assert.Equal((70 - 15 - 9, 11), (Host.Player.Creature.CurrentHp, Part1.Me<Mlyq>()));
-        Assert.Equal((1, 1, 1), (Part1.Me<WeakPower>(), Part1.Me<FrailPower>(), Part1.Me<VulnerablePower>()));
-        Assert.Equal(3, Part1.Count<Mljy>(Part1.Piles.DrawPile) + Part1.Count<Mljy>(Part1.Piles.Hand));
+        Assert.Equal((70 - 15 - 9, 11), (Host.Player.Creature.CurrentHp, NibbitFight.Me<Mlyq>()));
+        Assert.Equal((1, 1, 1), (NibbitFight.Me<WeakPower>(), NibbitFight.Me<FrailPower>(), NibbitFight.Me<VulnerablePower>()));
+        Assert.Equal(3, NibbitFight.Count<Mljy>(NibbitFight.Piles.DrawPile) + NibbitFight.Count<Mljy>(NibbitFight.Piles.Hand));
     }
 
     [Fact]
     public void ExhaustCurseCardPlayedSpendsAllManaAndLowersCorruptionTwice()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.ApplyPower("Mlhddlpower", 1);
         Host.ApplyPower("Mlnl1", 8);
-        Part1.SetMana(20);
+        NibbitFight.SetMana(20);
         var card = Host.Hand("ExhaustCurseCard")[0];
         Assert.Equal(UnplayableReason.None, Host.Play(card));
-        Assert.Equal((0, 1), (Part1.Mana, Part1.Me<Mlnl1>()));
-        Assert.Contains(card, Part1.Piles.ExhaustPile.Cards);
+        Assert.Equal((0, 1), (NibbitFight.Mana, NibbitFight.Me<Mlnl1>()));
+        Assert.Contains(card, NibbitFight.Piles.ExhaustPile.Cards);
     }
 
     [Fact]
     public void FoodTemptationCannotBePlayedAndFadesAtTurnEnd()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         var card = Host.Hand("FoodTemptation")[0];
         Assert.Equal(UnplayableReason.Unplayable, Host.Play(card) & UnplayableReason.Unplayable);
         Host.EndTurn();
-        Assert.Contains(card, Part1.Piles.ExhaustPile.Cards);
+        Assert.Contains(card, NibbitFight.Piles.ExhaustPile.Cards);
     }
 
     [Theory]
@@ -62,21 +62,21 @@ public class CardsPart1GenericTests
     [InlineData(2, 9, 49)] // Mlxhtz lowers the 3 spent to 1, as the card shows
     public void ManaHealCardIsRefusedBesideACurseTokenThenSpendsThirtyPercentAndHealsTheRest(int mlxhtz, int mana, int hp)
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Damage(30);
         Host.Hand("ManaHealCard");
-        Part1.SetMana(10);
+        NibbitFight.SetMana(10);
         if (mlxhtz > 0) Host.ApplyPower("Mlxhtz", mlxhtz);
         Assert.Equal(UnplayableReason.NotPlayable, Host.Play("ManaHealCard"));
         Host.Play("Mlcs01");
         Assert.Equal(UnplayableReason.None, Host.Play("ManaHealCard"));
-        Assert.Equal((mana, hp), (Part1.Mana, Host.Player.Creature.CurrentHp));
+        Assert.Equal((mana, hp), (NibbitFight.Mana, Host.Player.Creature.CurrentHp));
     }
 
     [Fact]
     public void MultiHitAttackCardHitsFiveTimesStackingMarkAndVigor()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.Hand("MultiHitAttackCard");
         Host.Play("MultiHitAttackCard", 1);
         Assert.Equal((25, 10, 10), (enemy.CurrentHp, enemy.GetPowerAmount<Mlcjxtnlbj>(), enemy.GetPowerAmount<VigorPower>()));
@@ -85,7 +85,7 @@ public class CardsPart1GenericTests
     [Fact]
     public void ReverseCoveredCardSplitsInterceptAndCoveredBetweenYouAndTheTarget()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         Host.Hand("ReverseCoveredCard");
         Host.Play("ReverseCoveredCard", 1);
         var me = Host.Player.Creature;
@@ -97,7 +97,7 @@ public class CardsPart1GenericTests
     [Fact]
     public async Task ShivThrowCardCutsThroughBlockAndCashesOutBleed()
     {
-        var enemy = Part1.Fight();
+        var enemy = NibbitFight.Fight();
         await CreatureCmd.GainBlock(enemy, 10, ValueProp.Unpowered, null);
         Host.ApplyPower("Mllxnl", 3, 1);
         Host.Hand("ShivThrowCard");
@@ -108,17 +108,17 @@ public class CardsPart1GenericTests
     [Fact]
     public void MlnsxxBlocksAndDoublesItsMlszxxWithoutMlfzjn()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         Host.Play("Mlcs01");
         Host.Hand("Mlnsxx");
         Host.Play("Mlnsxx");
-        Assert.Equal((5, 6), (Host.Player.Creature.Block, Part1.Me<Mlszxx>()));
+        Assert.Equal((5, 6), (Host.Player.Creature.Block, NibbitFight.Me<Mlszxx>()));
     }
 
     [Fact]
     public async Task MlfcIsRefusedWithTheSlotsFullLineWhenTheBeltIsFull()
     {
-        Part1.Fight();
+        NibbitFight.Fight();
         for (var i = 0; i < Host.Player.MaxPotionCount; i++)
             await PotionCmd.TryToProcure(ModelDb.Get<RegenPotion>(), Host.Player);
         Host.Hand("Mlfc");
