@@ -598,7 +598,7 @@ public class Mlyw : ModRelicTemplate, IMaxHandSizeModifier, ISecondaryResourceHo
         if (cardPlay.Card.Owner != Owner) return;
 
         bool isCspyCard = cardPlay.Card.CanonicalKeywords != null &&
-                                  cardPlay.Card.CanonicalKeywords.Contains(MyKeywords.Cspy);
+                          cardPlay.Card.CanonicalKeywords.Contains(MyKeywords.Cspy);
 
         if (isCspyCard)
         {
