@@ -89,12 +89,7 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
         {
             // Card or owner can be null outside combat, so the whole chain is null-conditional and
             // falls back to the full cost.
-            var player = card?.Owner?.Creature;
-            var mlxhtzAmount = player?.GetPowerAmount<Mlxhtz>() ?? 0;
-            
-            return mlxhtzAmount > 0 
-                ? Math.Max(0, BaseManaCost - mlxhtzAmount)
-                : BaseManaCost;
+            return GetEffectiveManaCost(card?.Owner?.Creature);
         }),
         
         new IntVar("MaxHitCount", _maxExtraHits + 1),
