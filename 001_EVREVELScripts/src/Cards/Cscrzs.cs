@@ -8,6 +8,7 @@ using MegaCrit.Sts2.Core.Localization.DynamicVars;
 using MegaCrit.Sts2.Core.Models;
 using MegaCrit.Sts2.Core.Models.Powers;
 using MegaCrit.Sts2.Core.MonsterMoves.Intents;
+using MegaCrit.Sts2.Core.Saves.Runs;
 using MegaCrit.Sts2.Core.ValueProps;
 using STS2RitsuLib.Interop.AutoRegistration;
 using STS2RitsuLib.Scaffolding.Content;
@@ -31,6 +32,13 @@ public class Cscrzs() : ModCardTemplate(energyCost, type, rarity, targetType, sh
     /// Upgrade cap can be raised at runtime through SetMaxUpgradeLevel; defaults to one upgrade.
     /// </summary>
     private int _maxUpgradeLevel = 1;
+
+    [SavedProperty]
+    public int SavedMaxUpgradeLevel
+    {
+        get => _maxUpgradeLevel;
+        set => _maxUpgradeLevel = value;
+    }
 
     public override int MaxUpgradeLevel => _maxUpgradeLevel;
 
