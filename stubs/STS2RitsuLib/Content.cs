@@ -15,7 +15,7 @@ public enum CardVisualStyle { Default }
 
 /// <summary>
 /// A card's art: portrait, frame, overlay and the rest. Mods spell the same slot several ways
-/// (PortraitPath, portraitPath, Portrait, Card, CardImagePath, ...); the resolved properties take the first one given.
+/// (PortraitPath, portraitPath, CardImagePath, ...); the resolved properties take the first one given.
 /// </summary>
 public record CardAssetProfile(
     string? PortraitPath = null,
@@ -74,10 +74,6 @@ public record CardAssetProfile(
     string? EnergyIconGrayscalePath = null,
     string? EnergyIconTexture = null,
     string? EnergyIconInsufficientTexture = null,
-    string? Portrait = null,
-    string? Frame = null,
-    string? Overlay = null,
-    string? Card = null,
     string? CardImagePath = null,
     string? portraitPath = null,
     string? framePath = null,
@@ -86,11 +82,11 @@ public record CardAssetProfile(
     string? frameMaterialPath = null,
     string? bannerPath = null)
 {
-    public string? ResolvedPortraitPath => PortraitPath ?? portraitPath ?? Portrait ?? Card ?? CardImagePath;
+    public string? ResolvedPortraitPath => PortraitPath ?? portraitPath ?? CardImagePath;
 
-    public string? ResolvedFramePath => FramePath ?? framePath ?? Frame ?? FramePortraitPath ?? PoolFramePath ?? AttackFramePath ?? PortraitFrameBackgroundPath;
+    public string? ResolvedFramePath => FramePath ?? framePath ?? FramePortraitPath ?? PoolFramePath ?? AttackFramePath ?? PortraitFrameBackgroundPath;
 
-    public string? ResolvedOverlayScenePath => OverlayPath ?? OverlayScenePath ?? overlayScenePath ?? Overlay;
+    public string? ResolvedOverlayScenePath => OverlayPath ?? OverlayScenePath ?? overlayScenePath;
 }
 
 public record PowerAssetProfile(

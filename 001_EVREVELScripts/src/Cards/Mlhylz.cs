@@ -167,8 +167,8 @@ public class Mlhylz : ModCardTemplate
 
 
     public override CardAssetProfile AssetProfile => new(
-        Card: "res://EVREVEL/ui/cards/mlhylz.png",
-        Frame: GetFramePathByType()
+        PortraitPath: "res://EVREVEL/ui/cards/mlhylz.png",
+        FramePath: GetFramePathByType()
     );
 
     private string GetFramePathByType()

@@ -119,8 +119,8 @@ public class Mljdnz : ModCardTemplate
     public override IEnumerable<CardKeyword> CanonicalKeywords => [MyKeywords.Mlfl];
 
     public override CardAssetProfile AssetProfile => new(
-        Card: "res://EVREVEL/ui/cards/mljdnz.png",
-        Frame: GetFramePathByType()
+        PortraitPath: "res://EVREVEL/ui/cards/mljdnz.png",
+        FramePath: GetFramePathByType()
     );
 
     private string GetFramePathByType()

@@ -128,7 +128,7 @@ public class Mllzsj : ModCardTemplate, IAttackHitHookListener
 
     public override CardAssetProfile AssetProfile => new(
         PortraitPath: "res://EVREVEL/ui/cards/mllzsj.png",
-        Frame: GetFramePathByType()
+        FramePath: GetFramePathByType()
     );
 
     private string GetFramePathByType()

@@ -132,8 +132,8 @@ public class Mlwxmq : ModCardTemplate
     ];
 
     public override CardAssetProfile AssetProfile => new
-        (Portrait: "res://EVREVEL/ui/cards/mlwxmq.png", Frame: GetFramePathByType(),
-            Overlay: "res://EVREVEL/scenes/cards/overlays/cspy.tscn"
+        (PortraitPath: "res://EVREVEL/ui/cards/mlwxmq.png", FramePath: GetFramePathByType(),
+            OverlayScenePath: "res://EVREVEL/scenes/cards/overlays/cspy.tscn"
         );
 
     // 根据卡牌类型设置边框图片

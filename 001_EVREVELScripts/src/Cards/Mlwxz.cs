@@ -73,7 +73,7 @@ public class Mlwxz : ModCardTemplate
         ];
 
     public override CardAssetProfile AssetProfile => new
-        (Portrait: "res://EVREVEL/ui/cards/mlwxz.png", Frame: GetFramePathByType()
+        (PortraitPath: "res://EVREVEL/ui/cards/mlwxz.png", FramePath: GetFramePathByType()
         );
 
     // 根据卡牌类型设置边框图片

@@ -86,7 +86,7 @@ public class Mlxgjs : ModCardTemplate
             : [HoverTipFactory.FromPower<Mlwxjynl>()];
 
     public override CardAssetProfile AssetProfile => new
-        (Portrait: "res://EVREVEL/ui/cards/mlxgjs.png", Frame: GetFramePathByType()
+        (PortraitPath: "res://EVREVEL/ui/cards/mlxgjs.png", FramePath: GetFramePathByType()
         );
 
     // 根据卡牌类型设置边框图片

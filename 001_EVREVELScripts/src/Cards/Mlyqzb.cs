@@ -101,8 +101,8 @@ public class Mlyqzb : ModCardTemplate
     }
 
     public override CardAssetProfile AssetProfile => new CardAssetProfile(
-        Portrait: "res://EVREVEL/ui/cards/mlyqzb.png",
-        Frame: GetFramePathByType()
+        PortraitPath: "res://EVREVEL/ui/cards/mlyqzb.png",
+        FramePath: GetFramePathByType()
     );
 
 

@@ -133,8 +133,8 @@ public class Mlyszd : ModCardTemplate
     }
 
     public override CardAssetProfile AssetProfile => new CardAssetProfile(
-        Portrait: "res://EVREVEL/ui/cards/mlyszd.png",
-        Frame: GetFramePathByType()
+        PortraitPath: "res://EVREVEL/ui/cards/mlyszd.png",
+        FramePath: GetFramePathByType()
     );
 
     private string GetFramePathByType()
